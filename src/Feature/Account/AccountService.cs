@@ -1,0 +1,7 @@
+using Logistik.Feature.Settings;
+
+namespace Logistik.Feature.Account;
+
+public class AccountService
+{
+}

@@ -1,0 +1,8 @@
+namespace Logistik;
+
+/// <summary>
+/// Carries only the shared request fields.
+/// </summary>
+public class TGetWaysOfDeliveryRequest : TGenericRequest
+{
+}
