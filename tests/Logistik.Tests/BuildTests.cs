@@ -1,0 +1,10 @@
+using Xunit;
+
+namespace Logistik.Tests
+{
+    public class ResourceTests
+    {
+        [Fact]
+        public void Placeholder() { }
+    }
+}
