@@ -1,0 +1,312 @@
+// Part of the Android stand-in: the device. It boots the app as the OS does (Application class,
+// then the launcher activity), keeps the activity stack, dialogs, focus, toasts and receivers,
+// runs the typed commands of the Phone program and tests, and prints the screen.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using Stopwatch = System.Diagnostics.Stopwatch;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+
+namespace Android.StandIn
+{
+    public sealed partial class Device
+    {
+        private static UiLoop loop;
+        private static string dataDir;
+        internal static readonly List<Activity> Stack = new List<Activity>();
+        internal static readonly List<Dialog> Dialogs = new List<Dialog>();
+        internal static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter, Context Context)> Receivers = new List<(BroadcastReceiver, IntentFilter, Context)>();
+        internal static View Focused;
+        private static readonly List<string> toasts = new List<string>(), newToasts = new List<string>();
+        private static readonly List<Intent> installs = new List<Intent>(), newInstalls = new List<Intent>();
+        private static readonly List<Exception> errors = new List<Exception>(), newErrors = new List<Exception>();
+        private static readonly List<string> log = new List<string>();
+        private static readonly HashSet<Activity> laidOut = new HashSet<Activity>();
+
+        /// <summary>The booted device (one per process, as the app keeps static state).</summary>
+        public static Device Current { get; private set; }
+
+        /// <summary>
+        /// Scanner SDK stand-ins register here by manufacturer (case-insensitive, as Build.Manufacturer).
+        /// `scan DATA [SYMBOLOGY]` calls the entry of the current DEVICE_MANUFACTURER with (data, symbology)
+        /// on the command's thread; with none, the data is typed as keyboard-wedge keys and Enter.
+        /// </summary>
+        public static IDictionary<string, Action<string, string>> Scanner { get; } = new ConcurrentDictionary<string, Action<string, string>>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The app assembly.</summary>
+        public Assembly App { get; }
+
+        /// <summary>What boot said beyond starting the app (e.g. "no launcher activity"); null when it started one.</summary>
+        public string BootMessage { get; private set; }
+
+        /// <summary>How long Command and WaitIdle wait for the app to become idle (env DEVICE_IDLE_TIMEOUT seconds, default 30).</summary>
+        public TimeSpan IdleTimeout { get; set; } = TimeSpan.FromSeconds(double.TryParse(System.Environment.GetEnvironmentVariable("DEVICE_IDLE_TIMEOUT"), out var s) ? s : 30);
+
+        private Device(Assembly app) { App = app; }
+
+        /// <summary>The data folder: env DEVICE_DATA, else a fresh temp folder.</summary>
+        public static string DataDir
+        {
+            get
+            {
+                if (dataDir == null)
+                {
+                    var d = System.Environment.GetEnvironmentVariable("DEVICE_DATA");
+                    if (string.IsNullOrEmpty(d)) d = Path.Combine(Path.GetTempPath(), "device-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+                    Directory.CreateDirectory(d);
+                    dataDir = Path.GetFullPath(d);
+                }
+                return dataDir;
+            }
+        }
+
+        internal static string AndroidId => Math.Abs(DataDir.GetHashCode()).ToString("x16");
+
+        public Activity CurrentActivity => loop.Invoke(() => Top);
+        public IReadOnlyList<Activity> Activities => loop.Invoke(() => Stack.ToList());
+        /// <summary>All toasts shown since boot.</summary>
+        public IReadOnlyList<string> Toasts { get { lock (toasts) return toasts.ToList(); } }
+        /// <summary>Intents handed to the system installer / viewer (ACTION_VIEW on a file, installer sessions).</summary>
+        public IReadOnlyList<Intent> InstallerIntents { get { lock (installs) return installs.ToList(); } }
+        /// <summary>Exceptions that escaped the app on the UI thread and that no handler marked handled.</summary>
+        public IReadOnlyList<Exception> Errors { get { lock (errors) return errors.ToList(); } }
+        /// <summary>The log lines (Android.Util.Log).</summary>
+        public IReadOnlyList<string> Log { get { lock (log) return log.ToList(); } }
+
+        internal static Activity Top => Stack.Count > 0 ? Stack[Stack.Count - 1] : null;
+        internal static bool IsUiThread => loop != null && loop.IsCurrent;
+
+        /// <summary>Queues work on the UI thread.</summary>
+        public static void Post(Action work) => loop.Post(work);
+
+        /// <summary>Boots the app: its [Application] class, OnCreate, then the MainLauncher activity; waits until idle.</summary>
+        public static Device Boot(Assembly app)
+        {
+            if (Current != null) throw new InvalidOperationException("The device is already booted.");
+            System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", DataDir);
+            ResourceTable.Load(app);
+            AppManifest.Load(Path.GetDirectoryName(app.Location));
+            loop = new UiLoop(Unhandled);
+            var device = Current = new Device(app);
+            var types = app.GetTypes();
+            loop.Invoke(() =>
+            {
+                var appType = types.FirstOrDefault(t => t.GetCustomAttribute<ApplicationAttribute>() != null && typeof(Application).IsAssignableFrom(t));
+                var application = appType == null ? new Application()
+                    : (Application)Activator.CreateInstance(appType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { IntPtr.Zero, JniHandleOwnership.DoNotTransfer }, null);
+                Application.Context = application;
+                application.OnCreate();
+                return 0;
+            });
+            var launcher = types.FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+            if (launcher == null) device.BootMessage = "no launcher activity";
+            else loop.Invoke(() => { Launch(null, new Intent(Application.Context, launcher), -1); return 0; });
+            device.WaitIdle();
+            return device;
+        }
+
+        /// <summary>Waits until the app is idle (see UiLoop.WaitQuiet), running layout passes; false on timeout.</summary>
+        public bool WaitIdle()
+        {
+            var clock = Stopwatch.StartNew();
+            while (loop.WaitQuiet(TimeSpan.FromMilliseconds(100), clock, IdleTimeout))
+                if (!loop.Invoke(LayoutPass)) return true;
+            return false;
+        }
+
+        /// <summary>Runs code on the UI thread (as the app would), then waits until idle.</summary>
+        public void Run(Action action)
+        {
+            loop.Invoke(() => { try { action(); } catch (Exception e) { Unhandled(e); } return 0; });
+            WaitIdle();
+        }
+
+        // ---- activities ----
+
+        internal static void Launch(Activity from, Intent intent, int requestCode)
+        {
+            if (intent.Component == null)
+            {
+                if (intent.Action == Intent.ActionView) { RecordInstall(intent); return; }
+                throw new InvalidOperationException("ActivityNotFoundException: No Activity found to handle " + intent);
+            }
+            if (!typeof(Activity).IsAssignableFrom(intent.Component))
+                throw new InvalidOperationException("ActivityNotFoundException: " + intent.Component.FullName + " is not an activity");
+            Post(() => StartNow(from, intent, requestCode));
+        }
+
+        private static void StartNow(Activity from, Intent intent, int requestCode)
+        {
+            var type = intent.Component;
+            var activity = (Activity)Activator.CreateInstance(type);
+            activity.Intent = intent;
+            activity.Caller = from;
+            activity.RequestCode = requestCode;
+            activity.Title = ResourceTable.Text(type.GetCustomAttribute<ActivityAttribute>()?.Label) ?? type.Name;
+            var previous = Top;
+            Stack.Add(activity);
+            if (previous != null && previous.Resumed) { previous.Resumed = false; previous.OnPause(); }
+            SetFocus(null, false);
+            activity.OnCreate(null);
+            if (activity.Finishing) return;
+            activity.Resumed = true;
+            activity.OnResume();
+        }
+
+        internal static void Finish(Activity activity)
+        {
+            activity.Finishing = true;
+            Post(() => FinishNow(activity));
+        }
+
+        private static void FinishNow(Activity activity)
+        {
+            if (activity.Destroyed || !Stack.Contains(activity)) return;
+            var wasTop = Top == activity;
+            Stack.Remove(activity);
+            if (activity.Resumed) { activity.Resumed = false; activity.OnPause(); }
+            foreach (var d in Dialogs.Where(d => d.Owner == activity).ToList()) d.Dismiss();
+            if (Focused != null && WindowOf(Focused) == activity) SetFocus(null, false);
+            if (activity.Caller != null && activity.RequestCode >= 0 && !activity.Caller.Destroyed)
+                activity.Caller.OnActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
+            var top = Top;
+            if (wasTop && top != null && !top.Resumed && !top.Finishing) { top.Resumed = true; top.OnResume(); }
+            activity.Destroyed = true;
+            laidOut.Remove(activity);
+            activity.OnDestroy();
+        }
+
+        // ---- dialogs, focus, toasts, installs, log ----
+
+        internal static void ShowDialog(Dialog dialog) { if (!Dialogs.Contains(dialog)) Dialogs.Add(dialog); }
+        internal static void HideDialog(Dialog dialog)
+        {
+            Dialogs.Remove(dialog);
+            if (Focused != null && WindowOf(Focused) == (object)dialog) SetFocus(null, false);
+        }
+
+        /// <summary>The dialogs on top of the current activity, top-most last.</summary>
+        private static List<Dialog> OpenDialogs() => Dialogs.Where(d => Stack.Contains(d.Owner as Activity) ? d.Owner == Top : true).ToList();
+
+        internal static void SetFocus(View view, bool notify = true)
+        {
+            var old = Focused;
+            if (old == view) return;
+            Focused = view;
+            if (!notify) return;
+            old?.OnFocusChanged(false);
+            view?.OnFocusChanged(true);
+        }
+
+        /// <summary>The activity or dialog whose content holds the view.</summary>
+        private static object WindowOf(View view)
+        {
+            while (view.Parent != null) view = view.Parent;
+            return (object)Stack.FirstOrDefault(a => a.Content == view) ?? Dialogs.FirstOrDefault(d => d.Content == view);
+        }
+
+        internal static void RecordToast(string text)
+        {
+            lock (toasts) { toasts.Add(text); newToasts.Add(text); }
+            Console.Error.WriteLine("toast: " + text);
+        }
+
+        internal static void RecordInstall(Intent intent)
+        {
+            lock (installs) { installs.Add(intent); newInstalls.Add(intent); }
+        }
+
+        internal static int WriteLog(string level, string tag, string message)
+        {
+            var line = $"{level}/{tag}: {message}";
+            lock (log) log.Add(line);
+            if (System.Environment.GetEnvironmentVariable("DEVICE_LOG") == "1") Console.Error.WriteLine(line);
+            return 0;
+        }
+
+        /// <summary>An exception escaped to the UI loop: the app's raiser handlers first, as on Xamarin.</summary>
+        private static void Unhandled(Exception e)
+        {
+            bool handled = false;
+            try { handled = AndroidEnvironment.Raise(e); }
+            catch (Exception inner) { e = new AggregateException(e, inner); }
+            if (handled) { WriteLog("E", "AndroidRuntime", "handled: " + e); return; }
+            lock (errors) { errors.Add(e); newErrors.Add(e); }
+            Console.Error.WriteLine("FATAL EXCEPTION: main\n" + e);
+        }
+
+        // ---- hooks for the vendor stand-ins ----
+
+        /// <summary>Delivers a broadcast to the receivers registered for its action (on the UI thread).</summary>
+        public static void SendBroadcast(Intent intent)
+        {
+            List<(BroadcastReceiver Receiver, IntentFilter Filter, Context Context)> targets;
+            lock (Receivers) targets = Receivers.Where(r => r.Filter.Actions.Contains(intent.Action)).ToList();
+            foreach (var r in targets) Post(() => r.Receiver.OnReceive(r.Context, intent));
+        }
+
+        /// <summary>A hardware key press (down and up) to the focused view / dialog / activity, on the UI thread.</summary>
+        public static void SendKey(Keycode code, int scanCode = 0) => Post(() => { DispatchKey(new KeyEvent(KeyEventActions.Down, code, scanCode)); DispatchKey(new KeyEvent(KeyEventActions.Up, code, scanCode)); });
+
+        /// <summary>Android's order: the focused view, else the top dialog, else the activity (OnKeyDown/OnKeyUp, Back → OnBackPressed).</summary>
+        private static void DispatchKey(KeyEvent e)
+        {
+            var dialog = OpenDialogs().LastOrDefault();
+            var focused = Focused != null && Focused.Shown ? Focused : null;
+            if (focused != null && (dialog == null || WindowOf(focused) == (object)dialog) && focused.OnKey(e)) return;
+            if (dialog != null) { dialog.DispatchKey(e.KeyCode, e); return; }
+            var top = Top;
+            if (top == null) return;
+            if (e.Action == KeyEventActions.Down) top.OnKeyDown(e.KeyCode, e); else top.OnKeyUp(e.KeyCode, e);
+        }
+
+        internal static int LastVisibleRow(AndroidX.RecyclerView.Widget.LinearLayoutManager manager)
+        {
+            var list = Top == null ? null : All(Top.Content).OfType<AndroidX.RecyclerView.Widget.RecyclerView>().FirstOrDefault(r => r.Manager == manager);
+            return (list?.GetAdapter()?.ItemCount ?? 0) - 1;
+        }
+
+        /// <summary>
+        /// What Android does when the window is laid out after work: the options menu is created,
+        /// the first focusable view gets focus, spinners report a changed selection. True if the app was called.
+        /// </summary>
+        private static bool LayoutPass()
+        {
+            var top = Top;
+            if (top == null || !top.Resumed) return false;
+            bool called = false;
+            if (top.OptionsMenu == null)
+            {
+                top.OptionsMenu = new Menu();
+                if (!top.OnCreateOptionsMenu(top.OptionsMenu)) top.OptionsMenu.Items.Clear();
+                top.OnPrepareOptionsMenu(top.OptionsMenu);
+                called = true;
+            }
+            if (top.Content != null && laidOut.Add(top) && Focused == null)
+            {
+                var first = All(top.Content).FirstOrDefault(v => v.Focusable && v.Shown);
+                if (first != null) { SetFocus(first); called = true; }
+            }
+            foreach (var root in new[] { top.Content }.Concat(OpenDialogs().Select(d => d.Content)).Where(r => r != null))
+                foreach (var v in All(root).ToList())
+                    if (v is Spinner s && s.Report()) called = true;
+            return called;
+        }
+
+        internal static IEnumerable<View> All(View root)
+        {
+            if (root == null) yield break;
+            yield return root;
+            foreach (var c in root.Children.ToList())
+                foreach (var v in All(c)) yield return v;
+        }
+    }
+}

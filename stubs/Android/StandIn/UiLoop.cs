@@ -1,0 +1,97 @@
+// Part of the Android stand-in: the UI thread (the main looper). One thread runs posted work in
+// order under a SynchronizationContext, so RunOnUiThread, Handler messages and await continuations
+// run there; it counts async operations so the device can tell when the app is idle.
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Threading;
+
+namespace Android.StandIn
+{
+    internal sealed class UiLoop : SynchronizationContext
+    {
+        private readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        private readonly Thread thread;
+        private readonly Action<Exception> unhandled;
+        private int operations, running;
+        private long lastActivity;
+
+        internal UiLoop(Action<Exception> unhandled)
+        {
+            this.unhandled = unhandled;
+            thread = new Thread(Run) { IsBackground = true, Name = "main" };
+            thread.Start();
+        }
+
+        internal bool IsCurrent => Thread.CurrentThread == thread;
+
+        private void Run()
+        {
+            SetSynchronizationContext(this);
+            foreach (var work in queue.GetConsumingEnumerable())
+            {
+                Interlocked.Exchange(ref running, 1);
+                try { work(); }
+                catch (Exception e) { unhandled(e); }
+                finally { Interlocked.Exchange(ref running, 0); Touch(); }
+            }
+        }
+
+        private void Touch() => Interlocked.Exchange(ref lastActivity, Stopwatch.GetTimestamp());
+
+        internal void Post(Action work) { Touch(); queue.Add(work); }
+
+        public override void Post(SendOrPostCallback d, object state) => Post(() => d(state));
+
+        public override void Send(SendOrPostCallback d, object state) => Invoke(() => { d(state); return 0; });
+
+        public override SynchronizationContext CreateCopy() => this;
+
+        public override void OperationStarted() { Interlocked.Increment(ref operations); Touch(); }
+
+        public override void OperationCompleted() { Interlocked.Decrement(ref operations); Touch(); }
+
+        /// <summary>Runs the function on the UI thread and waits for its result (exceptions come back to the caller).</summary>
+        internal T Invoke<T>(Func<T> f)
+        {
+            if (IsCurrent) return f();
+            T result = default;
+            Exception error = null;
+            using var done = new ManualResetEventSlim();
+            Post(() => { try { result = f(); } catch (Exception e) { error = e; } finally { done.Set(); } });
+            done.Wait();
+            if (error != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
+            return result;
+        }
+
+        /// <summary>
+        /// Nothing queued or running on the UI thread, no async operation pending, no thread-pool work
+        /// queued or running, and so for a quiet period (no activity, no completed pool work).
+        /// </summary>
+        internal bool WaitQuiet(TimeSpan quiet, Stopwatch clock, TimeSpan timeout)
+        {
+            long quietSince = 0, lastCompleted = -1, seenActivity = -1;
+            while (clock.Elapsed < timeout)
+            {
+                ThreadPool.GetAvailableThreads(out var available, out _);
+                ThreadPool.GetMaxThreads(out var max, out _);
+                var busyWorkers = max - available - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
+                var completed = ThreadPool.CompletedWorkItemCount;
+                var activity = Interlocked.Read(ref lastActivity);
+                var calm = queue.Count == 0 && Volatile.Read(ref running) == 0 && Volatile.Read(ref operations) <= 0
+                    && ThreadPool.PendingWorkItemCount == 0 && busyWorkers <= 0;
+                if (!calm || activity != seenActivity || completed != lastCompleted)
+                {
+                    quietSince = Stopwatch.GetTimestamp();
+                    seenActivity = activity;
+                    lastCompleted = completed;
+                }
+                else if (Stopwatch.GetElapsedTime(quietSince) >= quiet) return true;
+                Thread.Sleep(10);
+            }
+            return false;
+        }
+
+        internal int PendingOperations => Volatile.Read(ref operations);
+    }
+}
