@@ -60,6 +60,7 @@ namespace Android.App
         public Activity() { }
 
         public Intent Intent { get; set; }
+        public Application Application => (Application)Android.App.Application.Context;
         public ActionBar ActionBar => actionBar ??= new ActionBar();
         public MenuInflater MenuInflater => new MenuInflater(this);
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);

@@ -9,7 +9,7 @@ namespace Android.Runtime
     public sealed class GeneratedEnumAttribute : Attribute { }
 
     /// <summary>Implemented by every object with a Java peer.</summary>
-    public interface IJavaObject { }
+    public interface IJavaObject : IDisposable { }
 
     public static class Extensions
     {

@@ -177,12 +177,12 @@ namespace Android.Views
         public void Inflate(int menuRes, IMenu menu) => LayoutLoader.InflateMenu(menuRes, (Menu)menu);
     }
 
-    public interface IMenu
+    public interface IMenu : Android.Runtime.IJavaObject
     {
         IMenuItem FindItem(int id);
     }
 
-    public interface IMenuItem
+    public interface IMenuItem : Android.Runtime.IJavaObject
     {
         int ItemId { get; }
         IMenuItem SetVisible(bool visible);
