@@ -121,11 +121,17 @@ namespace Android.App
         public virtual bool OnMenuItemSelected(int featureId, IMenuItem item) => OnOptionsItemSelected(item);
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults) { }
 
-        public virtual bool OnKeyDown(Keycode keyCode, KeyEvent e) => keyCode == Keycode.Back;
-
-        public virtual bool OnKeyUp(Keycode keyCode, KeyEvent e)
+        public virtual bool OnKeyDown(Keycode keyCode, KeyEvent e)
         {
             if (keyCode != Keycode.Back) return false;
+            e.Tracking = true;
+            return true;
+        }
+
+        /// <summary>Back (released after a tracked press) goes back.</summary>
+        public virtual bool OnKeyUp(Keycode keyCode, KeyEvent e)
+        {
+            if (keyCode != Keycode.Back || !e.Tracking) return false;
             OnBackPressed();
             return true;
         }
@@ -189,7 +195,8 @@ namespace Android.App
                 KeyPress(this, args);
                 if (args.Handled) return true;
             }
-            if (code == Keycode.Back && e.Action == KeyEventActions.Up && Cancelable)
+            if (code == Keycode.Back && e.Action == KeyEventActions.Down) { e.Tracking = true; return true; }
+            if (code == Keycode.Back && e.Tracking && Cancelable)
             {
                 Dismiss();
                 CancelEvent?.Invoke(this, EventArgs.Empty);
@@ -216,8 +223,8 @@ namespace Android.App
             foreach (var b in Buttons)
             {
                 if (b.Which != which) continue;
-                Dismiss();
                 b.Handler?.Invoke(this, new DialogClickEventArgs(which));
+                Dismiss();
                 return true;
             }
             return false;

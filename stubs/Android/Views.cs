@@ -31,6 +31,8 @@ namespace Android.Views
         public int ScanCode { get; }
         /// <summary>The character the key types, for a keyboard-wedge scanner ('\0' if none).</summary>
         internal char Char;
+        /// <summary>Set on a down that a window tracks, and on its up (Android's startTracking / isTracking).</summary>
+        internal bool Tracking;
     }
 
     public class View : Java.Lang.Object

@@ -84,16 +84,10 @@ namespace Android.StandIn
                 case "dialog": OnUi(() => AnswerDialog(w)); return;
                 case "back": SendKey(Keycode.Back); return;
                 case "key":
-                {
-                    if (!Enum.TryParse<Keycode>(Arg(1), true, out var code))
-                    {
-                        if (!int.TryParse(Arg(1), out var scan)) throw new CommandException("unknown key " + w[1]);
-                        SendKey(Keycode.Unknown, scan);
-                        return;
-                    }
-                    SendKey(code);
+                    if (int.TryParse(Arg(1), out var scanCode)) SendKey(Keycode.Unknown, scanCode);
+                    else if (Enum.TryParse<Keycode>(Arg(1), true, out var code)) SendKey(code);
+                    else throw new CommandException("unknown key " + w[1]);
                     return;
-                }
                 case "scan":
                 {
                     var data = Arg(1);
@@ -142,8 +136,8 @@ namespace Android.StandIn
         /// <summary>The front window: the top dialog, else the current activity.</summary>
         private static View FrontContent()
         {
-            var dialog = OpenDialogs().LastOrDefault(d => d.Content != null);
-            return dialog != null && dialog == OpenDialogs().LastOrDefault() ? dialog.Content : Top?.Content;
+            var dialogs = OpenDialogs();
+            return dialogs.Count > 0 ? dialogs[dialogs.Count - 1].Content : Top?.Content;
         }
 
         private static View Find(string name) => Find<View>(name);

@@ -261,12 +261,18 @@ namespace Android.StandIn
         {
             var dialog = OpenDialogs().LastOrDefault();
             var focused = Focused != null && Focused.Shown ? Focused : null;
+            if (e.Action == KeyEventActions.Up) { e.Tracking = tracker == (dialog ?? (object)Top) && trackedKey == e.KeyCode; tracker = null; }
             if (focused != null && (dialog == null || WindowOf(focused) == (object)dialog) && focused.OnKey(e)) return;
-            if (dialog != null) { dialog.DispatchKey(e.KeyCode, e); return; }
             var top = Top;
-            if (top == null) return;
-            if (e.Action == KeyEventActions.Down) top.OnKeyDown(e.KeyCode, e); else top.OnKeyUp(e.KeyCode, e);
+            if (dialog != null) dialog.DispatchKey(e.KeyCode, e);
+            else if (top == null) return;
+            else if (e.Action == KeyEventActions.Down) top.OnKeyDown(e.KeyCode, e);
+            else top.OnKeyUp(e.KeyCode, e);
+            if (e.Action == KeyEventActions.Down && e.Tracking) { tracker = dialog ?? (object)top; trackedKey = e.KeyCode; }
         }
+
+        private static object tracker;
+        private static Keycode trackedKey;
 
         internal static int LastVisibleRow(AndroidX.RecyclerView.Widget.LinearLayoutManager manager)
         {

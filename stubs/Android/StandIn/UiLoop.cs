@@ -3,6 +3,7 @@
 // run there; it counts async operations so the device can tell when the app is idle.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 
@@ -15,6 +16,17 @@ namespace Android.StandIn
         private readonly Action<Exception> unhandled;
         private int operations, running;
         private long lastActivity;
+
+        /// <summary>
+        /// Marks the work each UI work item starts: the mark flows (ExecutionContext) into Task.Run,
+        /// timers and continuations the app starts from the UI thread, so while some of that work is
+        /// still pending the mark stays reachable. A mark whose flow has not run for PendingLimit counts
+        /// as let go (a long-lived timer, say).
+        /// </summary>
+        private sealed class Flow { internal long LastActive = Stopwatch.GetTimestamp(); }
+        private static readonly AsyncLocal<Flow> flow = new AsyncLocal<Flow>(e => { if (e.CurrentValue != null) e.CurrentValue.LastActive = Stopwatch.GetTimestamp(); });
+        private readonly List<WeakReference<Flow>> flows = new List<WeakReference<Flow>>();
+        internal static TimeSpan PendingLimit = TimeSpan.FromSeconds(3);
 
         internal UiLoop(Action<Exception> unhandled)
         {
@@ -31,10 +43,20 @@ namespace Android.StandIn
             foreach (var work in queue.GetConsumingEnumerable())
             {
                 Interlocked.Exchange(ref running, 1);
+                MarkFlow();
                 try { work(); }
                 catch (Exception e) { unhandled(e); }
-                finally { Interlocked.Exchange(ref running, 0); Touch(); }
+                finally { flow.Value = null; Interlocked.Exchange(ref running, 0); Touch(); }
             }
+        }
+
+        // Not inlined, so no local of the caller keeps the mark reachable.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void MarkFlow()
+        {
+            var mark = new Flow();
+            lock (flows) flows.Add(new WeakReference<Flow>(mark));
+            flow.Value = mark;
         }
 
         private void Touch() => Interlocked.Exchange(ref lastActivity, Stopwatch.GetTimestamp());
@@ -86,10 +108,26 @@ namespace Android.StandIn
                     seenActivity = activity;
                     lastCompleted = completed;
                 }
-                else if (Stopwatch.GetElapsedTime(quietSince) >= quiet) return true;
+                else if (Stopwatch.GetElapsedTime(quietSince) >= quiet)
+                {
+                    if (!FlowsPending()) return true;
+                    quietSince = Stopwatch.GetTimestamp();
+                }
                 Thread.Sleep(10);
             }
             return false;
+        }
+
+        /// <summary>Whether work started from the UI thread is still pending (its mark is reachable and recently ran).</summary>
+        private bool FlowsPending()
+        {
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            lock (flows)
+            {
+                flows.RemoveAll(w => !w.TryGetTarget(out var f) || Stopwatch.GetElapsedTime(f.LastActive) > PendingLimit);
+                return flows.Count > 0;
+            }
         }
 
         internal int PendingOperations => Volatile.Read(ref operations);
