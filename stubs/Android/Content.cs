@@ -26,6 +26,8 @@ namespace Android.Content
         public virtual Context ApplicationContext => Application.Context;
         public virtual ContentResolver ContentResolver => ContentResolver.Instance;
 
+        public string GetString(int resId) => Resources.GetString(resId);
+
         public virtual Java.Lang.Object GetSystemService(string name)
         {
             switch (name)
