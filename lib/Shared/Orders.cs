@@ -1,0 +1,105 @@
+// Shared models of the Figurator API: sales and purchase orders, shipping registers, suppliers,
+// printing.
+using Dpab.Figurator.Libs.Shared.Features.Journal.Common.OrderLine;
+
+namespace Dpab.Figurator.Libs.Shared.Features.Sales.SalesOrder.Models
+{
+    public class DpabSalesOrder
+    {
+    }
+
+    public class DpabSalesOrderLine
+    {
+        public DpabOrderLine OrderLine { get; set; }
+    }
+
+    public class DpabSalesOrderListItem
+    {
+    }
+
+    public class DpabSalesOrderPosting
+    {
+    }
+
+    public class SalesOrderListQuery
+    {
+    }
+}
+
+namespace Dpab.Figurator.Libs.Shared.Features.Sales.OrderShippingInfo.Models
+{
+    public class DpabOrderShippingInfo
+    {
+    }
+}
+
+namespace Dpab.Figurator.Libs.Shared.Features.Journal.Purchase.Models
+{
+    public class DpabPurchaseOrder
+    {
+    }
+
+    public class DpabPurchaseOrderLine
+    {
+    }
+
+    public class DpabPurchaseOrderListQuery
+    {
+    }
+
+    public class DpabPurchaseOrderPosting
+    {
+    }
+}
+
+namespace Dpab.Figurator.Libs.Shared.Features.Shipping.Models
+{
+    public class DpabDeliveryMethod
+    {
+        public string DeliveryMethodId { get; set; }
+        public string Name { get; set; }
+    }
+
+    public class DpabDeliveryMethodQuery
+    {
+    }
+
+    public class DpabDeliveryTerm
+    {
+    }
+
+    public class DpabDeliveryTermQuery
+    {
+    }
+
+    public class DpabFreightForwarder
+    {
+        public string FreightForwarderID { get; set; }
+        public string Description { get; set; }
+    }
+
+    public class DpabFreightForwarderQuery
+    {
+    }
+}
+
+namespace Dpab.Figurator.Libs.Shared.Features.Supplier.Models
+{
+    public class DpabSupplier
+    {
+        public string SupplierId { get; set; }
+        public string Name { get; set; }
+    }
+
+    public class DpabSupplierListQuery
+    {
+        public string Query { get; set; }
+    }
+}
+
+namespace Dpab.Figurator.Libs.Shared.Features.Printing.Models
+{
+    public class PrintLabel
+    {
+    }
+}
