@@ -19,8 +19,8 @@ using Logistik.Common.Enums;
 using Logistik.Erp.Figurator;
 using Logistik.Erp.Figurator.Enums;
 using Belnolio.Figurator.Libs.Shared.Features.Authentication.Models;
-using Belnolio.Figurator.Libs.Shared.Features.Warehouse.Models;
-using Belnolio.Figurator.Libs.Shared.Features.Company.Models;
+using Warehouse = Dpab.Figurator.Libs.Shared.Features.Warehouse.Models.Warehouse;
+using BelnolioErpCompany = Dpab.Figurator.Libs.Shared.Features.Company.Models.DpabErpCompany;
 
 namespace Logistik {
     /// <summary>
@@ -57,7 +57,7 @@ namespace Logistik {
         SaveState saveState;
         List<BelnolioErpCompany> companies;
         List<Warehouse> warehouses;
-        List<Belnolio.Figurator.Libs.Shared.Features.WorkOrders.Models.BelnolioPickableWorkOrders> pickableWorkOrders;
+        List<Dpab.Figurator.Libs.Shared.Features.WorkOrders.Models.DpabPickableWorkOrders> pickableWorkOrders;
         Dialog dialog;
         int positionClicked;
         Dialog myDialog;
@@ -369,7 +369,7 @@ namespace Logistik {
                 }
             } catch (Exception ex) {
 
-                pickableWorkOrders = new List<Belnolio.Figurator.Libs.Shared.Features.WorkOrders.Models.BelnolioPickableWorkOrders>();
+                pickableWorkOrders = new List<Dpab.Figurator.Libs.Shared.Features.WorkOrders.Models.DpabPickableWorkOrders>();
                 financialPostForStockTakeRow.Visibility = ViewStates.Gone;
             }
 
