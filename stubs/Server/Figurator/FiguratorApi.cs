@@ -1,6 +1,6 @@
 // Stands in for the Figurator ERP's REST API (the server behind Dpab.Figurator.Libs): sign-in,
-// companies, warehouses and their locations, pickable work orders and units, computed from
-// seed["Figurator"] and kept in memory.
+// companies, warehouses and their locations, pickable work orders, units, products with stock,
+// computed from seed["Figurator"] and kept in memory.
 using System.Security.Cryptography;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -58,6 +58,43 @@ namespace Logistik.Server.Figurator
                     Description = (string)u["Description"],
                     NumberOfDecimals = (int?)u["NumberOfDecimals"],
                 })))));
+
+            app.MapGet("/api/products", (HttpContext http) => WithCompany(http, state, company =>
+            {
+                var field = http.Request.Query["searchField"].ToString();
+                var query = http.Request.Query["query"].ToString();
+                var products = Items(company, "Products").Where(p => Matches(p, field, query));
+                return Json(Page(http, products.Select(p => Product(company, p, null, true, true, true))));
+            }));
+
+            app.MapGet("/api/products/{productId}", (HttpContext http, string productId) => WithCompany(http, state, company =>
+            {
+                var product = FindProduct(company, productId);
+                if (product == null)
+                {
+                    return Error(StatusCodes.Status404NotFound, $"Product {productId} does not exist.");
+                }
+
+                var warehouse = http.Request.Query["warehouse"].ToString();
+                return Json(Product(company, product, string.IsNullOrEmpty(warehouse) ? null : warehouse,
+                    QueryBool(http, "withStandardLocations"), QueryBool(http, "withStockInformation"), QueryBool(http, "withActiveDimensions")));
+            }));
+
+            // The locations where the product has stock available, described as the warehouse names them.
+            app.MapGet("/api/products/{productId}/locations", (HttpContext http, string productId) => WithCompany(http, state, company =>
+            {
+                var product = FindProduct(company, productId);
+                if (product == null)
+                {
+                    return Error(StatusCodes.Status404NotFound, $"Product {productId} does not exist.");
+                }
+
+                var locations = Items(product, "Stock")
+                    .GroupBy(s => ((string)s["WarehouseId"], (string)s["LocationId"]))
+                    .Where(g => g.Sum(Available) > 0)
+                    .Select(g => Location(g.Key.Item1, WarehouseLocation(company, g.Key.Item1, g.Key.Item2) ?? new JObject { ["LocationId"] = g.Key.Item2 }));
+                return Json(Page(http, locations));
+            }));
         }
 
         private static readonly string[] PickableStatuses = { "Released", "Started" };
@@ -137,6 +174,96 @@ namespace Logistik.Server.Figurator
                 Data = all.Skip(skip).Skip((page - 1) * pageSize).Take(pageSize).ToList(),
                 Meta = new PageMeta { TotalCount = all.Count },
             };
+        }
+
+        private static JToken FindProduct(JObject company, string productId)
+        {
+            return Items(company, "Products").FirstOrDefault(p => string.Equals((string)p["Id"], productId, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>Barcode search matches the barcode exactly; any other search the id or a part of the name.</summary>
+        private static bool Matches(JToken product, string field, string query)
+        {
+            if (string.IsNullOrEmpty(query))
+            {
+                return true;
+            }
+
+            if (string.Equals(field, "Barcode", StringComparison.OrdinalIgnoreCase))
+            {
+                return (string)product["Barcode"] == query;
+            }
+
+            return string.Equals((string)product["Id"], query, StringComparison.OrdinalIgnoreCase)
+                || ((string)product["Name"] ?? string.Empty).Contains(query, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>On hand less reserved.</summary>
+        private static decimal Available(JToken stock)
+        {
+            return ((decimal?)stock["OnHand"] ?? 0) - ((decimal?)stock["Reserved"] ?? 0);
+        }
+
+        private static JToken WarehouseLocation(JObject company, string warehouseId, string locationId)
+        {
+            var warehouse = Items(company, "Warehouses").FirstOrDefault(w => (string)w["WarehouseId"] == warehouseId);
+            return Items(warehouse, "Locations").FirstOrDefault(l => (string)l["LocationId"] == locationId);
+        }
+
+        /// <summary>The product as the API returns it; stock and standard locations of one warehouse when one is given.</summary>
+        private static JObject Product(JObject company, JToken product, string warehouseId, bool withStandardLocations, bool withStock, bool withDimensions)
+        {
+            bool InWarehouse(JToken t) => warehouseId == null || (string)t["WarehouseId"] == warehouseId;
+            JObject Setup(string name) => new JObject { ["FK_UnitId"] = (string)product[name] ?? (string)product["BaseUnit"] };
+
+            var result = new JObject
+            {
+                ["Id"] = (string)product["Id"],
+                ["Name"] = (string)product["Name"],
+                ["Barcode"] = (string)product["Barcode"],
+                ["BaseUnit"] = (string)product["BaseUnit"],
+                ["StockSetup"] = Setup("StockUnit"),
+                ["PurchaseSetup"] = Setup("PurchaseUnit"),
+                ["SalesSetup"] = Setup("SalesUnit"),
+            };
+
+            if (withStandardLocations)
+            {
+                result["ProductStandardLocations"] = new JArray(Items(product, "StandardLocations").Where(InWarehouse)
+                    .Select(l => new JObject { ["WarehouseId"] = (string)l["WarehouseId"], ["LocationId"] = (string)l["LocationId"] }));
+            }
+
+            if (withStock)
+            {
+                result["ProductStock"] = new JArray(Items(product, "Stock").Where(InWarehouse)
+                    .GroupBy(s => ((string)s["WarehouseId"], (string)s["LocationId"], (string)s["BatchId"], (string)s["SerialId"]))
+                    .Select(g => new JObject
+                    {
+                        ["WarehouseId"] = g.Key.Item1,
+                        ["LocationId"] = g.Key.Item2,
+                        ["TrackingBatchId"] = g.Key.Item3,
+                        ["TrackingSerialId"] = g.Key.Item4,
+                        ["Available"] = g.Sum(Available),
+                    }));
+            }
+
+            if (withDimensions)
+            {
+                result["ActiveTransactionDimensions"] = new JObject
+                {
+                    ["LocationIdDimensionActive"] = (bool?)product["LocationTracked"] ?? false,
+                    ["BatchIdDimensionActive"] = (bool?)product["BatchTracked"] ?? false,
+                    ["SerialIdDimensionActive"] = (bool?)product["SerialTracked"] ?? false,
+                };
+            }
+
+            return result;
+        }
+
+        /// <summary>A with-flag of the product query; one that is not given counts as asked for.</summary>
+        private static bool QueryBool(HttpContext http, string name)
+        {
+            return !bool.TryParse(http.Request.Query[name].ToString(), out var value) || value;
         }
 
         private static int QueryInt(HttpContext http, string name, int fallback)
