@@ -50,5 +50,20 @@ namespace Logistik
         /// AI 37, count of the trade items (AI 02) contained in a logistic unit.
         /// </summary>
         public string ContentQuantity { get; set; }
+
+        /// <summary>
+        /// AI 310n, net weight in kilograms.
+        /// </summary>
+        public decimal? NetWeightKg { get; set; }
+
+        /// <summary>
+        /// AI 311n, length in metres.
+        /// </summary>
+        public decimal? LengthM { get; set; }
+
+        /// <summary>
+        /// AI 315n, net volume in litres.
+        /// </summary>
+        public decimal? NetVolumeL { get; set; }
     }
 }

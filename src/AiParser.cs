@@ -168,8 +168,23 @@ namespace Logistik
                 BestByDate = Element("15"),
                 ExpireDate = Element("17"),
                 Quantity = Element("30"),
-                ContentQuantity = Element("37")
+                ContentQuantity = Element("37"),
+                NetWeightKg = Measure("310"),
+                LengthM = Measure("311"),
+                NetVolumeL = Measure("315")
             };
+        }
+
+        /// <summary>
+        /// A measure AI (three digits, then n, then six digits): the six digits with n decimals.
+        /// </summary>
+        private decimal? Measure(string ai)
+        {
+            var key = elements.Keys.FirstOrDefault(k => k.Length == 4 && k.StartsWith(ai));
+            if (key == null)
+                return null;
+            int decimals = key[3] - '0';
+            return decimal.Parse(elements[key]) / (decimal)Math.Pow(10, decimals);
         }
 
         private string Element(string ai)
