@@ -1,0 +1,8 @@
+namespace Logistik;
+
+/// <summary>
+/// Base of the service responses.
+/// </summary>
+public class TGenericResponse
+{
+}

@@ -1,0 +1,7 @@
+namespace Logistik;
+
+public class TProject
+{
+	public virtual string Code { get; set; }
+	public virtual string Name { get; set; }
+}
