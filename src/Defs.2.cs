@@ -269,7 +269,8 @@ namespace Logistik
     public enum TCreateBestMode
     {
         ByMainSupplier,
-        BySupplier
+        BySupplier,
+        BySupplierPerItem
     }
 
     /// <summary>

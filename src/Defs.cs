@@ -253,7 +253,14 @@ namespace Logistik
         {
             SaveToGalbemex = 0,
             DoNotSaveToGalbemex = 1,
-            DecideForMe = 2
+            DecideForMe = 2,
+            // Rows are stored as SaveToGalbemex and the order save sends JustSave rows.
+            JustSave = SaveToGalbemex
+        }
+
+        public enum ForceOrderDeliveryMode
+        {
+            SetAsDelivered = 1
         }
 
         public enum RS30BarcodeReader

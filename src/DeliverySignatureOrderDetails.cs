@@ -3,8 +3,6 @@ using Newtonsoft.Json;
 using Android.Widget;
 using LogistikService;
 using OO4Service;
-using SE.BELNOLIO.ScannerLib;
-using SignaturePad;
 using System;
 using System.Collections.Generic;
 using System.IO;

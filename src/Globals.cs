@@ -1,15 +1,11 @@
 using Android.Service.Autofill;
 using Android.Util;
-using Dpab.Figurator.Libs.Shared.Features.Module.ProductInvoice.Models;
-using ERP.Models;
 using Logistik.Barcode;
 using Logistik.Controllers;
 using Logistik.Feature.Account.Models;
 using Logistik.Models;
 using Logistik.Models.OrderEntry.View;
-using Logistik.Models.OrderEntry.View.Order;
-using Logistik.Models.settings;
-using Logistik.ViewModel;
+using static Logistik.Models.OrderEntry.View.Order;
 
 namespace Logistik
 {

@@ -28,8 +28,7 @@ namespace Logistik
   using Models.OrderEntry;
   using Newtonsoft.Json;
   using OO4Service;
-  using OOApplication;
-  using SE.BELNOLIO.ScannerLib;
+  using static Logistik.OOApplication;
   using Services;
   using System;
   using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using Android.App;
 using Android.Runtime;
 using Dpab.Figurator.Libs.Sdk.Features.Api.Exceptions;
-using Dpab.Figurator.Libs.Shared.Features.Shared.Exceptions;
 using Logistik.Feature.Settings;
 using Logistik.Helpers;
 using System;

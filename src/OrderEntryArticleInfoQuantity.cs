@@ -16,17 +16,11 @@ using Logistik.Common.Helpers;
 using Logistik.Controllers;
 using Logistik.Helpers;
 using Logistik.Models;
-using Logistik.Models.Configs;
 using Logistik.Models.OrderEntry.View;
-using Logistik.Models.OrderEntry.View.Cart;
-using Logistik.PriceCalculation;
-using Logistik.Service;
-using Logistik.SpinnerAdapter;
 using Logistik.WS;
 using Newtonsoft.Json;
 using OO4Service;
-using OO4Service.Models;
-using OOApplication;
+using static Logistik.OOApplication;
 using static Android.Provider.Settings;
 
 namespace Logistik

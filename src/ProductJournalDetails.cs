@@ -32,7 +32,6 @@ using System.Threading.Tasks;
 using ProductJournalLineCommon = Dpab.Figurator.Libs.Shared.Features.Journal.Stock.JournalCommons.Models.ProductJournalLineCommon;
 using ProductJournalCommon = Dpab.Figurator.Libs.Shared.Features.Journal.Stock.JournalCommons.Models.ProductJournalCommon;
 using ProductJournalType = Dpab.Figurator.Libs.Shared.Features.Journal.Stock.JournalCommons.Models.ProductJournalType;
-using Logistik.Activities.StockTakes;
 
 
 

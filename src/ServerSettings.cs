@@ -7,18 +7,15 @@ using Android.Content;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using BelnolioAppLibs.Classes.Rows;
 using Android.Webkit;
 using Java.Security;
 using Logistik.Feature.Settings;
 using Logistik.Controllers;
 using Logistik.Helpers;
-using Belnolio.AppTools.Support.Extensions;
 using Logistik.Common;
 using Logistik.Common.Enums;
 using Logistik.Erp.Figurator;
 using Logistik.Erp.Figurator.Enums;
-using Belnolio.Figurator.Libs.Shared.Features.Authentication.Models;
 using Belnolio.Figurator.Libs.Shared.Features.Warehouse.Models;
 using Belnolio.Figurator.Libs.Shared.Features.Company.Models;
 

@@ -6,10 +6,7 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Android.Webkit;
-using BelnolioAppLibs.Classes.Rows;
-using BelnolioAppLibs.Enums;
 using Android.Content.PM;
-using Belnolio.AppTools.Support.Extensions;
 using Logistik.Helpers;
 
 namespace Logistik {

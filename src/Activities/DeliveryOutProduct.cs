@@ -9,9 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Logistik.Barcode;
-using SE.DPAB.ScannerLib;
 using Logistik.Adapters;
-using Logistik.Models.Authentication;
 using Logistik.Services;
 using Flurl.Util;
 using Logistik.Validator;
@@ -29,13 +27,11 @@ using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.ProductCauses.Models;
 using Logistik.Common.Helpers;
 using Logistik.Feature.Account.Models;
 using Android.Preferences;
-using Logistik.Common.Consts;
 using Logistik.Erp.Figurator.Fragments;
 using Dpab.Figurator.Libs.Shared.Features.WorkOrders.Models;
 using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.JournalCommons.Models;
 using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.ProductAdjustmentJournals.Models;
 using Dpab.Figurator.Libs.Shared.Features.Journal.Common.OrderLine;
-using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.Journals.Json;
 
 namespace Logistik.Activities
 {

@@ -23,9 +23,6 @@ using Logistik.Feature.Settings;
 using Logistik.Helpers;
 using Logistik.Models;
 using Newtonsoft.Json;
-using LOLShared.Services;
-using LOLSharedCommunication;
-using Logistik.Utils;
 
 namespace Logistik.Activities
 {

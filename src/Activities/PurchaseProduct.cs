@@ -7,8 +7,6 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using Logistik.Adapters;
 using Logistik.Barcode;
-using Logistik.BarcodeScanner.DWHelper;
-using Logistik.Common.Factories;
 using Logistik.Common.Helpers;
 using Logistik.Controllers;
 using Logistik.Helpers;
@@ -16,14 +14,12 @@ using Logistik.Models;
 using Logistik.Services;
 using Logistik.WS;
 using Newtonsoft.Json;
-using SE.DPAB.ScannerLib;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Flurl.Util;
-using MasterDeviceIntegration;
 using Nito.AsyncEx;
 
 namespace Logistik.Activities

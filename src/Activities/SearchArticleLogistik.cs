@@ -13,31 +13,18 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using Android.Util;
 
-using DeviceAPI.Device;
-using Handlers.Settings;
-using HoneywellLib;
-using I280A_Adapter_library;
-using Intermec.DataCollection;
 using Java.Interop;
 using Logistik.Adapters;
 using Logistik.Barcode;
 using Logistik.Common;
 using Logistik.Common.Helpers;
-using Logistik.Config;
-using Logistik.Erp.Figurator.Modules.Order;
-using Logistik.Erp.Figurator.Modules.OrderLines;
-using Logistik.Interfaces;
 using Logistik.Models.OrderEntry.View;
 using Logistik.Models;
-using Logistik.Repositories;
 using Logistik.Services;
 using Logistik.Helpers;
-using Logistik.Json.Modules.Location;
-using Logistik.Json.Modules.Order;
 
 using MainService;
 
-using Symbol.XamarinEMDK.Barcode;
 
 namespace Logistik.Activities
 {

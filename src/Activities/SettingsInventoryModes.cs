@@ -5,14 +5,9 @@ using Android.OS;
 using Android.Preferences;
 using Android.Views;
 using Android.Widget;
-using LOLShared.Defines;
-using LOLShared.Services;
 using Logistik.Controllers;
-using Logistik.Feature.Printing.Order;
 using Logistik.Helpers;
 using Logistik.Models;
-using Logistik.Utils;
-using Logistik.Views;
 
 namespace Logistik.Activities
 {

@@ -3,8 +3,6 @@ using Android.Content;
 using Android.OS;
 using Android.Runtime;
 using Java.Lang;
-using Symbol.XamarinEMDK;
-using Symbol.XamarinEMDK.Barcode;
 using Exception = System.Exception;
 
 namespace Logistik.Barcode

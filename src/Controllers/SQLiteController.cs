@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Android.Content;
 using Logistik.Models;
 using Android.App;
-using Utilities;
 using Logistik.Activities;
 using System.IO;
 using SQLite;
@@ -15,7 +14,6 @@ using Logistik.Models.OrderEntry;
 using Logistik.Helpers;
 using Android.Util;
 using Logistik.Feature.Printer;
-using Logistik.Feature.Masterdata;
 using Logistik.Feature.Settings;
 using Logistik.Common;
 

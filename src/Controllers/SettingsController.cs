@@ -81,7 +81,7 @@ namespace Logistik.Controllers
         }
 
         /// <summary>
-        /// Writes every default shared preference, with its type, to the backup folder.
+        /// Writes every default shared preference (the app keeps strings, booleans and ints), with its type, to the backup folder.
         /// </summary>
         public static void BackupPreferences(Activity activity)
         {
@@ -101,8 +101,6 @@ namespace Logistik.Controllers
                     {
                         bool => "bool",
                         int => "int",
-                        long => "long",
-                        float => "float",
                         _ => "string"
                     },
                     Value = Convert.ToString(pref.Value, System.Globalization.CultureInfo.InvariantCulture)
@@ -131,12 +129,6 @@ namespace Logistik.Controllers
                         break;
                     case "int":
                         editor.PutInt(entry.Key, int.Parse(entry.Value, culture));
-                        break;
-                    case "long":
-                        editor.PutLong(entry.Key, long.Parse(entry.Value, culture));
-                        break;
-                    case "float":
-                        editor.PutFloat(entry.Key, float.Parse(entry.Value, culture));
                         break;
                     default:
                         editor.PutString(entry.Key, entry.Value);

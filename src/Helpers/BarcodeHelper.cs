@@ -1,10 +1,8 @@
 using Java.Util;
-using LogistikFeatures;
 using Logistik.Barcode;
 using Logistik.Common.Helpers;
 using Logistik.Controllers;
 using Newtonsoft.Json;
-using SE.BELNOLIO.ScannerLib;
 using System;
 using System.Linq;
 using System.Text;

@@ -4,7 +4,6 @@ using Logistik.Common.Enums;
 using Logistik.Controllers;
 using System;
 using System.Linq;
-using Logistik.Request;
 using Newtonsoft.Json;
 
 namespace Logistik.Helpers

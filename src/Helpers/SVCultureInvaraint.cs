@@ -6,9 +6,9 @@ using System.Text.RegularExpressions;
 
 namespace Logistik.Helpers
 {
-    public class SVCultureInvaraint
+    public static class SVCultureInvaraint
     {
-        public static decimal ConvertToDecimalCultureInfo(string decvalue)
+        public static decimal ConvertToDecimalCultureInfo(this string decvalue)
         {
             try
             {
@@ -50,7 +50,7 @@ namespace Logistik.Helpers
         /// <summary>
         /// Zero is shown as an empty string instead of "0".
         /// </summary>
-        public static string ToStringCultureInfoNonZero(decimal decval)
+        public static string ToStringCultureInfoNonZero(this decimal decval)
         {
             CultureInfo culture = new CultureInfo("sv-SE");
             if (decval != decimal.Zero)
@@ -63,7 +63,7 @@ namespace Logistik.Helpers
         /// 2 gives "1 234,50". Without it the value uses general formatting, and a null d gives an
         /// empty string.
         /// </summary>
-        public static string ToString_With_Predefinied_Decimals(decimal? d, int? nrOfDecimals)
+        public static string ToString_With_Predefinied_Decimals(this decimal? d, int? nrOfDecimals)
         {
             try
             {
@@ -89,7 +89,7 @@ namespace Logistik.Helpers
             return string.Empty;
         }
 
-        public static string ToString_With_Predefinied_Decimals(double? d, int? nrOfDecimals)
+        public static string ToString_With_Predefinied_Decimals(this double? d, int? nrOfDecimals)
         {
             var culture = new CultureInfo("sv-SE");
             StringBuilder sb = new StringBuilder();

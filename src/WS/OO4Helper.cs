@@ -11,9 +11,10 @@ using System.Linq;
 using MainService;
 using OO4Service;
 using Logistik.Models.OrderEntry.View;
+using Order = Logistik.Models.OrderEntry.View.Order;
+using OrderHead = Logistik.Models.OrderEntry.View.OrderHead;
 using Logistik.Feature.Settings;
 using System.Net.NetworkInformation;
-using Logistik.Models.Article;
 using Newtonsoft.Json;
 
 namespace Logistik.WS

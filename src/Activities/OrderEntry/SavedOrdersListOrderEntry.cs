@@ -17,7 +17,7 @@ using Logistik.Common.Helpers;
 using Logistik.Controllers;
 using Logistik.Helpers;
 using Logistik.Models.OrderEntry;
-using OOApplication;
+using static Logistik.OOApplication;
 using Exception = System.Exception;
 using Thread = System.Threading.Thread;
 

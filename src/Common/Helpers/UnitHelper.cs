@@ -1,25 +1,21 @@
 using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.ProductTransferJournals.Models;
 using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.Product;
-using Dpab.Figurator.Libs.Shared.Features.Orders.Sales;
-using Dpab.Figurator.Libs.Shared.Features.Orders.Purchase;
-using Dpab.Figurator.Libs.Shared.Features.Orders.Documents;
-using OOApplication.OOApplicationData;
+using static Logistik.OOApplication;
 using Logistik.Erp.Figurator;
 using Logistik.Models;
 using Logistik.Helpers;
 using Logistik.Common.Enums;
-using Logistik.Models.OrderEntry.View.Order;
-using Logistik.Models.OrderEntry.View.Search;
+using static Logistik.Models.OrderEntry.View.Order;
 
 namespace Logistik.Common.Helpers
 {
-    public class UnitHelper
+    public static class UnitHelper
     {
         /// <summary>
         /// Reads the "Unit" property by reflection, so any object that has one works. A missing
         /// property or a null unit ends in the catch and yields null.
         /// </summary>
-        public static int? NrOfDecimalsFromArticle(object ob)
+        public static int? NrOfDecimalsFromArticle(this object ob)
         {
             var units = OOApplicationData.Instance.UnitTabel;
             try
@@ -57,7 +53,7 @@ namespace Logistik.Common.Helpers
         /// Stock, Sales and Purchase use the unit from their own setup and fall back to BaseUnit
         /// when that is blank. Only the default branch returns 2 when no unit is set.
         /// </summary>
-        public static int? NrOfDecimalsFromArticle(DpabProduct product, TypeOfUnit typeOfUnit)
+        public static int? NrOfDecimalsFromArticle(this DpabProduct product, TypeOfUnit typeOfUnit)
         {
             string unit;
 

@@ -2,7 +2,6 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Util;
-using Dpab.Figurator.Libs.Sdk.Services;
 using Logistik.Common.Helpers;
 using Logistik.Controllers;
 using Logistik.Feature.ApplicationUpdater.Models;

@@ -17,7 +17,6 @@ using Logistik.Common.Enums;
 using Logistik.Controllers;
 using Logistik.Erp.Figurator.Exceptions;
 using Logistik.Erp.Figurator.Fragments;
-using Logistik.Erp.Figurator.Utils;
 using Logistik.Models;
 using Logistik.Models.OrderEntry.View;
 using Newtonsoft.Json;
