@@ -167,6 +167,7 @@ namespace Android.Content
         string GetString(string key, string defValue);
         bool GetBoolean(string key, bool defValue);
         int GetInt(string key, int defValue);
+        IDictionary<string, object> All { get; }
     }
 
     public interface ISharedPreferencesEditor

@@ -250,6 +250,8 @@ namespace Android.Preferences
         public bool GetBoolean(string key, bool defValue) => Get(key) is bool b ? b : defValue;
         public int GetInt(string key, int defValue) => Get(key) is long l ? (int)l : Get(key) is int i ? i : defValue;
         public ISharedPreferencesEditor Edit() => new Editor(this);
+        /// <summary>A copy of every value; ints (kept as long in the file) come back as int.</summary>
+        public IDictionary<string, object> All { get { lock (values) return values.ToDictionary(kv => kv.Key, kv => kv.Value is long l ? (object)(int)l : kv.Value); } }
 
         private sealed class Editor : Java.Lang.Object, ISharedPreferencesEditor
         {
