@@ -423,6 +423,19 @@ public class FiguratorController
     }
 
     /// <summary>
+    /// The locations of a warehouse; only the first 50 are returned.
+    /// </summary>
+    public static async Task<List<ProductLocationListResponse>> GetProductLocationsAsync(string warehouseId)
+    {
+        return (await _warehouseProvider.GetWarehouseLocationsAsync(warehouseId, 1, 50)).Data.ToList();
+    }
+
+    public static async Task<List<DpabProductCause>> GetProductCausesAsync()
+    {
+        return (await _productCauseProvider.GetListAsync(1, 50)).Data.ToList();
+    }
+
+    /// <summary>
     /// Signs the user in and leaves Client carrying the new token, so the calls that follow are
     /// authorised.
     /// </summary>
