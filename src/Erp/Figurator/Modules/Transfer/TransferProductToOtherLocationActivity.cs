@@ -11,7 +11,6 @@ using Logistik.Common.Enums;
 using Logistik.Controllers;
 using Logistik.Erp.Figurator.Exceptions;
 using Logistik.Erp.Figurator.Fragments;
-using Logistik.Erp.Figurator.Services;
 using Logistik.Extensions;
 using Logistik.Helpers;
 using Logistik.Validator;
