@@ -34,6 +34,7 @@ namespace Logistik.Server
             var seed = SeedLoader.Load(seedPath);
 
             var builder = WebApplication.CreateBuilder(rest.ToArray());
+            builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
             var app = builder.Build();
 
             // Figurator paths: the SDK's base URL can carry any suffix; the API is what follows "/api/",

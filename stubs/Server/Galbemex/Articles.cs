@@ -104,7 +104,8 @@ namespace Logistik.Server.Galbemex
         }
 
         /// <summary>InventoryArticleRequest: ArticleNo, Quantity (counted), UserId. Records the count
-        /// and sets the quantity on hand to it (the difference is booked on the article's stock place).</summary>
+        /// and sets the quantity on hand to it: a surplus is booked on the article's stock place, a
+        /// shortage is taken from that place first, then from the others.</summary>
         static JObject InventoryArticle(ServerState s, JObject req)
         {
             var a = s.Article(req.Str("ArticleNo"));
@@ -119,13 +120,27 @@ namespace Logistik.Server.Galbemex
             var no = (string)a["ArticleNo"];
             var diff = counted - s.InStock(no);
             var place = (string)a["StockPlace"] ?? "";
-            var row = s.Items("stock").FirstOrDefault(q => ServerState.Same(q["ArticleNo"], no) && ServerState.Same(q["StockPlace"], place));
-            if (row == null)
+            var rows = s.Items("stock").Where(q => ServerState.Same(q["ArticleNo"], no))
+                .OrderByDescending(q => ServerState.Same(q["StockPlace"], place)).ToList();
+            if (diff > 0)
             {
-                row = new JObject { ["ArticleNo"] = no, ["StockPlace"] = place, ["Quantity"] = 0.0 };
-                s.List("stock").Add(row);
+                var row = rows.FirstOrDefault(q => ServerState.Same(q["StockPlace"], place));
+                if (row == null)
+                {
+                    row = new JObject { ["ArticleNo"] = no, ["StockPlace"] = place, ["Quantity"] = 0.0 };
+                    s.List("stock").Add(row);
+                }
+                row["Quantity"] = ((double?)row["Quantity"] ?? 0) + diff;
             }
-            row["Quantity"] = ((double?)row["Quantity"] ?? 0) + diff;
+            // A shortage is taken from the article's own stock place first, then from the others.
+            foreach (var row in rows)
+            {
+                if (diff >= 0)
+                    break;
+                var take = Math.Min(-diff, (double?)row["Quantity"] ?? 0);
+                row["Quantity"] = ((double?)row["Quantity"] ?? 0) - take;
+                diff += take;
+            }
 
             a["InvDatOld"] = a["InvDat"]?.DeepClone();
             a["InvDat"] = DateTime.Now;
