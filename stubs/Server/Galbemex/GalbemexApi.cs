@@ -20,6 +20,7 @@ namespace Logistik.Server.Galbemex
             AddAuthService();
             AddLogistik();
             AddOO4Svc();
+            AddOrders();
         }
 
         public static void Map(WebApplication app, ServerState state)
