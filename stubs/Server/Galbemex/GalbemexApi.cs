@@ -21,6 +21,7 @@ namespace Logistik.Server.Galbemex
             AddLogistik();
             AddOO4Svc();
             AddOrders();
+            AddPurchases();
         }
 
         public static void Map(WebApplication app, ServerState state)
