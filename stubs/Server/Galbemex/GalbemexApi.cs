@@ -22,6 +22,7 @@ namespace Logistik.Server.Galbemex
             AddOO4Svc();
             AddOrders();
             AddPurchases();
+            AddPrinting();
         }
 
         public static void Map(WebApplication app, ServerState state)
@@ -65,11 +66,13 @@ namespace Logistik.Server.Galbemex
                 }
 
                 app.Logger.LogInformation("{Method} {Key}: State {State}", context.Request.Method, key, (int?)response["State"]);
-                await Write(context, 200, response);
+                await Write(context, 200, response["__list"] ?? response);
             });
         }
 
-        static Task Write(HttpContext context, int status, JObject body)
+        /// <summary>Writes the answer; a handler that must answer with a bare JSON list returns it
+        /// as the "__list" member.</summary>
+        static Task Write(HttpContext context, int status, JToken body)
         {
             context.Response.StatusCode = status;
             context.Response.ContentType = "application/json; charset=utf-8";
