@@ -19,6 +19,7 @@ namespace Java.Lang
         // Boxes a value the way Xamarin wraps it in a Java object.
         internal object Boxed;
         public static implicit operator Object(int value) => new Object { Boxed = value };
+        public static implicit operator Object(bool value) => new Object { Boxed = value };
         public static implicit operator Object(string value) => value == null ? null : new String(value);
         public static explicit operator int(Object value) => Convert.ToInt32(value.Boxed);
 
