@@ -103,6 +103,11 @@ namespace Android.StandIn
                 var application = appType == null ? new Application()
                     : (Application)Activator.CreateInstance(appType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { IntPtr.Zero, JniHandleOwnership.DoNotTransfer }, null);
                 Application.Context = application;
+                // The system's own services start first: code pages (Mono on Android has them) and the vendor
+                // stand-ins' device services (their module initializer, e.g. Zebra DataWedge).
+                System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+                foreach (var vendors in app.GetReferencedAssemblies().Where(a => a.Name == "Vendors"))
+                    System.Runtime.CompilerServices.RuntimeHelpers.RunModuleConstructor(Assembly.Load(vendors).ManifestModule.ModuleHandle);
                 application.OnCreate();
                 return 0;
             });
