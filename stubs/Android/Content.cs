@@ -26,6 +26,8 @@ namespace Android.Content
         public virtual Context ApplicationContext => Application.Context;
         public virtual ContentResolver ContentResolver => ContentResolver.Instance;
 
+        public string GetString(int resId) => Resources.GetString(resId);
+
         public virtual Java.Lang.Object GetSystemService(string name)
         {
             switch (name)
@@ -167,6 +169,7 @@ namespace Android.Content
         string GetString(string key, string defValue);
         bool GetBoolean(string key, bool defValue);
         int GetInt(string key, int defValue);
+        IDictionary<string, object> All { get; }
     }
 
     public interface ISharedPreferencesEditor

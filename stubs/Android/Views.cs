@@ -31,6 +31,8 @@ namespace Android.Views
         public int ScanCode { get; }
         /// <summary>The character the key types, for a keyboard-wedge scanner ('\0' if none).</summary>
         internal char Char;
+        /// <summary>Set on a down that a window tracks, and on its up (Android's startTracking / isTracking).</summary>
+        internal bool Tracking;
     }
 
     public class View : Java.Lang.Object
@@ -177,12 +179,12 @@ namespace Android.Views
         public void Inflate(int menuRes, IMenu menu) => LayoutLoader.InflateMenu(menuRes, (Menu)menu);
     }
 
-    public interface IMenu
+    public interface IMenu : Android.Runtime.IJavaObject
     {
         IMenuItem FindItem(int id);
     }
 
-    public interface IMenuItem
+    public interface IMenuItem : Android.Runtime.IJavaObject
     {
         int ItemId { get; }
         IMenuItem SetVisible(bool visible);
