@@ -19,10 +19,10 @@ namespace Logistik.Services
             _apiClient = ServiceLocator.GetService<ApiClient>();
         }
 
-        public async Task<SearchArticleResponse> SearchArticle(string searchValue, TLogArtikelsokFalt searchField)
+        public async Task<TSearchArticleResponse> SearchArticle(string searchValue, TLogArtikelsokFalt searchField)
         {
             var activeServerModel = SQLiteController.GetActiveServer(ServerStaticPrefix.Logistik);
-            var m = new SearchArticleRequest
+            var m = new TSearchArticleRequest
             {
                 AccessKey = activeServerModel.AccessKey,
                 UserId = ApplicationController.GetCurrentUsersId(),
@@ -31,7 +31,7 @@ namespace Logistik.Services
             };
 
             var methodUrl = ServiceHelper.GetMethodUrl(LogistikMethods.SearchArticle, activeServerModel.ServersFullAddress);
-            var response = await _apiClient.PostAsync<SearchArticleResponse>(methodUrl.ToString(), m);
+            var response = await _apiClient.PostAsync<TSearchArticleResponse>(methodUrl.ToString(), m);
             ThrowOnError(response?.State, response?.ErrorMessage);
             return response;
         }
@@ -85,7 +85,7 @@ namespace Logistik.Services
         {
             var activeServerModel = SQLiteController.GetActiveServer(ServerStaticPrefix.Logistik);
 
-            var barcodeRequest = new SetArticleBarcodeRequest
+            var barcodeRequest = new TSetArticleBarcodeRequest
             {
                 AccessKey = activeServerModel.AccessKey,
                 UserId = ApplicationController.GetCurrentUsersId(),
@@ -93,10 +93,10 @@ namespace Logistik.Services
                 Barcode = product.Barcode ?? string.Empty
             };
             var barcodeUrl = ServiceHelper.GetMethodUrl(LogistikMethods.SetArticleBarcode, activeServerModel.ServersFullAddress);
-            var barcodeResponse = await _apiClient.PostAsync<SetArticleBarcodeResponse>(barcodeUrl.ToString(), barcodeRequest);
+            var barcodeResponse = await _apiClient.PostAsync<TGenericResponse>(barcodeUrl.ToString(), barcodeRequest);
             ThrowOnError(barcodeResponse?.State, barcodeResponse?.ErrorMessage);
 
-            var stockplaceRequest = new SetArticleStockplaceRequest
+            var stockplaceRequest = new TSetArticleStockplaceRequest
             {
                 AccessKey = activeServerModel.AccessKey,
                 UserId = ApplicationController.GetCurrentUsersId(),
@@ -104,7 +104,7 @@ namespace Logistik.Services
                 StockPlace = product.StockPlace ?? string.Empty
             };
             var stockplaceUrl = ServiceHelper.GetMethodUrl(LogistikMethods.SetArticleStockplace, activeServerModel.ServersFullAddress);
-            var stockplaceResponse = await _apiClient.PostAsync<SetArticleStockplaceResponse>(stockplaceUrl.ToString(), stockplaceRequest);
+            var stockplaceResponse = await _apiClient.PostAsync<TGenericResponse>(stockplaceUrl.ToString(), stockplaceRequest);
             ThrowOnError(stockplaceResponse?.State, stockplaceResponse?.ErrorMessage);
 
             return barcodeResponse != null && stockplaceResponse != null;

@@ -1,0 +1,6 @@
+namespace Logistik;
+
+public class TSearchArticleResponse : TGenericResponse
+{
+	public virtual TSearchArticleItem[] Items { get; set; }
+}
