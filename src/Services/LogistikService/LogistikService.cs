@@ -407,6 +407,8 @@ namespace LogistikService
 
     public class GetOfflineArticlesRequest
     {
+        public string AccessKey { get; set; }
+        public int UserId { get; set; }
         public int Quantity { get; set; }
         public string StartFromArticle { get; set; }
     }
@@ -422,6 +424,7 @@ namespace LogistikService
     {
         public string ArticleNo { get; set; }
         public string Name1 { get; set; }
+        public string Name2 { get; set; }
         public string Barcode { get; set; }
         public string UnitCode { get; set; }
     }
@@ -434,6 +437,8 @@ namespace LogistikService
     {
         public string AccessKey { get; set; }
         public int UserId { get; set; }
+        public int SearchField { get; set; }
+        public string SearchValue { get; set; }
     }
 
     public class GetBookingsResponse
@@ -448,6 +453,7 @@ namespace LogistikService
         public long BookingNo { get; set; }
         public string SupplierNo { get; set; }
         public string SupplierName { get; set; }
+        public string SupplierOrderNo { get; set; }
         public DateTime? BookingDate { get; set; }
     }
 
@@ -611,6 +617,8 @@ namespace LogistikService
         public int State { get; set; }
         public string ErrorMessage { get; set; }
         public GetSettingsResponseKolli Kolli { get; set; }
+        public GetSettingsResponseManualDeliveryOut ManualDeliveryOut { get; set; }
+        public GetSettingsResponsePicklist Picklist { get; set; }
     }
 
     public class GetSettingsResponseKolli
@@ -631,6 +639,18 @@ namespace LogistikService
         public string Height { get; set; }
         public string SquareMeters { get; set; }
         public string PackageCode { get; set; }
+    }
+
+    public class GetSettingsResponseManualDeliveryOut
+    {
+        public int UseBatchNr { get; set; }
+        public int UseSerialNr { get; set; }
+        public int UseBestBefore { get; set; }
+    }
+
+    public class GetSettingsResponsePicklist
+    {
+        public int OrderPicklistShowCommentContract { get; set; }
     }
 
     public class GetLicenseFeaturesResponse
