@@ -16,8 +16,6 @@ using OrderHead = Logistik.Models.OrderEntry.View.OrderHead;
 using Logistik.Feature.Settings;
 using System.Net.NetworkInformation;
 using Newtonsoft.Json;
-using Order = Logistik.Models.OrderEntry.View.Order;
-using OrderHead = Logistik.Models.OrderEntry.View.OrderHead;
 
 namespace Logistik.WS
 {
