@@ -1318,7 +1318,7 @@ namespace Logistik.Controllers
 
         #region Purchases
 
-        public static async Task<TPackageType[]> GetPackageTypes(Context context)
+        public static async Task<TPackageType[]> GetPackageTypes(Context context = null)
         {
 
             try
@@ -1345,7 +1345,7 @@ namespace Logistik.Controllers
 
         }
 
-        public static async Task<TDispatcher[]> GetDispatchers(Context context)
+        public static async Task<TDispatcher[]> GetDispatchers(Context context = null)
         {
 
             try
@@ -1382,7 +1382,7 @@ namespace Logistik.Controllers
 
         }
 
-        public static async Task<TWayOfDeliveryItem[]> GetWayOfDelivery(Context context)
+        public static async Task<TWayOfDeliveryItem[]> GetWayOfDelivery(Context context = null)
         {
             try
             {

@@ -63,7 +63,7 @@ namespace Logistik.Helpers
         /// 2 gives "1 234,50". Without it the value uses general formatting, and a null d gives an
         /// empty string.
         /// </summary>
-        public static string ToString_With_Predefinied_Decimals(this decimal? d, int? nrOfDecimals)
+        public static string ToString_With_Predefinied_Decimals(this decimal? d, int? nrOfDecimals = null)
         {
             try
             {

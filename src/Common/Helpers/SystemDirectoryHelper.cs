@@ -1,5 +1,6 @@
 using System.IO;
 using Android.OS;
+using Environment = Android.OS.Environment;
 
 namespace Logistik.Common.Helpers
 {

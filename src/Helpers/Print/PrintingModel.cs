@@ -7,7 +7,7 @@ namespace Logistik.Helpers.Print
     public class PrintingModel
     {
         public string AccessKey { get; set; }
-        public string DocumentNo { get; set; }
+        public long DocumentNo { get; set; }
         public bool OrderAckPrintDocument { get; set; }
         public string OrderAckPrinterName { get; set; }
         public string OrderAckMailTo { get; set; }
