@@ -24,6 +24,7 @@ namespace Vendors.StandIn
         private static bool intentOutput = !string.IsNullOrEmpty(intentAction), keystrokeOutput = true, scannerEnabled = true, enabled = true;
 
         /// <summary>Starts with the device (Device.Boot runs this module's initializer) on a Zebra make.</summary>
+#pragma warning disable CA2255 // a device service of the stand-in, started by Device.Boot
         [ModuleInitializer]
         internal static void Start()
         {
@@ -33,6 +34,7 @@ namespace Vendors.StandIn
             new ContextWrapper().RegisterReceiver(new ApiReceiver(), filter);
             Route();
         }
+#pragma warning restore CA2255
 
         /// <summary>Intent output takes the reads; with keystroke output only, the device's keyboard wedge types them.</summary>
         private static void Route()
