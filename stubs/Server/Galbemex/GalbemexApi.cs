@@ -23,6 +23,7 @@ namespace Logistik.Server.Galbemex
             AddOrders();
             AddPurchases();
             AddPrinting();
+            AddOrderEntry();
         }
 
         public static void Map(WebApplication app, ServerState state)
