@@ -31,7 +31,7 @@ namespace Logistik.Server.Galbemex
             app.MapMethods("{**path}", new[] { "GET", "POST" }, async context =>
             {
                 var segments = (context.Request.Path.Value ?? "").Split('/', StringSplitOptions.RemoveEmptyEntries);
-                var key = segments.Length >= 2 ? segments[^2] + "/" + segments[^1] : string.Join("/", segments);
+                var key = segments.Length >= 2 ? segments[^2] + "/" + segments[^1] : "/" + string.Join("/", segments);
 
                 if (!Handlers.TryGetValue(key, out var handler))
                 {
