@@ -320,12 +320,13 @@ namespace Logistik.Server.Galbemex
                 return Fail($"Order {nr} finns inte");
             var packages = (o["Packages"] as JArray)?.OfType<JObject>() ?? Enumerable.Empty<JObject>();
             var kolliNr = 0;
-            return Ok(new
+            var result = new JArray();
+            foreach (var k in packages)
             {
-                Packages = packages.Select(k => new JObject
+                var p = new JObject
                 {
                     ["KolliNr"] = int.TryParse(k.Str("Number"), out var n) ? n : ++kolliNr,
-                    ["OrderNo"] = nr,
+                    ["OrderNo"] = o["OrderNo"].ToString(),
                     ["NrOfPackages"] = k.Dbl("Quantity"),
                     ["PackageType"] = k.Str("PackageCode"),
                     ["BruttoWeight"] = ParseNum(k.Str("GrossWeight")),
@@ -333,21 +334,26 @@ namespace Logistik.Server.Galbemex
                     ["BruttoVolume"] = ParseNum(k.Str("GrossVolume")),
                     ["NettoVolume"] = ParseNum(k.Str("NetVolume")),
                     ["flakmeter"] = k.Str("SquareMeter"),
+                    ["Length"] = k.Str("Length"),
                     ["Height"] = k.Str("Height"),
                     ["Width"] = k.Str("Width"),
                     ["PackageIdentity_SSCC"] = k.Str("Identity"),
                     ["BatchNumber"] = k.Str("BatchNo"),
-                    ["BestBefore"] = k.Str("BestBefore"),
                     ["PackageRows"] = new JArray(((k.Get("Lines") as JArray)?.OfType<JObject>() ?? Enumerable.Empty<JObject>()).Select(l => new JObject
                     {
-                        ["OrderNr"] = nr,
+                        ["OrderNr"] = o["OrderNo"],
                         ["Order_Row_Nr"] = l.Int("RowNo"),
                         ["ArticleNr"] = l.Str("ArticleNo"),
                         ["ArticleName"] = l.Str("Name") ?? (string)s.Article(l.Str("ArticleNo"))?["Name"],
                         ["Quantity"] = l.Dbl("Quantity"),
                     })),
-                }),
-            });
+                };
+                // Best-before is a date member: sent only when the package carries a valid date.
+                if (DateTime.TryParse(k.Str("BestBefore"), System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var bestBefore))
+                    p["BestBefore"] = bestBefore;
+                result.Add(p);
+            }
+            return Ok(new JObject { ["Packages"] = result });
         }
 
         static double ParseNum(string text) =>
