@@ -69,9 +69,15 @@ namespace Logistik.Services
                 {
                     ProdNo = item.ArticleNo,
                     ProdName = item.ArticleName,
+                    ExtraDescription = item.ArticleName2,
                     Barcode = item.Barcode,
                     StockPlace = item.StockPlace,
-                    Unit = item.UnitCode
+                    Unit = item.UnitCode,
+                    Note1 = item.Remark1,
+                    Note2 = item.Remark2,
+                    MainSupplier = item.MainSupplier,
+                    QuantityInStock = SVCultureInvaraint.ToString_With_Predefinied_Decimals(item.QuantityInStock),
+                    AvailableInStock = SVCultureInvaraint.ToString_With_Predefinied_Decimals(item.QuantityAvailable)
                 });
             }
 
