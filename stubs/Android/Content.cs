@@ -42,6 +42,9 @@ namespace Android.Content
 
         public virtual void StartActivity(Intent intent) => Device.Launch(this as Activity, intent, -1);
 
+        /// <summary>Delivers the broadcast to the receivers registered for its action.</summary>
+        public virtual void SendBroadcast(Intent intent) => Device.SendBroadcast(intent);
+
         public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
         {
             lock (Device.Receivers) Device.Receivers.Add((receiver, filter, this));
@@ -104,6 +107,7 @@ namespace Android.Content
         public Intent PutExtra(string name, sbyte value) { extras.Put(name, value); return this; }
         public Intent PutExtra(string name, byte[] value) { extras.Put(name, value); return this; }
         public Intent PutExtra(string name, IParcelable value) { extras.Put(name, value); return this; }
+        public Intent PutExtra(string name, Bundle value) { extras.Put(name, value); return this; }
 
         public string GetStringExtra(string name) => extras.Raw(name) as string;
         public bool GetBooleanExtra(string name, bool defaultValue) => extras.Raw(name) is bool b ? b : defaultValue;

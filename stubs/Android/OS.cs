@@ -19,6 +19,7 @@ namespace Android.OS
 
         public string GetString(string key) => Raw(key) as string;
         public void PutString(string key, string value) => Put(key, value);
+        public void PutBundle(string key, Bundle value) => Put(key, value);
 
         /// <summary>The value under the key as a Java object (strings and numbers are wrapped).</summary>
         public Java.Lang.Object Get(string key)
