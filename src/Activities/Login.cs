@@ -366,7 +366,7 @@ namespace Logistik.Activities
                    password: user.Password,
                    settingsServerModel.CompanyId,
 
-                   sender: this);
+                   context: this);
 
                 ApplicationController.CurrentUser.Username = user.Username;
                 ApplicationController.CurrentUser.RememberMe = login_remember_User.Checked;

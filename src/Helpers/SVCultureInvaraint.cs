@@ -89,6 +89,8 @@ namespace Logistik.Helpers
             return string.Empty;
         }
 
+        public static string ToString_With_Predefinied_Decimals(this decimal d, int? nrOfDecimals = null) => ToString_With_Predefinied_Decimals((decimal?)d, nrOfDecimals);
+
         public static string ToString_With_Predefinied_Decimals(this double? d, int? nrOfDecimals)
         {
             var culture = new CultureInfo("sv-SE");
