@@ -97,13 +97,16 @@ namespace Android.Views
 
         internal void OnFocusChanged(bool hasFocus) => FocusChange?.Invoke(this, new FocusChangeEventArgs(hasFocus));
 
-        /// <summary>A tap: focus if focusable, then the click.</summary>
+        /// <summary>A tap: as on Android, the first tap on a focusable view (an EditText) only takes focus; later taps click.</summary>
         internal virtual bool PerformClick()
         {
-            if (Focusable) RequestFocus();
+            if (Focusable && !HasFocus && RequestFocus()) return true;
             Click?.Invoke(this, EventArgs.Empty);
             return true;
         }
+
+        /// <summary>android:focusable="false" in the layout.</summary>
+        internal bool NotFocusable;
 
         internal virtual bool PerformLongClick()
         {

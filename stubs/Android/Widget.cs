@@ -73,14 +73,14 @@ namespace Android.Widget
     public class EditText : TextView
     {
         public EditText(Context context) : base(context) { }
-        internal override bool Focusable => Enabled;
+        internal override bool Focusable => Enabled && !NotFocusable;
         public void SetSelection(int index) { }
         public void SetSelection(int start, int stop) { }
     }
 
     public class AutoCompleteTextView : EditText
     {
-        internal bool DroppedDown;
+        internal bool DroppedDown, Filtering;
 
         public AutoCompleteTextView(Context context) : base(context) { }
 
@@ -89,9 +89,9 @@ namespace Android.Widget
 
         public void ShowDropDown() => DroppedDown = true;
 
-        public void SetText(string text, bool filter) { Text = text; DroppedDown = false; }
+        public void SetText(string text, bool filter) { Text = text; Filtering = filter; DroppedDown = false; }
 
-        internal override void OnTextSet() { }
+        internal override void OnTextSet() => Filtering = true;
 
         /// <summary>The rows the drop-down offers: the adapter's items containing the typed text.</summary>
         internal List<int> Offered()
@@ -99,7 +99,7 @@ namespace Android.Widget
             var list = new List<int>();
             if (Adapter == null) return list;
             for (int i = 0; i < Adapter.Count; i++)
-                if (DroppedDown || (Text.Length > 0 && Matches(Adapter.GetItem(i)?.ToString() ?? "")))
+                if (DroppedDown || (Filtering && Text.Length >= 2 && Matches(Adapter.GetItem(i)?.ToString() ?? "")))
                     list.Add(i);
             return list;
         }

@@ -222,6 +222,7 @@ namespace Android.StandIn
                 case "invisible": view.Visibility = ViewStates.Invisible; break;
             }
             if (Attr("enabled") == "false") view.Enabled = false;
+            if (Attr("focusable") == "false" || Attr("focusableInTouchMode") == "false") view.NotFocusable = true;
             if (view is TextView text)
             {
                 if (Attr("text") != null) text.Text = ResourceTable.Text(Attr("text"));
