@@ -64,11 +64,12 @@ namespace Android.App
         public ActionBar ActionBar => actionBar ??= new ActionBar();
         public MenuInflater MenuInflater => new MenuInflater(this);
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);
-        public View CurrentFocus => Device.Focused;
+        public View CurrentFocus => Device.FocusOf(this);
 
         public virtual void SetContentView(int layoutResID)
         {
             Content = LayoutInflater.From(this).Inflate(layoutResID, null);
+            Device.ContentChanged(this);
         }
 
         public T FindViewById<T>(int id) where T : View => Content?.FindViewById<T>(id);
@@ -162,7 +163,11 @@ namespace Android.App
 
         public bool IsShowing { get; private set; }
 
-        public void SetContentView(int layoutResID) => Content = LayoutInflater.From(Owner).Inflate(layoutResID, null);
+        public void SetContentView(int layoutResID)
+        {
+            Content = LayoutInflater.From(Owner).Inflate(layoutResID, null);
+            Device.ContentChanged(this);
+        }
         public void SetTitle(string title) => Title = title;
         public void SetTitle(int titleId) => Title = Owner.Resources.GetString(titleId);
         public T FindViewById<T>(int id) where T : View => Content?.FindViewById<T>(id);

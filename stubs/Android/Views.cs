@@ -63,7 +63,7 @@ namespace Android.Views
         public event EventHandler<LongClickEventArgs> LongClick;
         public event EventHandler<FocusChangeEventArgs> FocusChange;
 
-        public bool HasFocus => Device.Focused == this;
+        public bool HasFocus => Device.FocusOf(Device.WindowOf(this)) == this;
 
         public bool RequestFocus()
         {
@@ -72,7 +72,7 @@ namespace Android.Views
             return true;
         }
 
-        public void ClearFocus() { if (HasFocus) Device.SetFocus(null); }
+        public void ClearFocus() { if (HasFocus) Device.ClearFocus(this); }
 
         public void SetBackgroundColor(Color color) => Background = color;
 

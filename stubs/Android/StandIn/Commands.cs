@@ -30,8 +30,11 @@ namespace Android.StandIn
                 if (words.Length > 0) Execute(words, line.Trim());
             }
             catch (CommandException e) { note = "error: " + e.Message; }
+            catch (TimeoutException e) { return e.Message + "\n"; }
             var idle = WaitIdle();
-            var screen = Screen();
+            string screen;
+            try { screen = Screen(); }
+            catch (TimeoutException e) { return e.Message + "\n"; }
             if (!idle) screen = "(still busy after " + IdleTimeout.TotalSeconds + " s)\n" + screen;
             return note == null ? screen : note + "\n" + screen;
         }
@@ -212,7 +215,7 @@ namespace Android.StandIn
             {
                 var code = char.IsDigit(c) ? Keycode.Num0 + (c - '0') : char.IsLetter(c) && c < 128 ? Keycode.A + (char.ToUpperInvariant(c) - 'A') : Keycode.Unknown;
                 var down = new KeyEvent(KeyEventActions.Down, code) { Char = c };
-                if (Focused is EditText edit && edit.Shown) edit.Text += c;
+                if (Focused is EditText edit) edit.Text += c;
                 else { DispatchKey(down); DispatchKey(new KeyEvent(KeyEventActions.Up, code) { Char = c }); }
             }
             DispatchKey(new KeyEvent(KeyEventActions.Down, Keycode.Enter));

@@ -24,12 +24,12 @@ namespace Android.StandIn
         internal static readonly List<Activity> Stack = new List<Activity>();
         internal static readonly List<Dialog> Dialogs = new List<Dialog>();
         internal static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter, Context Context)> Receivers = new List<(BroadcastReceiver, IntentFilter, Context)>();
-        internal static View Focused;
+        private static readonly Dictionary<object, View> focus = new Dictionary<object, View>();
         private static readonly List<string> toasts = new List<string>(), newToasts = new List<string>();
         private static readonly List<Intent> installs = new List<Intent>(), newInstalls = new List<Intent>();
         private static readonly List<Exception> errors = new List<Exception>(), newErrors = new List<Exception>();
         private static readonly List<string> log = new List<string>();
-        private static readonly HashSet<Activity> laidOut = new HashSet<Activity>();
+        private static readonly HashSet<object> laidOut = new HashSet<object>();
 
         /// <summary>The booted device (one per process, as the app keeps static state).</summary>
         public static Device Current { get; private set; }
@@ -154,7 +154,6 @@ namespace Android.StandIn
             var previous = Top;
             Stack.Add(activity);
             if (previous != null && previous.Resumed) { previous.Resumed = false; previous.OnPause(); }
-            SetFocus(null, false);
             activity.OnCreate(null);
             if (activity.Finishing) return;
             activity.Resumed = true;
@@ -174,7 +173,7 @@ namespace Android.StandIn
             Stack.Remove(activity);
             if (activity.Resumed) { activity.Resumed = false; activity.OnPause(); }
             foreach (var d in Dialogs.Where(d => d.Owner == activity).ToList()) d.Dismiss();
-            if (Focused != null && WindowOf(Focused) == activity) SetFocus(null, false);
+            focus.Remove(activity);
             if (activity.Caller != null && activity.RequestCode >= 0 && !activity.Caller.Destroyed)
                 activity.Caller.OnActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
             var top = Top;
@@ -190,24 +189,51 @@ namespace Android.StandIn
         internal static void HideDialog(Dialog dialog)
         {
             Dialogs.Remove(dialog);
-            if (Focused != null && WindowOf(Focused) == (object)dialog) SetFocus(null, false);
+            laidOut.Remove(dialog);
         }
 
         /// <summary>The dialogs on top of the current activity, top-most last.</summary>
         private static List<Dialog> OpenDialogs() => Dialogs.Where(d => Stack.Contains(d.Owner as Activity) ? d.Owner == Top : true).ToList();
 
-        internal static void SetFocus(View view, bool notify = true)
+        /// <summary>Focus is kept per window (activity or dialog), as on Android.</summary>
+        internal static View FocusOf(object window) => window != null && focus.TryGetValue(window, out var v) ? v : null;
+
+        /// <summary>The focused view of the front window (the top dialog, else the current activity), if shown.</summary>
+        internal static View Focused
         {
-            var old = Focused;
+            get
+            {
+                var dialogs = OpenDialogs();
+                var v = FocusOf(dialogs.Count > 0 ? dialogs[dialogs.Count - 1] : (object)Top);
+                return v != null && v.Shown ? v : null;
+            }
+        }
+
+        internal static void ContentChanged(object window)
+        {
+            focus.Remove(window);
+            laidOut.Remove(window);
+        }
+
+        internal static void SetFocus(View view)
+        {
+            var window = WindowOf(view);
+            if (window == null) return;
+            var old = FocusOf(window);
             if (old == view) return;
-            Focused = view;
-            if (!notify) return;
+            focus[window] = view;
             old?.OnFocusChanged(false);
-            view?.OnFocusChanged(true);
+            view.OnFocusChanged(true);
+        }
+
+        internal static void ClearFocus(View view)
+        {
+            focus.Remove(WindowOf(view));
+            view.OnFocusChanged(false);
         }
 
         /// <summary>The activity or dialog whose content holds the view.</summary>
-        private static object WindowOf(View view)
+        internal static object WindowOf(View view)
         {
             while (view.Parent != null) view = view.Parent;
             return (object)Stack.FirstOrDefault(a => a.Content == view) ?? Dialogs.FirstOrDefault(d => d.Content == view);
@@ -260,7 +286,7 @@ namespace Android.StandIn
         private static void DispatchKey(KeyEvent e)
         {
             var dialog = OpenDialogs().LastOrDefault();
-            var focused = Focused != null && Focused.Shown ? Focused : null;
+            var focused = Focused;
             if (e.Action == KeyEventActions.Up) { e.Tracking = tracker == (dialog ?? (object)Top) && trackedKey == e.KeyCode; tracker = null; }
             if (focused != null && (dialog == null || WindowOf(focused) == (object)dialog) && focused.OnKey(e)) return;
             var top = Top;
@@ -296,9 +322,11 @@ namespace Android.StandIn
                 top.OnPrepareOptionsMenu(top.OptionsMenu);
                 called = true;
             }
-            if (top.Content != null && laidOut.Add(top) && Focused == null)
+            // A window that shows for the first time gives focus to its first focusable view.
+            foreach (var (window, content) in OpenDialogs().Select(d => ((object)d, d.Content)).Prepend((top, top.Content)))
             {
-                var first = All(top.Content).FirstOrDefault(v => v.Focusable && v.Shown);
+                if (content == null || !laidOut.Add(window) || FocusOf(window) != null) continue;
+                var first = All(content).FirstOrDefault(v => v.Focusable && v.Shown);
                 if (first != null) { SetFocus(first); called = true; }
             }
             foreach (var root in new[] { top.Content }.Concat(OpenDialogs().Select(d => d.Content)).Where(r => r != null))

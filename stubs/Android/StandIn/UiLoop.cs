@@ -27,6 +27,7 @@ namespace Android.StandIn
         private static readonly AsyncLocal<Flow> flow = new AsyncLocal<Flow>(e => { if (e.CurrentValue != null) e.CurrentValue.LastActive = Stopwatch.GetTimestamp(); });
         private readonly List<WeakReference<Flow>> flows = new List<WeakReference<Flow>>();
         internal static TimeSpan PendingLimit = TimeSpan.FromSeconds(3);
+        internal static TimeSpan AnrTimeout = TimeSpan.FromSeconds(60);
 
         internal UiLoop(Action<Exception> unhandled)
         {
@@ -81,7 +82,7 @@ namespace Android.StandIn
             Exception error = null;
             using var done = new ManualResetEventSlim();
             Post(() => { try { result = f(); } catch (Exception e) { error = e; } finally { done.Set(); } });
-            done.Wait();
+            if (!done.Wait(AnrTimeout)) throw new TimeoutException($"ANR: the UI thread has not answered for {AnrTimeout.TotalSeconds} s");
             if (error != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
             return result;
         }
