@@ -18,7 +18,7 @@ namespace Android.StandIn
 
         /// <summary>
         /// Runs one command (screen, click ID, longclick ID, type ID TEXT, key KEYCODE, check ID, select ID N,
-        /// item ID N, menu ID, dialog positive|negative|neutral, dialog item N, dialog date YYYY-MM-DD, back,
+        /// item ID N [CHILD], menu ID, dialog positive|negative|neutral, dialog item N, dialog date YYYY-MM-DD, back,
         /// scan DATA [SYMBOLOGY], start CLASS [key=value …], quit), waits until the app is idle and returns the screen.
         /// </summary>
         public string Command(string line)
@@ -80,7 +80,7 @@ namespace Android.StandIn
                     {
                         var v = Find(Arg(1));
                         var n = Num(2);
-                        ClickItem(v, n, false);
+                        if (w.Length > 3) ClickInRow(v, n, w[3]); else ClickItem(v, n, false);
                     });
                     return;
                 case "menu": OnUi(() => ChooseMenu(Arg(1))); return;
@@ -173,6 +173,25 @@ namespace Android.StandIn
             }
         }
 
+        /// <summary>`item ID N CHILD`: a tap on the view CHILD inside row N (a check box in a list row, say).</summary>
+        private static void ClickInRow(View v, int n, string child)
+        {
+            View row;
+            switch (v)
+            {
+                case ListView list when list.Adapter != null && n >= 0 && n < list.Adapter.Count: row = list.Adapter.GetView(n, null, list); break;
+                case RecyclerView recycler:
+                    var rows = recycler.Rows();
+                    row = n >= 0 && n < rows.Count ? rows[n].ItemView : throw new CommandException("no row " + n);
+                    break;
+                default: throw new CommandException("no row " + n + " in " + ResourceTable.NameOf(v.Id));
+            }
+            var id = ResourceTable.IdOf(child);
+            var target = All(row).FirstOrDefault(x => x.Id == id && id != 0 && x.Shown) ?? throw new CommandException("no visible " + child + " in row " + n);
+            Require(target.Enabled, target);
+            target.PerformClick();
+        }
+
         private static void ChooseMenu(string name)
         {
             var top = Top ?? throw new CommandException("no activity");
@@ -228,7 +247,12 @@ namespace Android.StandIn
         public string Screen()
         {
             var sb = new StringBuilder();
-            loop.Invoke(() => { Draw(sb); return 0; });
+            loop.Invoke(() =>
+            {
+                // Drawing asks the app's adapters for rows; what they throw is the app's crash.
+                try { Draw(sb); } catch (Exception e) { Unhandled(e); sb.AppendLine("(drawing failed)"); }
+                return 0;
+            });
             lock (toasts) { foreach (var t in newToasts) sb.AppendLine("toast: " + t); newToasts.Clear(); }
             lock (installs) { foreach (var i in newInstalls) sb.AppendLine("installer: " + i); newInstalls.Clear(); }
             lock (errors) { foreach (var e in newErrors) sb.AppendLine("FATAL EXCEPTION: " + e.GetType().FullName + ": " + e.Message); newErrors.Clear(); }
