@@ -80,43 +80,41 @@ namespace Android.Widget
 
     public class AutoCompleteTextView : EditText
     {
-        internal bool DroppedDown, Filtering;
+        internal bool Showing;
+        private bool noFilter;
 
         public AutoCompleteTextView(Context context) : base(context) { }
 
         public IListAdapter Adapter { get; set; }
         public event EventHandler<AdapterView.ItemClickEventArgs> ItemClick;
 
-        public void ShowDropDown() => DroppedDown = true;
+        public void ShowDropDown() => Showing = true;
 
-        public void SetText(string text, bool filter) { Text = text; Filtering = filter; DroppedDown = false; }
-
-        internal override void OnTextSet() => Filtering = true;
-
-        /// <summary>The rows the drop-down offers: the adapter's items containing the typed text.</summary>
-        internal List<int> Offered()
+        public void SetText(string text, bool filter)
         {
-            var list = new List<int>();
-            if (Adapter == null) return list;
-            for (int i = 0; i < Adapter.Count; i++)
-                if (DroppedDown || (Filtering && Text.Length >= 2 && Matches(Adapter.GetItem(i)?.ToString() ?? "")))
-                    list.Add(i);
-            return list;
+            noFilter = !filter;
+            try { Text = text; } finally { noFilter = false; }
+            if (!filter) Showing = false;
         }
 
-        // As ArrayAdapter's filter: the item or one of its words starts with the typed text.
-        private bool Matches(string item) =>
-            item.Split(' ').Prepend(item).Any(w => w.StartsWith(Text, StringComparison.CurrentCultureIgnoreCase));
+        /// <summary>As Android: from two typed characters the adapter filters and the drop-down shows.</summary>
+        internal override void OnTextSet()
+        {
+            if (noFilter) return;
+            Showing = Text.Length >= 2;
+            if (Showing) (Adapter as ArrayAdapter)?.Filter(Text);
+        }
+
+        /// <summary>The rows the drop-down shows (positions in the adapter, filtered as it is).</summary>
+        internal int Offered => Showing && Adapter != null ? Adapter.Count : 0;
 
         /// <summary>Chooses row N of the drop-down: the text becomes the item, then ItemClick.</summary>
         internal void Choose(int n)
         {
-            var offered = Offered();
-            if (n < 0 || n >= offered.Count) throw new ArgumentException("no drop-down row " + n);
-            var pos = offered[n];
-            var row = Adapter.GetView(pos, null, null);
-            SetText(Adapter.GetItem(pos)?.ToString(), false);
-            ItemClick?.Invoke(this, new AdapterView.ItemClickEventArgs(null, row, pos, Adapter.GetItemId(pos)));
+            if (n < 0 || n >= Offered) throw new ArgumentException("no drop-down row " + n);
+            var row = Adapter.GetView(n, null, null);
+            SetText(Adapter.GetItem(n)?.ToString(), false);
+            ItemClick?.Invoke(this, new AdapterView.ItemClickEventArgs(null, row, n, Adapter.GetItemId(n)));
         }
     }
 
@@ -400,9 +398,29 @@ namespace Android.Widget
 
         public void SetDropDownViewResource(int resource) => dropDownResource = resource;
 
-        public override int Count => objects.Count;
+        /// <summary>The positions the last filter kept (null: all), as ArrayAdapter's filter leaves them.</summary>
+        internal List<int> Visible;
+        internal int Map(int position) => Visible == null ? position : Visible[position];
+
+        public override int Count => Visible?.Count ?? RawCount;
+        internal virtual int RawCount => objects.Count;
         public override Java.Lang.Object GetItem(int position) => ItemObject(position);
-        internal virtual Java.Lang.Object ItemObject(int position) => objects[position];
+        internal Java.Lang.Object ItemObject(int position) => RawItem(Map(position));
+        internal virtual Java.Lang.Object RawItem(int index) => objects[index];
+
+        /// <summary>ArrayAdapter's filter: items that, or one of whose words, start with the prefix.</summary>
+        internal void Filter(string prefix)
+        {
+            Visible = null;
+            if (string.IsNullOrEmpty(prefix)) return;
+            var keep = new List<int>();
+            for (int i = 0; i < RawCount; i++)
+            {
+                var text = RawItem(i)?.ToString() ?? "";
+                if (text.Split(' ').Prepend(text).Any(w => w.StartsWith(prefix, StringComparison.CurrentCultureIgnoreCase))) keep.Add(i);
+            }
+            Visible = keep;
+        }
         public override long GetItemId(int position) => position;
 
         public int GetPosition(Java.Lang.Object item)
@@ -431,12 +449,12 @@ namespace Android.Widget
         public ArrayAdapter(Context context, int textViewResourceId, IList<T> objects) : base(context, textViewResourceId) { items = objects.ToList(); }
         public ArrayAdapter(Context context, int textViewResourceId, T[] objects) : base(context, textViewResourceId) { items = objects.ToList(); }
 
-        public override int Count => items.Count;
-        public new T GetItem(int position) => items[position];
-        internal override Java.Lang.Object ItemObject(int position) => Wrap(items[position]);
-        public int GetPosition(T item) => items.IndexOf(item);
-        public void Clear() => items.Clear();
-        public void AddAll(ICollection<T> collection) => items.AddRange(collection);
+        internal override int RawCount => items.Count;
+        public new T GetItem(int position) => items[Map(position)];
+        internal override Java.Lang.Object RawItem(int index) => Wrap(items[index]);
+        public int GetPosition(T item) => Visible == null ? items.IndexOf(item) : Visible.FindIndex(i => Equals(items[i], item));
+        public void Clear() { items.Clear(); Visible = null; }
+        public void AddAll(ICollection<T> collection) { items.AddRange(collection); Visible = null; }
 
         private static Java.Lang.Object Wrap(T item) => item is Java.Lang.Object o ? o : item == null ? null : new Java.Lang.Object { Boxed = item };
     }

@@ -303,9 +303,8 @@ namespace Android.StandIn
                 case AdapterView list when list is ListView lv && lv.Adapter != null:
                     for (int i = 0; i < lv.Adapter.Count; i++) sb.Append(' ', inner * 2).AppendLine($"[{i}] {RowText(lv.Adapter.GetView(i, null, lv))}");
                     return;
-                case AutoCompleteTextView auto when auto.HasFocus && auto.Offered().Count > 0:
-                    var offered = auto.Offered();
-                    for (int i = 0; i < offered.Count; i++) sb.Append(' ', inner * 2).AppendLine($"[{i}] {auto.Adapter.GetItem(offered[i])}");
+                case AutoCompleteTextView auto when auto.HasFocus && auto.Offered > 0:
+                    for (int i = 0; i < auto.Offered; i++) sb.Append(' ', inner * 2).AppendLine($"[{i}] {auto.Adapter.GetItem(i)}");
                     return;
                 case RecyclerView recycler:
                     var rows = recycler.Rows();
