@@ -146,6 +146,7 @@ namespace Android.StandIn
         private static void StartNow(Activity from, Intent intent, int requestCode)
         {
             var type = intent.Component;
+            if (BringToFront(type)) return;
             var activity = (Activity)Activator.CreateInstance(type);
             activity.Intent = intent;
             activity.Caller = from;
@@ -158,6 +159,30 @@ namespace Android.StandIn
             if (activity.Finishing) return;
             activity.Resumed = true;
             activity.OnResume();
+        }
+
+        /// <summary>
+        /// Launch modes: an existing SingleInstance/SingleTask activity comes to the front (SingleTask
+        /// clears what is above it), a SingleTop activity already on top is reused; both get paused and resumed.
+        /// </summary>
+        private static bool BringToFront(Type type)
+        {
+            var mode = type.GetCustomAttribute<ActivityAttribute>()?.LaunchMode ?? Android.Content.PM.LaunchMode.Multiple;
+            var top = Top;
+            var existing = mode == Android.Content.PM.LaunchMode.SingleTop ? (top?.GetType() == type && !top.Finishing ? top : null)
+                : mode == Android.Content.PM.LaunchMode.SingleInstance || mode == Android.Content.PM.LaunchMode.SingleTask ? Stack.LastOrDefault(a => a.GetType() == type && !a.Finishing)
+                : null;
+            if (existing == null) return false;
+            if (top != null && top.Resumed) { top.Resumed = false; top.OnPause(); }
+            if (existing != top)
+            {
+                if (mode == Android.Content.PM.LaunchMode.SingleTask)
+                    foreach (var above in Stack.Skip(Stack.IndexOf(existing) + 1).Reverse().ToList()) { above.Finishing = true; FinishNow(above); }
+                Stack.Remove(existing);
+                Stack.Add(existing);
+            }
+            if (!existing.Resumed) { existing.Resumed = true; existing.OnResume(); }
+            return true;
         }
 
         internal static void Finish(Activity activity)
