@@ -103,7 +103,7 @@ namespace Android.StandIn
                 var application = appType == null ? new Application()
                     : (Application)Activator.CreateInstance(appType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { IntPtr.Zero, JniHandleOwnership.DoNotTransfer }, null);
                 Application.Context = application;
-                application.OnCreate();
+                try { application.OnCreate(); } catch (Exception e) { Unhandled(e); }
                 return 0;
             });
             var launcher = types.FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
@@ -267,7 +267,6 @@ namespace Android.StandIn
         internal static void RecordToast(string text)
         {
             lock (toasts) { toasts.Add(text); newToasts.Add(text); }
-            Console.Error.WriteLine("toast: " + text);
         }
 
         internal static void RecordInstall(Intent intent)
