@@ -308,7 +308,7 @@ namespace Android.Widget
 
         internal void ClickRow(int n, bool longClick)
         {
-            if (Adapter == null || n < 0 || n >= Adapter.Count) throw new ArgumentException("no row " + n);
+            if (Adapter == null || n < 0 || n >= Adapter.Count) throw new ArgumentOutOfRangeException(nameof(n), "no row " + n);
             var row = Adapter.GetView(n, null, this);
             if (longClick)
                 ItemLongClick?.Invoke(this, new ItemLongClickEventArgs(true, this, row, n, Adapter.GetItemId(n)));

@@ -17,7 +17,7 @@ namespace Android.StandIn
         private sealed class CommandException : Exception { public CommandException(string m) : base(m) { } }
 
         /// <summary>
-        /// Runs one command (screen, click ID, longclick ID, type ID TEXT, key KEYCODE, check ID, select ID N,
+        /// Runs one command (screen, click ID, longclick ID [N], type ID TEXT, key KEYCODE, check ID, select ID N,
         /// item ID N [CHILD], menu ID, dialog positive|negative|neutral, dialog item N, dialog date YYYY-MM-DD, back,
         /// scan DATA [SYMBOLOGY], start CLASS [key=value …], quit), waits until the app is idle and returns the screen.
         /// </summary>
@@ -31,6 +31,7 @@ namespace Android.StandIn
             }
             catch (CommandException e) { note = "error: " + e.Message; }
             catch (TimeoutException e) { return e.Message + "\n"; }
+            catch (Exception e) { Unhandled(e); }
             var idle = WaitIdle();
             string screen;
             try { screen = Screen(); }
@@ -47,7 +48,14 @@ namespace Android.StandIn
             {
                 case "screen": case "quit": return;
                 case "click": OnUi(() => { var v = Find(Arg(1)); Require(v.Enabled, v); v.PerformClick(); }); return;
-                case "longclick": OnUi(() => { var v = Find(Arg(1)); Require(v.Enabled, v); v.PerformLongClick(); }); return;
+                case "longclick":
+                    OnUi(() =>
+                    {
+                        var v = Find(Arg(1));
+                        Require(v.Enabled, v);
+                        if (w.Length > 2) ClickItem(v, Num(2), true); else v.PerformLongClick();
+                    });
+                    return;
                 case "check": OnUi(() => { var v = Find<CompoundButton>(Arg(1)); Require(v.Enabled, v); v.PerformClick(); }); return;
                 case "type":
                 {
@@ -158,8 +166,14 @@ namespace Android.StandIn
         {
             switch (v)
             {
-                case ListView list: list.ClickRow(n, longClick); break;
-                case AutoCompleteTextView auto: auto.Choose(n); break;
+                case ListView list:
+                    if (list.Adapter == null || n < 0 || n >= list.Adapter.Count) throw new CommandException("no row " + n);
+                    list.ClickRow(n, longClick);
+                    break;
+                case AutoCompleteTextView auto:
+                    if (n < 0 || n >= auto.Offered) throw new CommandException("no drop-down row " + n);
+                    auto.Choose(n);
+                    break;
                 case RecyclerView recycler:
                     var rows = recycler.Rows();
                     if (n < 0 || n >= rows.Count) throw new CommandException("no row " + n);

@@ -68,7 +68,19 @@ namespace Android.StandIn
             }
         }
 
-        internal static string AndroidId => Math.Abs(DataDir.GetHashCode()).ToString("x16");
+        /// <summary>Settings.Secure.ANDROID_ID: 16 hex digits made once per data folder.</summary>
+        internal static string AndroidId
+        {
+            get
+            {
+                var path = Path.Combine(DataDir, "android_id");
+                lock (log)
+                {
+                    if (!File.Exists(path)) File.WriteAllText(path, Guid.NewGuid().ToString("N").Substring(0, 16));
+                    return File.ReadAllText(path).Trim();
+                }
+            }
+        }
 
         public Activity CurrentActivity => loop.Invoke(() => Top);
         public IReadOnlyList<Activity> Activities => loop.Invoke(() => Stack.ToList());
@@ -118,7 +130,7 @@ namespace Android.StandIn
         {
             var clock = Stopwatch.StartNew();
             while (loop.WaitQuiet(TimeSpan.FromMilliseconds(100), clock, IdleTimeout))
-                if (!loop.Invoke(LayoutPass)) return true;
+                if (!loop.Invoke(() => { try { return LayoutPass(); } catch (Exception e) { Unhandled(e); return true; } })) return true;
             return false;
         }
 
