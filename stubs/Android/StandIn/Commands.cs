@@ -19,7 +19,7 @@ namespace Android.StandIn
         /// <summary>
         /// Runs one command (screen, click ID, longclick ID [N], type ID TEXT, key KEYCODE, check ID, select ID N,
         /// item ID N [CHILD], menu ID, dialog positive|negative|neutral, dialog item N, dialog date YYYY-MM-DD, back,
-        /// scan DATA [SYMBOLOGY], start CLASS [key=value …], quit), waits until the app is idle and returns the screen.
+        /// scan DATA [SYMBOLOGY], start CLASS [key=value|key:int=N|key:bool=B …], quit), waits until the app is idle and returns the screen.
         /// </summary>
         public string Command(string line)
         {
@@ -117,7 +117,12 @@ namespace Android.StandIn
                     {
                         var eq = kv.IndexOf('=');
                         if (eq <= 0) throw new CommandException("expected key=value: " + kv);
-                        intent.PutExtra(kv.Substring(0, eq), kv.Substring(eq + 1));
+                        // String extras; "name:int=5" and "name:bool=true" give typed ones.
+                        var key = kv.Substring(0, eq);
+                        var value = kv.Substring(eq + 1);
+                        if (key.EndsWith(":int")) intent.PutExtra(key.Substring(0, key.Length - 4), int.TryParse(value, out var i) ? i : throw new CommandException("not an int: " + value));
+                        else if (key.EndsWith(":bool")) intent.PutExtra(key.Substring(0, key.Length - 5), bool.TryParse(value, out var b) ? b : throw new CommandException("not a bool: " + value));
+                        else intent.PutExtra(key, value);
                     }
                     OnUi(() => Launch(Top, intent, -1));
                     return;
@@ -177,7 +182,7 @@ namespace Android.StandIn
                 case RecyclerView recycler:
                     var rows = recycler.Rows();
                     if (n < 0 || n >= rows.Count) throw new CommandException("no row " + n);
-                    rows[n].ItemView.PerformClick();
+                    if (longClick) rows[n].ItemView.PerformLongClick(); else rows[n].ItemView.PerformClick();
                     break;
                 case Spinner s:
                     if (s.Adapter == null || n < 0 || n >= s.Adapter.Count) throw new CommandException("no item " + n);
