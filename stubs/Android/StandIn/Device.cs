@@ -96,8 +96,11 @@ namespace Android.StandIn
         internal static Activity Top => Stack.Count > 0 ? Stack[Stack.Count - 1] : null;
         internal static bool IsUiThread => loop != null && loop.IsCurrent;
 
-        /// <summary>Queues work on the UI thread.</summary>
-        public static void Post(Action work) => loop.Post(work);
+        /// <summary>Queues work on the UI thread (before boot there is none: the work runs at once).</summary>
+        public static void Post(Action work)
+        {
+            if (loop == null) work(); else loop.Post(work);
+        }
 
         /// <summary>Boots the app: its [Application] class, OnCreate, then the MainLauncher activity; waits until idle.</summary>
         public static Device Boot(Assembly app)
