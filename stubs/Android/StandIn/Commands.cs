@@ -156,6 +156,9 @@ namespace Android.StandIn
             return dialogs.Count > 0 ? dialogs[dialogs.Count - 1].Content : Top?.Content;
         }
 
+        /// <summary>The visible view with that id name in the front window (the top dialog, else the activity); null if none.</summary>
+        public T FindView<T>(string id) where T : View => loop.Invoke(() => { try { return Find<T>(id); } catch (CommandException) { return null; } });
+
         private static View Find(string name) => Find<View>(name);
 
         private static T Find<T>(string name) where T : View
