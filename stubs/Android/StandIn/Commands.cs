@@ -291,7 +291,7 @@ namespace Android.StandIn
             }
             sb.AppendLine($"== {top.GetType().FullName} \"{top.Title}\" ==");
             var items = top.OptionsMenu?.Items.Where(i => i.Visible).Select(i => $"{ResourceTable.NameOf(i.ItemId)} \"{i.Title}\"").ToList() ?? new List<string>();
-            if (top.ActionBar.HomeAsUp) items.Insert(0, "home (up)");
+            if (top.ActionBar.HomeAsUp) items.Insert(0, "up (android:home)");
             if (items.Count > 0) sb.AppendLine("menu: " + string.Join(", ", items));
             DrawView(sb, top.Content, 0);
             foreach (var d in OpenDialogs())
