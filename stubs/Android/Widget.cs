@@ -57,6 +57,12 @@ namespace Android.Widget
             return args.Handled;
         }
 
+        /// <summary>The soft keyboard's action key: the editor action of ImeOptions (Done when unset), without a key event.</summary>
+        internal void PressImeAction()
+        {
+            EditorAction?.Invoke(this, new EditorActionEventArgs(true, ImeOptions == ImeAction.Unspecified ? ImeAction.Done : ImeOptions, null));
+        }
+
         internal override string Describe() => Quote(text.Length == 0 && Hint != null ? null : text) + (text.Length == 0 && Hint != null ? " hint=" + Quote(Hint) : "");
 
         internal static string Quote(string s) => s == null ? "" : "\"" + s.Replace("\n", "\\n") + "\"";

@@ -17,7 +17,7 @@ namespace Android.StandIn
         private sealed class CommandException : Exception { public CommandException(string m) : base(m) { } }
 
         /// <summary>
-        /// Runs one command (screen, click ID, longclick ID [N], type ID TEXT, key KEYCODE, check ID, select ID N,
+        /// Runs one command (screen, click ID, longclick ID [N], type ID TEXT, key KEYCODE|SCANCODE|ime, check ID, select ID N,
         /// item ID N [CHILD], menu ID, dialog positive|negative|neutral, dialog item N, dialog date YYYY-MM-DD, back,
         /// scan DATA [SYMBOLOGY], start CLASS [key=value|key:int=N|key:bool=B …], quit), waits until the app is idle and returns the screen.
         /// </summary>
@@ -95,6 +95,11 @@ namespace Android.StandIn
                 case "dialog": OnUi(() => AnswerDialog(w)); return;
                 case "back": SendKey(Keycode.Back); return;
                 case "key":
+                    if (string.Equals(Arg(1), "ime", StringComparison.OrdinalIgnoreCase))
+                    {
+                        OnUi(() => (Focused as TextView ?? throw new CommandException("no focused text field")).PressImeAction());
+                        return;
+                    }
                     if (int.TryParse(Arg(1), out var scanCode)) SendKey(Keycode.Unknown, scanCode);
                     else if (Enum.TryParse<Keycode>(Arg(1), true, out var code)) SendKey(code);
                     else throw new CommandException("unknown key " + w[1]);

@@ -227,6 +227,8 @@ namespace Android.StandIn
             {
                 if (Attr("text") != null) text.Text = ResourceTable.Text(Attr("text"));
                 if (Attr("hint") != null) text.Hint = ResourceTable.Text(Attr("hint"));
+                var ime = Attr("imeOptions");
+                if (ime != null && ime.StartsWith("action") && Enum.TryParse<Android.Views.InputMethods.ImeAction>(ime.Substring(6), true, out var action)) text.ImeOptions = action;
             }
             if (view is CompoundButton button && Attr("checked") == "true") button.Checked = true;
             if (view is ImageView image && Attr("src") != null) image.Image = ResourceTable.Ref(Attr("src"));
