@@ -192,11 +192,7 @@ namespace Android.Text
 
     public class AfterTextChangedEventArgs : EventArgs
     {
-        public AfterTextChangedEventArgs(IEditable editable) { Editable = editable; }
-        public IEditable Editable { get; }
     }
-
-    public interface IEditable { }
 }
 
 namespace Android.Provider

@@ -32,7 +32,7 @@ namespace Android.Widget
         public string Text
         {
             get => text;
-            set { text = value ?? ""; AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs(null)); OnTextSet(); }
+            set { text = value ?? ""; AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs()); OnTextSet(); }
         }
 
         internal virtual void OnTextSet() { }
