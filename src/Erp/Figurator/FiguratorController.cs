@@ -16,8 +16,6 @@ using Dpab.Figurator.Libs.Shared.Features.Application.Interfaces;
 using Dpab.Figurator.Libs.Shared.Features.Cache.Interfaces;
 using Dpab.Figurator.Libs.Shared.Features.Cache.Models;
 using Dpab.Figurator.Libs.Shared.Features.Company.Models;
-using Dpab.Figurator.Libs.Shared.Features.Events.Interfaces;
-using Dpab.Figurator.Libs.Shared.Features.Journal.Agri.Models;
 using Dpab.Figurator.Libs.Shared.Features.Journal.Common;
 using Dpab.Figurator.Libs.Shared.Features.Journal.Purchase.Interface;
 using Dpab.Figurator.Libs.Shared.Features.Journal.Purchase.Models;
@@ -30,15 +28,11 @@ using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.ProductAdjustmentJournal
 using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.ProductCauses.Interfaces;
 using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.ProductCauses.Models;
 using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.ProductLocation;
-using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.ProductPickQueue.Interfaces;
-using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.ProductPickQueue.Models;
 using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.ProductStockTakeJournals.Interfaces;
 using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.ProductStockTakeJournals.Models;
 using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.ProductTransferJournals.Interfaces;
 using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.ProductTransferJournals.Models;
-using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.ProductUnitConversion.Models;
 using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.Warehouse.Interface;
-using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.Warehouse.Models;
 using Dpab.Figurator.Libs.Shared.Features.Printing.Interface;
 using Dpab.Figurator.Libs.Shared.Features.Printing.Models;
 using Dpab.Figurator.Libs.Shared.Features.Sales.OrderShippingInfo.Interfaces;
@@ -426,6 +420,19 @@ public class FiguratorController
     public static async Task<List<Warehouse>> GetWarehousesAsync()
     {
         return (await _warehouseProvider.GetWarehousesAsync(1, 50)).Data;
+    }
+
+    /// <summary>
+    /// The locations of a warehouse; only the first 50 are returned.
+    /// </summary>
+    public static async Task<List<ProductLocationListResponse>> GetProductLocationsAsync(string warehouseId)
+    {
+        return (await _warehouseProvider.GetWarehouseLocationsAsync(warehouseId, 1, 50)).Data.ToList();
+    }
+
+    public static async Task<List<DpabProductCause>> GetProductCausesAsync()
+    {
+        return (await _productCauseProvider.GetListAsync(1, 50)).Data.ToList();
     }
 
     /// <summary>
