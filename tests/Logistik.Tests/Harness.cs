@@ -1,0 +1,70 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.Loader;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Logistik.Tests
+{
+    /// <summary>The server stand-in, started in-process on a free loopback port.</summary>
+    public sealed class Server : IDisposable
+    {
+        readonly Microsoft.AspNetCore.Builder.WebApplication app;
+        public int Port { get; }
+        public string Url => "http://127.0.0.1:" + Port + "/";
+
+        public Server()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            Port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            app = Logistik.Server.ServerHost.Build(new[] { "--urls", "http://127.0.0.1:" + Port });
+            app.StartAsync().GetAwaiter().GetResult();
+        }
+
+        public void Dispose() => app.StopAsync().GetAwaiter().GetResult();
+    }
+
+    /// <summary>
+    /// The app booted on the Device stand-in. Each phone loads the app and the stand-in into a
+    /// load context of its own, so every test starts from a freshly installed app.
+    /// </summary>
+    public sealed class Phone
+    {
+        sealed class Context : AssemblyLoadContext
+        {
+            readonly string dir = AppContext.BaseDirectory;
+            protected override Assembly Load(AssemblyName name)
+            {
+                var path = Path.Combine(dir, name.Name + ".dll");
+                return name.Name != "Logistik.Tests" && File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+            }
+        }
+
+        readonly object device;
+        readonly MethodInfo command;
+        public string Data { get; }
+
+        public Phone(string manufacturer = "unknown")
+        {
+            Data = Path.Combine(Path.GetTempPath(), "logistik-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Data);
+            Environment.SetEnvironmentVariable("DEVICE_DATA", Data);
+            Environment.SetEnvironmentVariable("DEVICE_MANUFACTURER", manufacturer);
+            var context = new Context();
+            var app = context.LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "Logistik.dll"));
+            var deviceType = context.LoadFromAssemblyName(new AssemblyName("Mono.Android")).GetType("Android.StandIn.Device");
+            device = deviceType.GetMethod("Boot").Invoke(null, new object[] { app });
+            command = deviceType.GetMethod("Command");
+        }
+
+        /// <summary>Runs one command of the Phone program and returns the screen after it.</summary>
+        public string Do(string line) => (string)command.Invoke(device, new object[] { line });
+
+        /// <summary>Runs the commands in turn and returns the last screen.</summary>
+        public string Do(params string[] lines) => lines.Select(Do).Last();
+    }
+}
