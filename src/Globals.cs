@@ -7,7 +7,7 @@ using Logistik.Controllers;
 using Logistik.Feature.Account.Models;
 using Logistik.Models;
 using Logistik.Models.OrderEntry.View;
-using static Logistik.Models.OrderEntry.View.Order;
+using Logistik.Models.OrderEntry.View.Order;
 using Logistik.Models.settings;
 using Logistik.ViewModel;
 

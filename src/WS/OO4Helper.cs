@@ -15,8 +15,6 @@ using Logistik.Feature.Settings;
 using System.Net.NetworkInformation;
 using Logistik.Models.Article;
 using Newtonsoft.Json;
-using Order = Logistik.Models.OrderEntry.View.Order;
-using OrderHead = Logistik.Models.OrderEntry.View.OrderHead;
 
 namespace Logistik.WS
 {

@@ -8,7 +8,7 @@ using Logistik.Erp.Figurator;
 using Logistik.Models;
 using Logistik.Helpers;
 using Logistik.Common.Enums;
-using static Logistik.Models.OrderEntry.View.Order;
+using Logistik.Models.OrderEntry.View.Order;
 using Logistik.Models.OrderEntry.View.Search;
 
 namespace Logistik.Common.Helpers

@@ -135,7 +135,7 @@ public class TransferProductToOtherLocationActivity : BarcodeActivity, QuantityC
         }
         else if (model == "Article")
         {
-            var article = JsonConvert.DeserializeObject<Logistik.Models.OrderEntry.View.Article>(Intent.GetStringExtra("modelData"));
+            var article = JsonConvert.DeserializeObject<Models.OrderEntry.View.Article>(Intent.GetStringExtra("modelData"));
             // The converted line has no source location yet. One is filled in below only if stock
             // exists at the warehouse's standard location.
             productTransferJournalLine = article.ConvetToProductTransferJournalLine("");
