@@ -337,25 +337,11 @@ namespace Logistik.Helpers
         }
 
         /// <summary>
-        /// The orders of an order search, as the search list shows them.
+        /// The orders of an order search as the list shows them; no answer gives an empty list.
         /// </summary>
-        public static List<OO4Service.SearchOrderModelResponse> ConvertOrdersResponse(List<OO4Service.OrderHead> items)
+        public static List<OO4Service.SearchOrderModelResponse> ConvertOrdersResponse(List<OO4Service.SearchOrderModelResponse> items)
         {
-            if (items == null)
-                return new List<OO4Service.SearchOrderModelResponse>();
-
-            return items.Select(x => new OO4Service.SearchOrderModelResponse
-            {
-                OrderNr = x.ordernr,
-                CustomerNr = x.kundnr,
-                CustomerName = x.kundnamn,
-                DeliveryDate = x.levdatum,
-                YourReference = x.erref,
-                OurReference = x.varref,
-                Delivered = x.levererad,
-                Cancelled = x.makulerad,
-                Not_Done = x.ej_klar
-            }).ToList();
+            return items == null ? new List<OO4Service.SearchOrderModelResponse>() : new List<OO4Service.SearchOrderModelResponse>(items);
         }
 
         #endregion
@@ -589,14 +575,23 @@ namespace Logistik.Helpers
         #region Delivery
 
         /// <summary>
-        /// The address a delivery e-mail goes to by default: the customer's address for
-        /// CustomerMail, none (empty) for Empty.
+        /// The address a delivery e-mail goes to by default. The setting is either a
+        /// DefaultRecipientModes value (name or number) - CustomerMail gives the customer's
+        /// address, Empty none - or a fixed address, which is used as it is.
         /// </summary>
-        public static string GetDefaultEmailAddress(DefaultRecipientModes mode, string customerEmail)
+        public static string GetDefaultEmailAddress(string defaultRecipient, string customerEmail)
         {
-            if (mode == DefaultRecipientModes.CustomerMail && !string.IsNullOrWhiteSpace(customerEmail))
-                return customerEmail.Trim();
-            return string.Empty;
+            if (string.IsNullOrWhiteSpace(defaultRecipient))
+                return string.Empty;
+
+            if (Enum.TryParse(defaultRecipient.Trim(), true, out DefaultRecipientModes mode) && Enum.IsDefined(typeof(DefaultRecipientModes), mode))
+            {
+                if (mode == DefaultRecipientModes.CustomerMail && !string.IsNullOrWhiteSpace(customerEmail))
+                    return customerEmail.Trim();
+                return string.Empty;
+            }
+
+            return defaultRecipient.Trim();
         }
 
         #endregion

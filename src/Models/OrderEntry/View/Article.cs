@@ -36,7 +36,7 @@ namespace Logistik.Models.OrderEntry.View
 
         public string SerialNumber { get; set; }
 
-        public decimal Price { get; set; }
+        public decimal? Price { get; set; }
 
         public string Currency { get; set; }
 
@@ -44,11 +44,11 @@ namespace Logistik.Models.OrderEntry.View
 
         public decimal Quantity { get; set; }
 
-        public decimal QuantityInStock { get; set; }
+        public decimal? QuantityInStock { get; set; }
 
-        public decimal QuantityAvailable { get; set; }
+        public decimal? QuantityAvailable { get; set; }
 
-        public decimal QuantityOrderedInStock { get; set; }
+        public decimal? QuantityOrderedInStock { get; set; }
 
         public bool SetAsRest { get; set; }
 
@@ -113,7 +113,7 @@ namespace Logistik.Models.OrderEntry.View
                 QuantityInStock = Convert.ToDecimal(resp.QuantityInStock),
                 QuantityAvailable = Convert.ToDecimal(resp.Available),
                 QuantityOrderedInStock = Convert.ToDecimal(resp.QuantityBooked),
-                Price = Convert.ToDecimal(resp.Price),
+                Price = resp.Price,
                 Currency = resp.Currency,
                 Weight = resp.Weight
             };

@@ -68,21 +68,32 @@ namespace Logistik.Models.OrderEntry.View
             };
         }
 
-        public static Customer CreateFromSearchCustomerRequest(SearchCustomerResponseItem item)
+        public static Customer CreateFromSearchCustomerRequest(SearchCustomerResponseItem resp)
         {
             return new Customer
             {
-                Nr = item.Nr,
-                Name = item.Name,
-                OrganisationNo = item.OrganisationNo,
-                EmailAddress = item.EmailAddress,
-                Telephone = item.Telephone,
-                MobileTelephone = item.MobileTelephone,
-                Address = item.Address,
-                ZipCode = item.ZipCode,
-                City = item.City,
-                Country = item.Country,
-                Currency = item.Currency
+                Nr = resp.Nr,
+                Name = resp.Name,
+                OrganisationNo = resp.OrganisationNo,
+                EmailAddress = resp.EmailAddress,
+                Telephone = resp.Telephone,
+                Telephone2 = resp.Telephone2,
+                MobileTelephone = resp.MobileTelephone,
+                Fax = resp.Fax,
+                Address = resp.Address,
+                Address2 = resp.Address2,
+                ZipCode = resp.ZipCode,
+                City = resp.City,
+                CountryCode = resp.CountryCode,
+                Country = resp.Country,
+                DeliveryName = resp.DeliveryName,
+                DeliveryAddress = resp.DeliveryAddress,
+                DeliveryAddress2 = resp.DeliveryAddress2,
+                DeliveryZipCode = resp.DeliveryZipCode,
+                DeliveryCity = resp.DeliveryCity,
+                DeliveryCountryCode = resp.DeliveryCountryCode,
+                DeliveryCountry = resp.DeliveryCountry,
+                Currency = resp.Currency
             };
         }
     }
