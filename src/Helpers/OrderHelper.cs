@@ -142,74 +142,21 @@ namespace Logistik.Helpers
         }
 
         /// <summary>
-        /// The order-entry settings from the server's named settings. A setting the server does
-        /// not send stays null.
+        /// The order-entry settings of the server's answer; a setting the server does not send
+        /// stays null.
         /// </summary>
         public static SettingsModel CreateSettingsModelFromResponse(OO4Service.GetSettingsResponse resp)
         {
-            var model = new SettingsModel();
-            if (resp?.Settings == null)
-                return model;
-
-            foreach (var setting in resp.Settings)
+            return new SettingsModel
             {
-                if (string.IsNullOrEmpty(setting?.Name))
-                    continue;
-
-                switch (setting.Name.ToUpperInvariant())
-                {
-                    case nameof(SettingsModel.FORCE_DELIVERED_QTY):
-                        model.FORCE_DELIVERED_QTY = ToInt(setting.Value);
-                        break;
-                    case nameof(SettingsModel.SEARCH_ARTICLE_BOOKINGS):
-                        model.SEARCH_ARTICLE_BOOKINGS = ToInt(setting.Value);
-                        break;
-                    case nameof(SettingsModel.INCREASE_SCANNING_METHOD):
-                        model.INCREASE_SCANNING_METHOD = ToInt(setting.Value);
-                        break;
-                    case nameof(SettingsModel.USERS_MAP_TO_SALESMAN):
-                        model.USERS_MAP_TO_SALESMAN = ToBool(setting.Value);
-                        break;
-                    case nameof(SettingsModel.USERS_MAP_TO_SALESMAN_DEF):
-                        model.USERS_MAP_TO_SALESMAN_DEF = setting.Value;
-                        break;
-                    case nameof(SettingsModel.USERS_MAP_TO_OUR_REFERENCE):
-                        model.USERS_MAP_TO_OUR_REFERENCE = ToBool(setting.Value);
-                        break;
-                    case nameof(SettingsModel.USERS_MAP_TO_OUR_REFERENCE_DEF):
-                        model.USERS_MAP_TO_OUR_REFERENCE_DEF = setting.Value;
-                        break;
-                }
-            }
-            return model;
-        }
-
-        private static int? ToInt(string value)
-        {
-            return int.TryParse(value?.Trim(), out int result) ? result : (int?)null;
-        }
-
-        /// <summary>
-        /// "1", "true", "ja" and "yes" are true; "0", "false", "nej" and "no" false; anything else
-        /// null.
-        /// </summary>
-        private static bool? ToBool(string value)
-        {
-            switch (value?.Trim().ToLowerInvariant())
-            {
-                case "1":
-                case "true":
-                case "ja":
-                case "yes":
-                    return true;
-                case "0":
-                case "false":
-                case "nej":
-                case "no":
-                    return false;
-                default:
-                    return null;
-            }
+                FORCE_DELIVERED_QTY = resp.FORCE_DELIVERED_QTY,
+                SEARCH_ARTICLE_BOOKINGS = resp.SEARCH_ARTICLE_BOOKINGS,
+                INCREASE_SCANNING_METHOD = resp.INCREASE_SCANNING_METHOD,
+                USERS_MAP_TO_SALESMAN = resp.USERS_MAP_TO_SALESMAN,
+                USERS_MAP_TO_SALESMAN_DEF = resp.USERS_MAP_TO_SALESMAN_DEF,
+                USERS_MAP_TO_OUR_REFERENCE = resp.USERS_MAP_TO_OUR_REFERENCE,
+                USERS_MAP_TO_OUR_REFERENCE_DEF = resp.USERS_MAP_TO_OUR_REFERENCE_DEF
+            };
         }
 
         public static OO4Service.CreateCustomerRequest CreateCustomerRequestFromObject(Models.OrderEntry.View.Customer customer)

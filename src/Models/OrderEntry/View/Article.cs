@@ -1,4 +1,3 @@
-using System;
 using OO4Service;
 
 namespace Logistik.Models.OrderEntry.View
@@ -90,13 +89,14 @@ namespace Logistik.Models.OrderEntry.View
                 Remark1 = item.Remark1,
                 Remark2 = item.Remark2,
                 StockPlace = item.StockPlace,
-                QuantityInStock = Convert.ToDecimal(item.QuantityInStock),
-                QuantityAvailable = Convert.ToDecimal(item.Available)
+                QuantityInStock = item.QuantityInStock,
+                QuantityAvailable = item.Available
             };
         }
 
         /// <summary>
-        /// An article read by number, with its price when the request asked for it.
+        /// An article read by number, with its price and currency when the request asked for
+        /// them. The reserved quantity is what is in stock but not available.
         /// </summary>
         public static Article CreateFromGetArticleResponse(GetArticleResponse resp)
         {
@@ -110,12 +110,12 @@ namespace Logistik.Models.OrderEntry.View
                 Remark1 = resp.Remark1,
                 Remark2 = resp.Remark2,
                 StockPlace = resp.StockPlace,
-                QuantityInStock = Convert.ToDecimal(resp.QuantityInStock),
-                QuantityAvailable = Convert.ToDecimal(resp.Available),
-                QuantityOrderedInStock = Convert.ToDecimal(resp.QuantityBooked),
+                MainSupplier = resp.MainSupplier,
+                QuantityInStock = resp.QuantityInStock,
+                QuantityAvailable = resp.Available,
+                QuantityOrderedInStock = resp.QuantityInStock - resp.Available,
                 Price = resp.Price,
-                Currency = resp.Currency,
-                Weight = resp.Weight
+                Currency = resp.Currency
             };
         }
     }

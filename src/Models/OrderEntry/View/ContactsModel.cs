@@ -15,22 +15,19 @@ namespace Logistik.Models.OrderEntry.View
 
         public string Telephone { get; set; }
 
-        public string MobileTelephone { get; set; }
-
         /// <summary>
         /// The customer's contacts; an answer without contacts gives an empty list.
         /// </summary>
         public static List<ContactsModel> ConvertToContactModel(GetContactsResponse resp)
         {
-            if (resp?.Contacts == null)
+            if (resp?.Items == null)
                 return new List<ContactsModel>();
 
-            return resp.Contacts.Select(c => new ContactsModel
+            return resp.Items.Select(c => new ContactsModel
             {
                 Name = c.Name,
-                EmailAddress = c.EmailAddress,
-                Telephone = c.Telephone,
-                MobileTelephone = c.MobileTelephone
+                EmailAddress = c.Email,
+                Telephone = c.Telephone
             }).ToList();
         }
     }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Logistik.Helpers;
 using OO4Service;
 
@@ -33,7 +32,7 @@ namespace Logistik.Models.OrderEntry.View
         {
             var order = new Order
             {
-                OrderNr = resp.OrderHead?.ordernr.ToString(),
+                OrderNr = resp.OrderHead?.OrderNr.ToString(),
                 OrderHead = resp.OrderHead != null ? OrderHead.CreateOrderHeadFromResponse(resp, null) : null
             };
             order.OrderLines = OrderLine.CreateOrderLinesFromResponse(resp, order.Id);
@@ -105,7 +104,7 @@ namespace Logistik.Models.OrderEntry.View
 
             /// <summary>
             /// The rows of a loaded order, linked to orderId. The server's price is both the
-            /// original and the row price; with a discount the calculated price follows its type.
+            /// original and the row price; a row discount is a percentage.
             /// </summary>
             public static List<OrderLine> CreateOrderLinesFromResponse(GetOrderResponse resp, int orderId)
             {
@@ -113,7 +112,6 @@ namespace Logistik.Models.OrderEntry.View
                 if (resp.OrderRows == null)
                     return lines;
 
-                string currency = resp.OrderHead?.valuta;
                 foreach (var row in resp.OrderRows)
                 {
                     var line = new OrderLine
@@ -124,15 +122,12 @@ namespace Logistik.Models.OrderEntry.View
                         RowType = row.IsTextRow ? Defs.TypeOfRow.Text : Defs.TypeOfRow.art,
                         ArtNr = row.ArticleNr,
                         Description = row.Text,
-                        TextRow = row.ExtraTexts,
                         Unit = row.Unit,
                         QuantityOrdered = row.QtyOrdered,
                         GalbemexPrice = row.Price,
                         Price = row.Price,
-                        Discount = row.Discount,
-                        DiscountType = row.Discount.GetValueOrDefault() != 0 ? OrderHelper.DiscountModel.DiscountType.Percent : OrderHelper.DiscountModel.DiscountType.None,
-                        Currency = currency,
-                        Weight = row.Weight
+                        Discount = row.DiscountPercent,
+                        DiscountType = row.DiscountPercent.GetValueOrDefault() != 0 ? OrderHelper.DiscountModel.DiscountType.Percent : OrderHelper.DiscountModel.DiscountType.None
                     };
                     line.CalculatedPrice = OrderHelper.CalcPriceAfterDiscount(line.Price, line.Discount, line.DiscountType);
                     line.TotalSumma = OrderHelper.CalcRowTotalAfterChanged(line, line.QuantityOrdered.GetValueOrDefault());

@@ -78,99 +78,55 @@ namespace Logistik.Models.OrderEntry.View
         public string plocklista_skrivare { get; set; }
 
         /// <summary>
-        /// The head of a loaded order. Contact details, organisation number and currency that the
-        /// order leaves empty are taken from its customer.
+        /// The head of a loaded order: number, customer, addresses, dates, references, seller,
+        /// way of delivery, project and status from the answer. Contact details, organisation
+        /// number and currency come from the order's customer when it is given.
         /// </summary>
         public static OrderHead CreateOrderHeadFromResponse(GetOrderResponse resp, Customer customer)
         {
             var head = resp.OrderHead;
             var result = new OrderHead
             {
-                ordernr = head.ordernr,
-                kundnr = head.kundnr,
-                kundnamn = head.kundnamn,
-                orgNr = head.orgNr,
-                adress = head.adress,
-                adress2 = head.adress2,
-                postnr = head.postnr,
-                ort = head.ort,
-                landkod = head.landkod,
-                land = head.land,
-                levnamn = head.levnamn,
-                levadress = head.levadress,
-                levadress2 = head.levadress2,
-                levpostnr = head.levpostnr,
-                levort = head.levort,
-                levlandkod = head.levlandkod,
-                levland = head.levland,
-                epost = head.epost,
-                telefon1 = head.telefon1,
-                telefon2 = head.telefon2,
-                mobil = head.mobil,
-                fax = head.fax,
-                bcc = head.bcc,
-                anteckning = head.anteckning,
-                betalvillkor = head.betalvillkor,
-                leveranssatt = head.leveranssatt,
-                leveransvillkor = head.leveransvillkor,
-                levsatt = head.levsatt,
-                levdatum = head.levdatum,
-                erref = head.erref,
-                ertordernr = head.ertordernr,
-                erelektronisk_referenskod = head.erelektronisk_referenskod,
-                varref = head.varref,
-                saljare = head.saljare,
-                saljare_kod = head.saljare_kod,
-                projekt = head.projekt,
-                resultatenhet = head.resultatenhet,
-                prislista = head.prislista,
-                valuta = head.valuta,
-                rating = head.rating,
-                fakturanr = head.fakturanr,
-                offertnr = head.offertnr,
-                restordernr = head.restordernr,
-                ursrprorder = head.ursrprorder,
-                levererad = head.levererad,
-                makulerad = head.makulerad,
-                ej_klar = head.ej_klar,
-                fakturerad = head.fakturerad,
-                ordererkannande = head.ordererkannande,
-                foljesedel = head.foljesedel,
-                plocklista = head.plocklista,
-                extradokument = head.extradokument,
-                ordererkannande_skicka_epost = head.ordererkannande_skicka_epost,
-                ordererkannande_epost_adress = head.ordererkannande_epost_adress,
-                ordererkannande_bcc = head.ordererkannande_bcc,
-                ordererkannande_skriv_ut = head.ordererkannande_skriv_ut,
-                ordererkannande_skrivare = head.ordererkannande_skrivare,
-                foljesedel_skicka_epost = head.foljesedel_skicka_epost,
-                foljesedel_epost_adress = head.foljesedel_epost_adress,
-                foljesedel_bcc = head.foljesedel_bcc,
-                foljesedel_skriv_ut = head.foljesedel_skriv_ut,
-                foljesedel_skrivare = head.foljesedel_skrivare,
-                plocklista_skicka_epost = head.plocklista_skicka_epost,
-                plocklista_epost_adress = head.plocklista_epost_adress,
-                plocklista_bcc = head.plocklista_bcc,
-                plocklista_skriv_ut = head.plocklista_skriv_ut,
-                plocklista_skrivare = head.plocklista_skrivare
+                ordernr = head.OrderNr,
+                kundnr = head.CustomerNr,
+                kundnamn = head.Name,
+                adress = head.Address,
+                adress2 = head.Address2,
+                postnr = head.ZipCode,
+                ort = head.City,
+                land = head.Country,
+                landkod = head.CountryCode,
+                levnamn = head.DeliveryName,
+                levadress = head.DeliveryAddress,
+                levadress2 = head.DeliveryAddress2,
+                levpostnr = head.DeliveryZipCode,
+                levort = head.DeliveryCity,
+                levland = head.DeliveryCountry,
+                levlandkod = head.DeliveryCountryCode,
+                levdatum = head.DeliveryDate ?? DateTime.MinValue,
+                erref = head.YourReferens,
+                ertordernr = head.YourOrderNr,
+                varref = head.OurReferens,
+                saljare_kod = head.Seller,
+                levsatt = head.DeliveryWay,
+                projekt = head.Project,
+                resultatenhet = head.ProfitCentre,
+                levererad = head.Delivered,
+                makulerad = head.Cancelled,
+                ej_klar = head.Not_Done
             };
 
             if (customer != null)
             {
-                if (string.IsNullOrEmpty(result.epost))
-                    result.epost = customer.EmailAddress;
-                if (string.IsNullOrEmpty(result.telefon1))
-                    result.telefon1 = customer.Telephone;
-                if (string.IsNullOrEmpty(result.telefon2))
-                    result.telefon2 = customer.Telephone2;
-                if (string.IsNullOrEmpty(result.mobil))
-                    result.mobil = customer.MobileTelephone;
-                if (string.IsNullOrEmpty(result.fax))
-                    result.fax = customer.Fax;
-                if (string.IsNullOrEmpty(result.orgNr))
-                    result.orgNr = customer.OrganisationNo;
-                if (string.IsNullOrEmpty(result.valuta))
-                    result.valuta = customer.Currency;
+                result.orgNr = customer.OrganisationNo;
+                result.epost = customer.EmailAddress;
+                result.telefon1 = customer.Telephone;
+                result.telefon2 = customer.Telephone2;
+                result.mobil = customer.MobileTelephone;
+                result.fax = customer.Fax;
+                result.valuta = customer.Currency;
+                if (string.IsNullOrEmpty(result.kundnamn))
+                    result.kundnamn = customer.Name;
             }
 
             return result;
