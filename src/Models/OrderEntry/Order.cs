@@ -28,8 +28,6 @@ namespace Logistik.Models.OrderEntry
         /// </summary>
         public int? GalbemexDocumentNumber { get; set; }
 
-        public DateTime CreatedTimestamp { get; set; }
-
         public DateTime ModifiedTimestamp { get; set; }
 
         [Ignore]
@@ -40,7 +38,6 @@ namespace Logistik.Models.OrderEntry
 
         public Order()
         {
-            CreatedTimestamp = DateTime.Now;
             ModifiedTimestamp = DateTime.Now;
             OrderLines = new List<OrderLine>();
         }
