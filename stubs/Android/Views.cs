@@ -63,7 +63,7 @@ namespace Android.Views
         public event EventHandler<LongClickEventArgs> LongClick;
         public event EventHandler<FocusChangeEventArgs> FocusChange;
 
-        public bool HasFocus => Device.Focused == this;
+        public bool HasFocus => Device.FocusOf(Device.WindowOf(this)) == this;
 
         public bool RequestFocus()
         {
@@ -72,7 +72,7 @@ namespace Android.Views
             return true;
         }
 
-        public void ClearFocus() { if (HasFocus) Device.SetFocus(null); }
+        public void ClearFocus() { if (HasFocus) Device.ClearFocus(this); }
 
         public void SetBackgroundColor(Color color) => Background = color;
 
@@ -97,13 +97,16 @@ namespace Android.Views
 
         internal void OnFocusChanged(bool hasFocus) => FocusChange?.Invoke(this, new FocusChangeEventArgs(hasFocus));
 
-        /// <summary>A tap: focus if focusable, then the click.</summary>
+        /// <summary>A tap: as on Android, the first tap on a focusable view (an EditText) only takes focus; later taps click.</summary>
         internal virtual bool PerformClick()
         {
-            if (Focusable) RequestFocus();
+            if (Focusable && !HasFocus && RequestFocus()) return true;
             Click?.Invoke(this, EventArgs.Empty);
             return true;
         }
+
+        /// <summary>android:focusable="false" in the layout.</summary>
+        internal bool NotFocusable;
 
         internal virtual bool PerformLongClick()
         {

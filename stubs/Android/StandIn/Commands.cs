@@ -17,9 +17,9 @@ namespace Android.StandIn
         private sealed class CommandException : Exception { public CommandException(string m) : base(m) { } }
 
         /// <summary>
-        /// Runs one command (screen, click ID, longclick ID, type ID TEXT, key KEYCODE, check ID, select ID N,
-        /// item ID N, menu ID, dialog positive|negative|neutral, dialog item N, dialog date YYYY-MM-DD, back,
-        /// scan DATA [SYMBOLOGY], start CLASS [key=value …], quit), waits until the app is idle and returns the screen.
+        /// Runs one command (screen, click ID, longclick ID [N], type ID TEXT, key KEYCODE|SCANCODE|ime, check ID, select ID N,
+        /// item ID N [CHILD], menu ID, dialog positive|negative|neutral, dialog item N, dialog date YYYY-MM-DD, back,
+        /// scan DATA [SYMBOLOGY], start CLASS [key=value|key:int=N|key:bool=B …], quit), waits until the app is idle and returns the screen.
         /// </summary>
         public string Command(string line)
         {
@@ -30,8 +30,12 @@ namespace Android.StandIn
                 if (words.Length > 0) Execute(words, line.Trim());
             }
             catch (CommandException e) { note = "error: " + e.Message; }
+            catch (TimeoutException e) { return e.Message + "\n"; }
+            catch (Exception e) { Unhandled(e); }
             var idle = WaitIdle();
-            var screen = Screen();
+            string screen;
+            try { screen = Screen(); }
+            catch (TimeoutException e) { return e.Message + "\n"; }
             if (!idle) screen = "(still busy after " + IdleTimeout.TotalSeconds + " s)\n" + screen;
             return note == null ? screen : note + "\n" + screen;
         }
@@ -44,7 +48,14 @@ namespace Android.StandIn
             {
                 case "screen": case "quit": return;
                 case "click": OnUi(() => { var v = Find(Arg(1)); Require(v.Enabled, v); v.PerformClick(); }); return;
-                case "longclick": OnUi(() => { var v = Find(Arg(1)); Require(v.Enabled, v); v.PerformLongClick(); }); return;
+                case "longclick":
+                    OnUi(() =>
+                    {
+                        var v = Find(Arg(1));
+                        Require(v.Enabled, v);
+                        if (w.Length > 2) ClickItem(v, Num(2), true); else v.PerformLongClick();
+                    });
+                    return;
                 case "check": OnUi(() => { var v = Find<CompoundButton>(Arg(1)); Require(v.Enabled, v); v.PerformClick(); }); return;
                 case "type":
                 {
@@ -77,13 +88,18 @@ namespace Android.StandIn
                     {
                         var v = Find(Arg(1));
                         var n = Num(2);
-                        ClickItem(v, n, false);
+                        if (w.Length > 3) ClickInRow(v, n, w[3]); else ClickItem(v, n, false);
                     });
                     return;
                 case "menu": OnUi(() => ChooseMenu(Arg(1))); return;
                 case "dialog": OnUi(() => AnswerDialog(w)); return;
                 case "back": SendKey(Keycode.Back); return;
                 case "key":
+                    if (string.Equals(Arg(1), "ime", StringComparison.OrdinalIgnoreCase))
+                    {
+                        OnUi(() => (Focused as TextView ?? throw new CommandException("no focused text field")).PressImeAction());
+                        return;
+                    }
                     if (int.TryParse(Arg(1), out var scanCode)) SendKey(Keycode.Unknown, scanCode);
                     else if (Enum.TryParse<Keycode>(Arg(1), true, out var code)) SendKey(code);
                     else throw new CommandException("unknown key " + w[1]);
@@ -106,7 +122,12 @@ namespace Android.StandIn
                     {
                         var eq = kv.IndexOf('=');
                         if (eq <= 0) throw new CommandException("expected key=value: " + kv);
-                        intent.PutExtra(kv.Substring(0, eq), kv.Substring(eq + 1));
+                        // String extras; "name:int=5" and "name:bool=true" give typed ones.
+                        var key = kv.Substring(0, eq);
+                        var value = kv.Substring(eq + 1);
+                        if (key.EndsWith(":int")) intent.PutExtra(key.Substring(0, key.Length - 4), int.TryParse(value, out var i) ? i : throw new CommandException("not an int: " + value));
+                        else if (key.EndsWith(":bool")) intent.PutExtra(key.Substring(0, key.Length - 5), bool.TryParse(value, out var b) ? b : throw new CommandException("not a bool: " + value));
+                        else intent.PutExtra(key, value);
                     }
                     OnUi(() => Launch(Top, intent, -1));
                     return;
@@ -140,6 +161,9 @@ namespace Android.StandIn
             return dialogs.Count > 0 ? dialogs[dialogs.Count - 1].Content : Top?.Content;
         }
 
+        /// <summary>The visible view with that id name in the front window (the top dialog, else the activity); null if none.</summary>
+        public T FindView<T>(string id) where T : View => loop.Invoke(() => { try { return Find<T>(id); } catch (CommandException) { return null; } });
+
         private static View Find(string name) => Find<View>(name);
 
         private static T Find<T>(string name) where T : View
@@ -155,12 +179,18 @@ namespace Android.StandIn
         {
             switch (v)
             {
-                case ListView list: list.ClickRow(n, longClick); break;
-                case AutoCompleteTextView auto: auto.Choose(n); break;
+                case ListView list:
+                    if (list.Adapter == null || n < 0 || n >= list.Adapter.Count) throw new CommandException("no row " + n);
+                    list.ClickRow(n, longClick);
+                    break;
+                case AutoCompleteTextView auto:
+                    if (n < 0 || n >= auto.Offered) throw new CommandException("no drop-down row " + n);
+                    auto.Choose(n);
+                    break;
                 case RecyclerView recycler:
                     var rows = recycler.Rows();
                     if (n < 0 || n >= rows.Count) throw new CommandException("no row " + n);
-                    rows[n].ItemView.PerformClick();
+                    if (longClick) rows[n].ItemView.PerformLongClick(); else rows[n].ItemView.PerformClick();
                     break;
                 case Spinner s:
                     if (s.Adapter == null || n < 0 || n >= s.Adapter.Count) throw new CommandException("no item " + n);
@@ -168,6 +198,25 @@ namespace Android.StandIn
                     break;
                 default: throw new CommandException(ResourceTable.NameOf(v.Id) + " is not a list");
             }
+        }
+
+        /// <summary>`item ID N CHILD`: a tap on the view CHILD inside row N (a check box in a list row, say).</summary>
+        private static void ClickInRow(View v, int n, string child)
+        {
+            View row;
+            switch (v)
+            {
+                case ListView list when list.Adapter != null && n >= 0 && n < list.Adapter.Count: row = list.Adapter.GetView(n, null, list); break;
+                case RecyclerView recycler:
+                    var rows = recycler.Rows();
+                    row = n >= 0 && n < rows.Count ? rows[n].ItemView : throw new CommandException("no row " + n);
+                    break;
+                default: throw new CommandException("no row " + n + " in " + ResourceTable.NameOf(v.Id));
+            }
+            var id = ResourceTable.IdOf(child);
+            var target = All(row).FirstOrDefault(x => x.Id == id && id != 0 && x.Shown) ?? throw new CommandException("no visible " + child + " in row " + n);
+            Require(target.Enabled, target);
+            target.PerformClick();
         }
 
         private static void ChooseMenu(string name)
@@ -212,7 +261,7 @@ namespace Android.StandIn
             {
                 var code = char.IsDigit(c) ? Keycode.Num0 + (c - '0') : char.IsLetter(c) && c < 128 ? Keycode.A + (char.ToUpperInvariant(c) - 'A') : Keycode.Unknown;
                 var down = new KeyEvent(KeyEventActions.Down, code) { Char = c };
-                if (Focused is EditText edit && edit.Shown) edit.Text += c;
+                if (Focused is EditText edit) edit.Text += c;
                 else { DispatchKey(down); DispatchKey(new KeyEvent(KeyEventActions.Up, code) { Char = c }); }
             }
             DispatchKey(new KeyEvent(KeyEventActions.Down, Keycode.Enter));
@@ -225,7 +274,12 @@ namespace Android.StandIn
         public string Screen()
         {
             var sb = new StringBuilder();
-            loop.Invoke(() => { Draw(sb); return 0; });
+            loop.Invoke(() =>
+            {
+                // Drawing asks the app's adapters for rows; what they throw is the app's crash.
+                try { Draw(sb); } catch (Exception e) { Unhandled(e); sb.AppendLine("(drawing failed)"); }
+                return 0;
+            });
             lock (toasts) { foreach (var t in newToasts) sb.AppendLine("toast: " + t); newToasts.Clear(); }
             lock (installs) { foreach (var i in newInstalls) sb.AppendLine("installer: " + i); newInstalls.Clear(); }
             lock (errors) { foreach (var e in newErrors) sb.AppendLine("FATAL EXCEPTION: " + e.GetType().FullName + ": " + e.Message); newErrors.Clear(); }
@@ -242,7 +296,7 @@ namespace Android.StandIn
             }
             sb.AppendLine($"== {top.GetType().FullName} \"{top.Title}\" ==");
             var items = top.OptionsMenu?.Items.Where(i => i.Visible).Select(i => $"{ResourceTable.NameOf(i.ItemId)} \"{i.Title}\"").ToList() ?? new List<string>();
-            if (top.ActionBar.HomeAsUp) items.Insert(0, "home (up)");
+            if (top.ActionBar.HomeAsUp) items.Insert(0, "up (android:home)");
             if (items.Count > 0) sb.AppendLine("menu: " + string.Join(", ", items));
             DrawView(sb, top.Content, 0);
             foreach (var d in OpenDialogs())
@@ -276,9 +330,8 @@ namespace Android.StandIn
                 case AdapterView list when list is ListView lv && lv.Adapter != null:
                     for (int i = 0; i < lv.Adapter.Count; i++) sb.Append(' ', inner * 2).AppendLine($"[{i}] {RowText(lv.Adapter.GetView(i, null, lv))}");
                     return;
-                case AutoCompleteTextView auto when auto.HasFocus || auto.DroppedDown:
-                    var offered = auto.Offered();
-                    for (int i = 0; i < offered.Count; i++) sb.Append(' ', inner * 2).AppendLine($"[{i}] {auto.Adapter.GetItem(offered[i])}");
+                case AutoCompleteTextView auto when auto.HasFocus && auto.Offered > 0:
+                    for (int i = 0; i < auto.Offered; i++) sb.Append(' ', inner * 2).AppendLine($"[{i}] {auto.Adapter.GetItem(i)}");
                     return;
                 case RecyclerView recycler:
                     var rows = recycler.Rows();

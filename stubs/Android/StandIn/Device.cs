@@ -24,12 +24,12 @@ namespace Android.StandIn
         internal static readonly List<Activity> Stack = new List<Activity>();
         internal static readonly List<Dialog> Dialogs = new List<Dialog>();
         internal static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter, Context Context)> Receivers = new List<(BroadcastReceiver, IntentFilter, Context)>();
-        internal static View Focused;
+        private static readonly Dictionary<object, View> focus = new Dictionary<object, View>();
         private static readonly List<string> toasts = new List<string>(), newToasts = new List<string>();
         private static readonly List<Intent> installs = new List<Intent>(), newInstalls = new List<Intent>();
         private static readonly List<Exception> errors = new List<Exception>(), newErrors = new List<Exception>();
         private static readonly List<string> log = new List<string>();
-        private static readonly HashSet<Activity> laidOut = new HashSet<Activity>();
+        private static readonly HashSet<object> laidOut = new HashSet<object>();
 
         /// <summary>The booted device (one per process, as the app keeps static state).</summary>
         public static Device Current { get; private set; }
@@ -68,7 +68,19 @@ namespace Android.StandIn
             }
         }
 
-        internal static string AndroidId => Math.Abs(DataDir.GetHashCode()).ToString("x16");
+        /// <summary>Settings.Secure.ANDROID_ID: 16 hex digits made once per data folder.</summary>
+        internal static string AndroidId
+        {
+            get
+            {
+                var path = Path.Combine(DataDir, "android_id");
+                lock (log)
+                {
+                    if (!File.Exists(path)) File.WriteAllText(path, Guid.NewGuid().ToString("N").Substring(0, 16));
+                    return File.ReadAllText(path).Trim();
+                }
+            }
+        }
 
         public Activity CurrentActivity => loop.Invoke(() => Top);
         public IReadOnlyList<Activity> Activities => loop.Invoke(() => Stack.ToList());
@@ -84,8 +96,11 @@ namespace Android.StandIn
         internal static Activity Top => Stack.Count > 0 ? Stack[Stack.Count - 1] : null;
         internal static bool IsUiThread => loop != null && loop.IsCurrent;
 
-        /// <summary>Queues work on the UI thread.</summary>
-        public static void Post(Action work) => loop.Post(work);
+        /// <summary>Queues work on the UI thread (before boot there is none: the work runs at once).</summary>
+        public static void Post(Action work)
+        {
+            if (loop == null) work(); else loop.Post(work);
+        }
 
         /// <summary>Boots the app: its [Application] class, OnCreate, then the MainLauncher activity; waits until idle.</summary>
         public static Device Boot(Assembly app)
@@ -108,7 +123,7 @@ namespace Android.StandIn
                 System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
                 foreach (var vendors in app.GetReferencedAssemblies().Where(a => a.Name == "Vendors"))
                     System.Runtime.CompilerServices.RuntimeHelpers.RunModuleConstructor(Assembly.Load(vendors).ManifestModule.ModuleHandle);
-                application.OnCreate();
+                try { application.OnCreate(); } catch (Exception e) { Unhandled(e); }
                 return 0;
             });
             var launcher = types.FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
@@ -123,7 +138,7 @@ namespace Android.StandIn
         {
             var clock = Stopwatch.StartNew();
             while (loop.WaitQuiet(TimeSpan.FromMilliseconds(100), clock, IdleTimeout))
-                if (!loop.Invoke(LayoutPass)) return true;
+                if (!loop.Invoke(() => { try { return LayoutPass(); } catch (Exception e) { Unhandled(e); return true; } })) return true;
             return false;
         }
 
@@ -151,6 +166,7 @@ namespace Android.StandIn
         private static void StartNow(Activity from, Intent intent, int requestCode)
         {
             var type = intent.Component;
+            if (BringToFront(type)) return;
             var activity = (Activity)Activator.CreateInstance(type);
             activity.Intent = intent;
             activity.Caller = from;
@@ -159,11 +175,34 @@ namespace Android.StandIn
             var previous = Top;
             Stack.Add(activity);
             if (previous != null && previous.Resumed) { previous.Resumed = false; previous.OnPause(); }
-            SetFocus(null, false);
             activity.OnCreate(null);
             if (activity.Finishing) return;
             activity.Resumed = true;
             activity.OnResume();
+        }
+
+        /// <summary>
+        /// Launch modes: an existing SingleInstance/SingleTask activity comes to the front (SingleTask
+        /// clears what is above it), a SingleTop activity already on top is reused; both get paused and resumed.
+        /// </summary>
+        private static bool BringToFront(Type type)
+        {
+            var mode = type.GetCustomAttribute<ActivityAttribute>()?.LaunchMode ?? Android.Content.PM.LaunchMode.Multiple;
+            var top = Top;
+            var existing = mode == Android.Content.PM.LaunchMode.SingleTop ? (top?.GetType() == type && !top.Finishing ? top : null)
+                : mode == Android.Content.PM.LaunchMode.SingleInstance || mode == Android.Content.PM.LaunchMode.SingleTask ? Stack.LastOrDefault(a => a.GetType() == type && !a.Finishing)
+                : null;
+            if (existing == null) return false;
+            if (top != null && top.Resumed) { top.Resumed = false; top.OnPause(); }
+            if (existing != top)
+            {
+                if (mode == Android.Content.PM.LaunchMode.SingleTask)
+                    foreach (var above in Stack.Skip(Stack.IndexOf(existing) + 1).Reverse().ToList()) { above.Finishing = true; FinishNow(above); }
+                Stack.Remove(existing);
+                Stack.Add(existing);
+            }
+            if (!existing.Resumed) { existing.Resumed = true; existing.OnResume(); }
+            return true;
         }
 
         internal static void Finish(Activity activity)
@@ -179,7 +218,7 @@ namespace Android.StandIn
             Stack.Remove(activity);
             if (activity.Resumed) { activity.Resumed = false; activity.OnPause(); }
             foreach (var d in Dialogs.Where(d => d.Owner == activity).ToList()) d.Dismiss();
-            if (Focused != null && WindowOf(Focused) == activity) SetFocus(null, false);
+            focus.Remove(activity);
             if (activity.Caller != null && activity.RequestCode >= 0 && !activity.Caller.Destroyed)
                 activity.Caller.OnActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
             var top = Top;
@@ -195,24 +234,51 @@ namespace Android.StandIn
         internal static void HideDialog(Dialog dialog)
         {
             Dialogs.Remove(dialog);
-            if (Focused != null && WindowOf(Focused) == (object)dialog) SetFocus(null, false);
+            laidOut.Remove(dialog);
         }
 
         /// <summary>The dialogs on top of the current activity, top-most last.</summary>
         private static List<Dialog> OpenDialogs() => Dialogs.Where(d => Stack.Contains(d.Owner as Activity) ? d.Owner == Top : true).ToList();
 
-        internal static void SetFocus(View view, bool notify = true)
+        /// <summary>Focus is kept per window (activity or dialog), as on Android.</summary>
+        internal static View FocusOf(object window) => window != null && focus.TryGetValue(window, out var v) ? v : null;
+
+        /// <summary>The focused view of the front window (the top dialog, else the current activity), if shown.</summary>
+        internal static View Focused
         {
-            var old = Focused;
+            get
+            {
+                var dialogs = OpenDialogs();
+                var v = FocusOf(dialogs.Count > 0 ? dialogs[dialogs.Count - 1] : (object)Top);
+                return v != null && v.Shown ? v : null;
+            }
+        }
+
+        internal static void ContentChanged(object window)
+        {
+            focus.Remove(window);
+            laidOut.Remove(window);
+        }
+
+        internal static void SetFocus(View view)
+        {
+            var window = WindowOf(view);
+            if (window == null) return;
+            var old = FocusOf(window);
             if (old == view) return;
-            Focused = view;
-            if (!notify) return;
+            focus[window] = view;
             old?.OnFocusChanged(false);
-            view?.OnFocusChanged(true);
+            view.OnFocusChanged(true);
+        }
+
+        internal static void ClearFocus(View view)
+        {
+            focus.Remove(WindowOf(view));
+            view.OnFocusChanged(false);
         }
 
         /// <summary>The activity or dialog whose content holds the view.</summary>
-        private static object WindowOf(View view)
+        internal static object WindowOf(View view)
         {
             while (view.Parent != null) view = view.Parent;
             return (object)Stack.FirstOrDefault(a => a.Content == view) ?? Dialogs.FirstOrDefault(d => d.Content == view);
@@ -221,7 +287,6 @@ namespace Android.StandIn
         internal static void RecordToast(string text)
         {
             lock (toasts) { toasts.Add(text); newToasts.Add(text); }
-            Console.Error.WriteLine("toast: " + text);
         }
 
         internal static void RecordInstall(Intent intent)
@@ -265,7 +330,7 @@ namespace Android.StandIn
         private static void DispatchKey(KeyEvent e)
         {
             var dialog = OpenDialogs().LastOrDefault();
-            var focused = Focused != null && Focused.Shown ? Focused : null;
+            var focused = Focused;
             if (e.Action == KeyEventActions.Up) { e.Tracking = tracker == (dialog ?? (object)Top) && trackedKey == e.KeyCode; tracker = null; }
             if (focused != null && (dialog == null || WindowOf(focused) == (object)dialog) && focused.OnKey(e)) return;
             var top = Top;
@@ -301,9 +366,11 @@ namespace Android.StandIn
                 top.OnPrepareOptionsMenu(top.OptionsMenu);
                 called = true;
             }
-            if (top.Content != null && laidOut.Add(top) && Focused == null)
+            // A window that shows for the first time gives focus to its first focusable view.
+            foreach (var (window, content) in OpenDialogs().Select(d => ((object)d, d.Content)).Prepend((top, top.Content)))
             {
-                var first = All(top.Content).FirstOrDefault(v => v.Focusable && v.Shown);
+                if (content == null || !laidOut.Add(window) || FocusOf(window) != null) continue;
+                var first = All(content).FirstOrDefault(v => v.Focusable && v.Shown);
                 if (first != null) { SetFocus(first); called = true; }
             }
             foreach (var root in new[] { top.Content }.Concat(OpenDialogs().Select(d => d.Content)).Where(r => r != null))

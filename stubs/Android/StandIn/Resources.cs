@@ -222,10 +222,13 @@ namespace Android.StandIn
                 case "invisible": view.Visibility = ViewStates.Invisible; break;
             }
             if (Attr("enabled") == "false") view.Enabled = false;
+            if (Attr("focusable") == "false" || Attr("focusableInTouchMode") == "false") view.NotFocusable = true;
             if (view is TextView text)
             {
                 if (Attr("text") != null) text.Text = ResourceTable.Text(Attr("text"));
                 if (Attr("hint") != null) text.Hint = ResourceTable.Text(Attr("hint"));
+                var ime = Attr("imeOptions");
+                if (ime != null && ime.StartsWith("action") && Enum.TryParse<Android.Views.InputMethods.ImeAction>(ime.Substring(6), true, out var action)) text.ImeOptions = action;
             }
             if (view is CompoundButton button && Attr("checked") == "true") button.Checked = true;
             if (view is ImageView image && Attr("src") != null) image.Image = ResourceTable.Ref(Attr("src"));
