@@ -317,6 +317,9 @@ namespace LogistikService
 
     public class ReportBackDeliveryRequestItem
     {
+        public int RowNo { get; set; }
+        public string ArticleNo { get; set; }
+        public double Quantity { get; set; }
     }
 
     public class ReportBackDeliveryResponse

@@ -28,6 +28,13 @@ namespace OO4Service
     {
         public int State { get; set; }
         public string ErrorMessage { get; set; }
+        public int? SEARCH_ARTICLE_BOOKINGS { get; set; }
+        public int? FORCE_DELIVERED_QTY { get; set; }
+        public int? INCREASE_SCANNING_METHOD { get; set; }
+        public bool? USERS_MAP_TO_SALESMAN { get; set; }
+        public bool? USERS_MAP_TO_OUR_REFERENCE { get; set; }
+        public string USERS_MAP_TO_SALESMAN_DEF { get; set; }
+        public string USERS_MAP_TO_OUR_REFERENCE_DEF { get; set; }
     }
 
     public class GetCompanyInfoRequest : GenericRequest
@@ -115,6 +122,28 @@ namespace OO4Service
     {
         public int State { get; set; }
         public string ErrorMessage { get; set; }
+        public string Nr { get; set; }
+        public string Name { get; set; }
+        public string OrganisationNo { get; set; }
+        public string EmailAddress { get; set; }
+        public string Telephone { get; set; }
+        public string Telephone2 { get; set; }
+        public string MobileTelephone { get; set; }
+        public string Fax { get; set; }
+        public string Address { get; set; }
+        public string Address2 { get; set; }
+        public string ZipCode { get; set; }
+        public string City { get; set; }
+        public string CountryCode { get; set; }
+        public string Country { get; set; }
+        public string DeliveryName { get; set; }
+        public string DeliveryAddress { get; set; }
+        public string DeliveryAddress2 { get; set; }
+        public string DeliveryZipCode { get; set; }
+        public string DeliveryCity { get; set; }
+        public string DeliveryCountryCode { get; set; }
+        public string DeliveryCountry { get; set; }
+        public string Currency { get; set; }
     }
 
     public class GetContactsRequest : GenericRequest
@@ -126,10 +155,40 @@ namespace OO4Service
     {
         public int State { get; set; }
         public string ErrorMessage { get; set; }
+        public List<GetContactsResponseItem> Items { get; set; }
+    }
+
+    public class GetContactsResponseItem
+    {
+        public string Name { get; set; }
+        public string Telephone { get; set; }
+        public string Email { get; set; }
     }
 
     public class CreateCustomerRequest : GenericRequest
     {
+        public string Nr { get; set; }
+        public string Name { get; set; }
+        public string OrganisationNo { get; set; }
+        public string EmailAddress { get; set; }
+        public string Telephone { get; set; }
+        public string Telephone2 { get; set; }
+        public string MobileTelephone { get; set; }
+        public string Fax { get; set; }
+        public string Address { get; set; }
+        public string Address2 { get; set; }
+        public string ZipCode { get; set; }
+        public string City { get; set; }
+        public string CountryCode { get; set; }
+        public string Country { get; set; }
+        public string DeliveryName { get; set; }
+        public string DeliveryAddress { get; set; }
+        public string DeliveryAddress2 { get; set; }
+        public string DeliveryZipCode { get; set; }
+        public string DeliveryCity { get; set; }
+        public string DeliveryCountryCode { get; set; }
+        public string DeliveryCountry { get; set; }
+        public string Currency { get; set; }
     }
 
     public class CreateCustomerResponse
@@ -184,6 +243,28 @@ namespace OO4Service
 
     public class SearchCustomerResponseItem
     {
+        public string Nr { get; set; }
+        public string Name { get; set; }
+        public string OrganisationNo { get; set; }
+        public string EmailAddress { get; set; }
+        public string Telephone { get; set; }
+        public string Telephone2 { get; set; }
+        public string MobileTelephone { get; set; }
+        public string Fax { get; set; }
+        public string Address { get; set; }
+        public string Address2 { get; set; }
+        public string ZipCode { get; set; }
+        public string City { get; set; }
+        public string CountryCode { get; set; }
+        public string Country { get; set; }
+        public string DeliveryName { get; set; }
+        public string DeliveryAddress { get; set; }
+        public string DeliveryAddress2 { get; set; }
+        public string DeliveryZipCode { get; set; }
+        public string DeliveryCity { get; set; }
+        public string DeliveryCountryCode { get; set; }
+        public string DeliveryCountry { get; set; }
+        public string Currency { get; set; }
     }
 
     #endregion
@@ -231,6 +312,19 @@ namespace OO4Service
     {
         public int State { get; set; }
         public string ErrorMessage { get; set; }
+        public string Nr { get; set; }
+        public string Name { get; set; }
+        public string ExtraName { get; set; }
+        public string Unit { get; set; }
+        public string Barcode { get; set; }
+        public string StockPlace { get; set; }
+        public string Remark1 { get; set; }
+        public string Remark2 { get; set; }
+        public string MainSupplier { get; set; }
+        public string Currency { get; set; }
+        public decimal? QuantityInStock { get; set; }
+        public decimal? Available { get; set; }
+        public decimal? Price { get; set; }
     }
 
     public class GetArticlesRequest : GenericRequest
@@ -318,10 +412,45 @@ namespace OO4Service
 
     public class OrderHead
     {
+        public int OrderNr { get; set; }
+        public string CustomerNr { get; set; }
+        public string Name { get; set; }
+        public string Address { get; set; }
+        public string Address2 { get; set; }
+        public string ZipCode { get; set; }
+        public string City { get; set; }
+        public string Country { get; set; }
+        public string CountryCode { get; set; }
+        public string DeliveryName { get; set; }
+        public string DeliveryAddress { get; set; }
+        public string DeliveryAddress2 { get; set; }
+        public string DeliveryZipCode { get; set; }
+        public string DeliveryCity { get; set; }
+        public string DeliveryCountry { get; set; }
+        public string DeliveryCountryCode { get; set; }
+        public string YourReferens { get; set; }
+        public string YourOrderNr { get; set; }
+        public string OurReferens { get; set; }
+        public string Seller { get; set; }
+        public string DeliveryWay { get; set; }
+        public string Project { get; set; }
+        public string ProfitCentre { get; set; }
+        public DateTime? DeliveryDate { get; set; }
+        public bool Delivered { get; set; }
+        public bool Cancelled { get; set; }
+        public bool Not_Done { get; set; }
     }
 
     public class OrderRow
     {
+        public int RowNr { get; set; }
+        public bool IsTextRow { get; set; }
+        public string ArticleNr { get; set; }
+        public string Text { get; set; }
+        public string Unit { get; set; }
+        public decimal? QtyOrdered { get; set; }
+        public decimal? Price { get; set; }
+        public decimal? DiscountPercent { get; set; }
     }
 
     public class GetOrderRequest : GenericRequest
@@ -339,6 +468,7 @@ namespace OO4Service
 
     public class CreateOrderRequest : GenericRequest
     {
+        public int OrderNr { get; set; }
         public string CustomerNr { get; set; }
         public DateTime? DeliveryDate { get; set; }
         public string YourOrderNr { get; set; }
