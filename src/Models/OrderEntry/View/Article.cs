@@ -1,4 +1,3 @@
-using System;
 using OO4Service;
 
 namespace Logistik.Models.OrderEntry.View
@@ -36,7 +35,7 @@ namespace Logistik.Models.OrderEntry.View
 
         public string SerialNumber { get; set; }
 
-        public decimal Price { get; set; }
+        public decimal? Price { get; set; }
 
         public string Currency { get; set; }
 
@@ -44,11 +43,11 @@ namespace Logistik.Models.OrderEntry.View
 
         public decimal Quantity { get; set; }
 
-        public decimal QuantityInStock { get; set; }
+        public decimal? QuantityInStock { get; set; }
 
-        public decimal QuantityAvailable { get; set; }
+        public decimal? QuantityAvailable { get; set; }
 
-        public decimal QuantityOrderedInStock { get; set; }
+        public decimal? QuantityOrderedInStock { get; set; }
 
         public bool SetAsRest { get; set; }
 
@@ -90,13 +89,14 @@ namespace Logistik.Models.OrderEntry.View
                 Remark1 = item.Remark1,
                 Remark2 = item.Remark2,
                 StockPlace = item.StockPlace,
-                QuantityInStock = Convert.ToDecimal(item.QuantityInStock),
-                QuantityAvailable = Convert.ToDecimal(item.Available)
+                QuantityInStock = item.QuantityInStock,
+                QuantityAvailable = item.Available
             };
         }
 
         /// <summary>
-        /// An article read by number, with its price when the request asked for it.
+        /// An article read by number, with its price and currency when the request asked for
+        /// them. The reserved quantity is what is in stock but not available.
         /// </summary>
         public static Article CreateFromGetArticleResponse(GetArticleResponse resp)
         {
@@ -110,12 +110,12 @@ namespace Logistik.Models.OrderEntry.View
                 Remark1 = resp.Remark1,
                 Remark2 = resp.Remark2,
                 StockPlace = resp.StockPlace,
-                QuantityInStock = Convert.ToDecimal(resp.QuantityInStock),
-                QuantityAvailable = Convert.ToDecimal(resp.Available),
-                QuantityOrderedInStock = Convert.ToDecimal(resp.QuantityBooked),
-                Price = Convert.ToDecimal(resp.Price),
-                Currency = resp.Currency,
-                Weight = resp.Weight
+                MainSupplier = resp.MainSupplier,
+                QuantityInStock = resp.QuantityInStock,
+                QuantityAvailable = resp.Available,
+                QuantityOrderedInStock = resp.QuantityInStock - resp.Available,
+                Price = resp.Price,
+                Currency = resp.Currency
             };
         }
     }
