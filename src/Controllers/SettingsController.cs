@@ -49,7 +49,7 @@ namespace Logistik.Controllers
         {
             public int SendEmailAfterRepporting { get; set; }
 
-            public Models.OrderEntry.DefaultRecipientModes DefaultEmailRecepient { get; set; }
+            public string DefaultEmailRecepient { get; set; }
 
             public string Email_BCC { get; set; }
         }
