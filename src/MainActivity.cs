@@ -1054,6 +1054,23 @@ namespace Logistik
       progressDialog.KeyPress += ProgressDialog_KeyPress;
     }
 
+    private void DismissProgressDialog()
+    {
+      if (progressDialog != null && progressDialog.IsShowing)
+      {
+        RunOnUiThread(() => { progressDialog.Dismiss(); });
+      }
+    }
+
+    private void ProgressDialog_KeyPress(object sender, DialogKeyEventArgs e)
+    {
+      // Back only closes the dialog; the running work goes on.
+      if (e.KeyCode == Keycode.Back && progressDialog != null)
+      {
+        RunOnUiThread(() => { progressDialog.Dismiss(); });
+      }
+    }
+
     private async Task SearchArticlesAsync(SearchQueryProducts search)
     {
       try
