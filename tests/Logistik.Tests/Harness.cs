@@ -65,6 +65,22 @@ namespace Logistik.Tests
         public string Do(string line) => (string)command.Invoke(device, new object[] { line });
 
         /// <summary>Runs the commands in turn and returns the last screen.</summary>
-        public string Do(params string[] lines) => lines.Select(Do).Last();
+        public string Do(params string[] lines) => lines.Select(Do).ToList().Last();
+
+        /// <summary>
+        /// On a freshly installed app: answers the "no settings" dialog, adds a server row for
+        /// 127.0.0.1 and the server's port in ServerSettings, saves it in GalbemexServerSettings and
+        /// so restarts through Loading. Returns the screen after the restart (Login).
+        /// </summary>
+        public string Configure(Server server, bool figurator = false) => Do(
+            "dialog positive", "click openLogistikaddressesBtn", "click addServerBtn",
+            "select ServerTypeSpinner " + (figurator ? 1 : 0),
+            "type addressEditText 127.0.0.1", "type PortOrderEntryEditText " + server.Port,
+            "type PortROEditText " + server.Port, "type SuffixEditText DPServices",
+            "type NameToShowEditText Test", "click SaveButton", "click btnSaveServerSettings");
+
+        /// <summary>Logs in on the Login screen; returns the screen after (MainActivity, or Login with its message).</summary>
+        public string LogIn(string user, string password) =>
+            Do("type username " + user, "type password " + password, "click loginBtn");
     }
 }

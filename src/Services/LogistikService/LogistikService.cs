@@ -622,6 +622,8 @@ namespace LogistikService
         public GetSettingsResponseKolli Kolli { get; set; }
         public GetSettingsResponseManualDeliveryOut ManualDeliveryOut { get; set; }
         public GetSettingsResponsePicklist Picklist { get; set; }
+        public Logistik.TSettings ServerSettings { get; set; }
+        public Logistik.Controllers.SettingsController.DeliveryModuleSettingsModel DeliveryModule { get; set; }
     }
 
     public class GetSettingsResponseKolli
@@ -734,6 +736,7 @@ namespace LogistikService
     {
         public int State { get; set; }
         public string ErrorMessage { get; set; }
+        public List<Logistik.TProfitCentre> Items { get; set; }
     }
 
     public class GetProjectsRequest
@@ -747,6 +750,7 @@ namespace LogistikService
     {
         public int State { get; set; }
         public string ErrorMessage { get; set; }
+        public List<Logistik.TProject> Items { get; set; }
     }
 
     public class GetAccountsRequest

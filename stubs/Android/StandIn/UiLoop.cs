@@ -29,6 +29,9 @@ namespace Android.StandIn
         internal static TimeSpan PendingLimit = TimeSpan.FromSeconds(3);
         internal static TimeSpan AnrTimeout = TimeSpan.FromSeconds(60);
 
+        // Pool workers already busy at boot (a test host's own) are not the app's.
+        private readonly int baseline = BusyWorkers();
+
         internal UiLoop(Action<Exception> unhandled)
         {
             this.unhandled = unhandled;
@@ -96,14 +99,14 @@ namespace Android.StandIn
             long quietSince = 0, lastCompleted = -1, seenActivity = -1;
             while (clock.Elapsed < timeout)
             {
-                ThreadPool.GetAvailableThreads(out var available, out _);
-                ThreadPool.GetMaxThreads(out var max, out _);
-                var busyWorkers = max - available - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
+                var busyWorkers = BusyWorkers();
                 var completed = ThreadPool.CompletedWorkItemCount;
                 var activity = Interlocked.Read(ref lastActivity);
                 var calm = queue.Count == 0 && Volatile.Read(ref running) == 0 && Volatile.Read(ref operations) <= 0
-                    && ThreadPool.PendingWorkItemCount == 0 && busyWorkers <= 0;
-                if (!calm || activity != seenActivity || completed != lastCompleted)
+                    && ThreadPool.PendingWorkItemCount == 0 && busyWorkers <= baseline;
+                // Pool work that completes while none of the app's work is pending is a host's own
+                // (a test host completes timer work all the time).
+                if (!calm || activity != seenActivity || completed != lastCompleted && FlowsPending())
                 {
                     quietSince = Stopwatch.GetTimestamp();
                     seenActivity = activity;
@@ -117,6 +120,13 @@ namespace Android.StandIn
                 Thread.Sleep(10);
             }
             return false;
+        }
+
+        private static int BusyWorkers()
+        {
+            ThreadPool.GetAvailableThreads(out var available, out _);
+            ThreadPool.GetMaxThreads(out var max, out _);
+            return max - available - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
         }
 
         /// <summary>Whether work started from the UI thread is still pending (its mark is reachable and recently ran).</summary>
