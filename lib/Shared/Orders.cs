@@ -1,5 +1,6 @@
 // Shared models of the Figurator API: sales and purchase orders, shipping registers, suppliers,
 // printing.
+using System;
 using Dpab.Figurator.Libs.Shared.Features.Journal.Common.OrderLine;
 
 namespace Dpab.Figurator.Libs.Shared.Features.Sales.SalesOrder.Models
@@ -10,19 +11,30 @@ namespace Dpab.Figurator.Libs.Shared.Features.Sales.SalesOrder.Models
 
     public class DpabSalesOrderLine
     {
+        public string Id { get; set; }
         public DpabOrderLine OrderLine { get; set; }
+        public decimal Quantity { get; set; }
+        public decimal DeliveredQuantity { get; set; }
+        public decimal PickedQuantity { get; set; }
     }
 
     public class DpabSalesOrderListItem
     {
+        public string Id { get; set; }
+        public string CustomerId { get; set; }
+        public string CustomerName { get; set; }
+        public DateTime? DeliveryDate { get; set; }
+        public string LockedBy { get; set; }
     }
 
     public class DpabSalesOrderPosting
     {
+        public bool DeliveryNote { get; set; }
     }
 
     public class SalesOrderListQuery
     {
+        public string SearchText { get; set; }
     }
 }
 

@@ -11,6 +11,7 @@ using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.Product;
 using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.Product.Models;
 using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.ProductLocation;
 using Dpab.Figurator.Libs.Shared.Features.Sales.SalesOrder.Models;
+using Flurl.Http;
 using Flurl.Http.Configuration;
 using Logistik.Barcode;
 using Logistik.Common.Enums;
