@@ -82,6 +82,7 @@ namespace Android.App
         public void StartActivityForResult(Intent intent, int requestCode) => Device.Launch(this, intent, requestCode);
 
         public void SetResult(Result resultCode, Intent data) { ResultCode = resultCode; ResultData = data; }
+        public void SetResult(Result resultCode) => SetResult(resultCode, null);
 
         public virtual void Finish() => Device.Finish(this);
 

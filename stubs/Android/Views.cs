@@ -13,6 +13,17 @@ namespace Android.Views
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
     public enum WindowFeatures { ActionBar = 8, CustomTitle = 7, IndeterminateProgress = 5, NoTitle = 1 }
     public enum KeyEventActions { Down = 0, Up = 1 }
+    public enum MotionEventActions { Down = 0, Up = 1, Move = 2 }
+
+    /// <summary>A touch on the screen: where (in the view's pixels) and what (down, move, up).</summary>
+    public class MotionEvent : Java.Lang.Object
+    {
+        internal MotionEvent(MotionEventActions action, float x, float y) { Action = action; this.x = x; this.y = y; }
+        private readonly float x, y;
+        public MotionEventActions Action { get; }
+        public float GetX() => x;
+        public float GetY() => y;
+    }
 
     public enum Keycode
     {
@@ -117,6 +128,9 @@ namespace Android.Views
         }
 
         internal bool HasClick => Click != null;
+
+        /// <summary>A touch on this view (the device's draw command); true when handled.</summary>
+        public virtual bool OnTouchEvent(MotionEvent e) => false;
 
         /// <summary>Handles a key sent to this view while focused; true when consumed.</summary>
         internal virtual bool OnKey(KeyEvent e) => false;

@@ -229,6 +229,8 @@ namespace LogistikService
 
     public enum GetOrdersForDeliverySearchField
     {
+        All,
+        Dispatcher
     }
 
     public class GetOrdersForDeliveryRequest

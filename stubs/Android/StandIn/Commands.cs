@@ -18,7 +18,7 @@ namespace Android.StandIn
 
         /// <summary>
         /// Runs one command (screen, click ID, longclick ID [N], type ID TEXT, key KEYCODE|SCANCODE|ime, check ID, select ID N,
-        /// item ID N [CHILD], menu ID, dialog positive|negative|neutral, dialog item N, dialog date YYYY-MM-DD, back,
+        /// item ID N [CHILD], draw ID X,Y [X,Y …], menu ID, dialog positive|negative|neutral, dialog item N, dialog date YYYY-MM-DD, back,
         /// scan DATA [SYMBOLOGY], start CLASS [key=value|key:int=N|key:bool=B …], quit), waits until the app is idle and returns the screen.
         /// </summary>
         public string Command(string line)
@@ -89,6 +89,20 @@ namespace Android.StandIn
                         var v = Find(Arg(1));
                         var n = Num(2);
                         if (w.Length > 3) ClickInRow(v, n, w[3]); else ClickItem(v, n, false);
+                    });
+                    return;
+                case "draw":
+                    // One stroke of a finger over the view: down at the first point, moves, up at the last.
+                    OnUi(() =>
+                    {
+                        var v = Find(Arg(1));
+                        Require(v.Enabled, v);
+                        var points = w.Skip(2).Select(p => p.Split(',')).Select(p => p.Length == 2 && float.TryParse(p[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var x)
+                            && float.TryParse(p[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var y) ? (x, y) : throw new CommandException("expected X,Y: " + string.Join(",", p))).ToList();
+                        if (points.Count == 0) throw new CommandException("missing argument for draw");
+                        for (int i = 0; i < points.Count; i++)
+                            v.OnTouchEvent(new MotionEvent(i == 0 ? MotionEventActions.Down : MotionEventActions.Move, points[i].x, points[i].y));
+                        v.OnTouchEvent(new MotionEvent(MotionEventActions.Up, points[^1].x, points[^1].y));
                     });
                     return;
                 case "menu": OnUi(() => ChooseMenu(Arg(1))); return;
