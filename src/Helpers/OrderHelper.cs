@@ -442,8 +442,9 @@ namespace Logistik.Helpers
         }
 
         /// <summary>
-        /// The delivered rows of an order for the delivery report: each article row with its
-        /// picked quantity. Text rows carry no quantity and are not sent.
+        /// The delivered rows of an order for the delivery report: each article row with the
+        /// quantity the delivery screen shows and changes (QtyDeliveredOriginal). Text rows carry
+        /// no quantity and are not sent.
         /// </summary>
         public static LogistikService.ReportBackDeliveryRequestItem[] ConvertOrderModelToRequest(List<OrderLineModel> rows)
         {
@@ -454,7 +455,7 @@ namespace Logistik.Helpers
             {
                 RowNo = x.OrderLineNo,
                 ArticleNo = x.ProductNo,
-                Quantity = Convert.ToDouble(x.PickedItems)
+                Quantity = Convert.ToDouble(x.QtyDeliveredOriginal ?? 0)
             }).ToArray();
         }
 

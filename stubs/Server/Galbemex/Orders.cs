@@ -1,7 +1,8 @@
 // Business-server stand-in: the Galbemex "Logistik" sales-order methods for order picking and
 // delivery (order lists, pick lists, row and pick reports, delivery report, signature, dispatcher
 // and way-of-delivery changes). An order goes Open → Picked (ReportPicklist) → Delivered
-// (ReportBackDelivery); picking takes the goods from stock.
+// (ReportBackDelivery); picking takes the goods from stock, and a delivery that differs from the
+// pick (a changed line, an article added or returned at the customer) moves the difference.
 using Newtonsoft.Json.Linq;
 
 namespace Logistik.Server.Galbemex
@@ -20,6 +21,7 @@ namespace Logistik.Server.Galbemex
             Handlers["Logistik/GetDeliveryOrder"] = GetDeliveryOrder;
             Handlers["Logistik/ReportBackDelivery"] = ReportBackDelivery;
             Handlers["Logistik/StoreSignature"] = StoreSignature;
+            Handlers["Logistik/GetSignature"] = GetSignature;
             Handlers["Logistik/SetDispatcherForOrder"] = (s, req) => SetOrderCode(s, req, "DispatcherCode", "dispatchers", "Dispatcher", "Speditören");
             Handlers["Logistik/SetOrderWayOfDelivery"] = (s, req) => SetOrderCode(s, req, "WayOfDeliveryCode", "waysOfDelivery", "WayOfDeliveryCode", "Leveranssättet");
         }
@@ -293,7 +295,7 @@ namespace Logistik.Server.Galbemex
         }
 
         /// <summary>GetDeliveryOrderRequest: OrderNo, UserId, Username. A picked order; the rows'
-        /// QuantityDelivered is what the pick sent.</summary>
+        /// QuantityDelivered is what the pick sent. Opening it for delivery locks it for the user.</summary>
         static JObject GetDeliveryOrder(ServerState s, JObject req)
         {
             var o = SalesOrder(s, req);
@@ -301,6 +303,7 @@ namespace Logistik.Server.Galbemex
                 return Fail($"Order {req.Str("OrderNo")} finns inte");
             if (!HasStatus(o, "Picked"))
                 return Fail(HasStatus(o, "Open") ? $"Order {o["OrderNo"]} är inte plockad" : $"Order {o["OrderNo"]} är redan levererad");
+            o["LockedBy"] = req.Str("Username") ?? "";
 
             var c = s.Customer((string)o["CustomerNo"]);
             var items = new JArray();
@@ -345,24 +348,105 @@ namespace Logistik.Server.Galbemex
             });
         }
 
-        /// <summary>ReportBackDeliveryRequest: OrderNo, CustomerNo, PrinterName, Items. Answer:
-        /// Success. The picked order is handed over to the customer.</summary>
+        /// <summary>The customer number the app sends to release an order it leaves undelivered.</summary>
+        const string UnlockWithoutTrace = "***UnlockWithoutTrace***";
+
+        /// <summary>ReportBackDeliveryRequest: OrderNo, CustomerNo, PrinterName, Items (RowNo,
+        /// ArticleNo, Quantity). Answer: Success. The picked order is handed over to the customer:
+        /// each item is what the customer got of the row (an item without a row of the order is an
+        /// article added at delivery, negative when returned); what differs from the pick leaves or
+        /// comes back to stock. With the customer number UnlockWithoutTrace the order is only
+        /// released.</summary>
         static JObject ReportBackDelivery(ServerState s, JObject req)
         {
             var o = SalesOrder(s, req);
             if (o == null)
                 return Fail($"Order {req.Str("OrderNo")} finns inte");
+            if (req.Str("CustomerNo") == UnlockWithoutTrace)
+            {
+                o["LockedBy"] = "";
+                return Ok(new { Success = true });
+            }
             if (!ServerState.Same(o["CustomerNo"], req.Str("CustomerNo") ?? (string)o["CustomerNo"]))
                 return Fail($"Order {o["OrderNo"]} hör inte till kund {req.Str("CustomerNo")}");
             if (!HasStatus(o, "Picked"))
                 return Fail(HasStatus(o, "Open") ? $"Order {o["OrderNo"]} är inte plockad" : $"Order {o["OrderNo"]} är redan levererad");
+
+            var rows = ServerState.RowsOf(o).ToList();
+            var items = (req.Get("Items") as JArray)?.OfType<JObject>().ToList() ?? new List<JObject>();
+            foreach (var item in items)
+            {
+                var row = rows.FirstOrDefault(r => (int?)r["RowNo"] == item.Int("RowNo") && (bool?)r["IsTextRow"] != true);
+                if (row != null && !ServerState.Same(row["ArticleNo"], item.Str("ArticleNo") ?? ""))
+                    return Fail($"Rad {row["RowNo"]} på order {o["OrderNo"]} gäller artikel {row["ArticleNo"]}, inte {item.Str("ArticleNo")}");
+                if (row == null && s.Article(item.Str("ArticleNo")) == null)
+                    return Fail($"Artikel {item.Str("ArticleNo")} finns inte");
+            }
+
+            foreach (var item in items)
+            {
+                var qty = item.Dbl("Quantity");
+                var row = rows.FirstOrDefault(r => (int?)r["RowNo"] == item.Int("RowNo") && (bool?)r["IsTextRow"] != true);
+                if (row == null)
+                {
+                    row = new JObject
+                    {
+                        ["RowNo"] = rows.Select(r => (int?)r["RowNo"] ?? 0).DefaultIfEmpty(0).Max() + 1,
+                        ["ArticleNo"] = s.Article(item.Str("ArticleNo"))["ArticleNo"],
+                        ["QuantityOrdered"] = 0.0,
+                        ["QuantityDelivered"] = 0.0,
+                        ["PickedQuantity"] = 0.0,
+                        ["PriceEach"] = s.Article(item.Str("ArticleNo"))["Price"],
+                        ["AddedAtDelivery"] = true,
+                    };
+                    ((JArray)o["Rows"]).Add(row);
+                    rows.Add(row);
+                }
+                var difference = qty - Num(row["PickedQuantity"]);
+                if (difference > 0)
+                    TakeFromStock(s, (string)row["ArticleNo"], difference);
+                else if (difference < 0)
+                    PutInStock(s, (string)row["ArticleNo"], -difference);
+                row["QuantityDelivered"] = Num(row["QuantityDelivered"]) + difference;
+                row["PickedQuantity"] = qty;
+            }
+
             o["Status"] = "Delivered";
+            o["LockedBy"] = "";
             o["DeliveredAt"] = DateTime.Now;
             o["DeliveredBy"] = req.Str("Username") ?? o["PickedBy"];
             o["DeliveryItems"] = req.Get("Items")?.DeepClone();
             if (!string.IsNullOrEmpty(req.Str("PrinterName")))
                 PrintJob(s, req.Str("PrinterName"), "Följesedel", (long)o["OrderNo"]);
             return Ok(new { Success = true });
+        }
+
+        /// <summary>Goods back from a delivery go to the article's own stock place.</summary>
+        static void PutInStock(ServerState s, string articleNo, double qty)
+        {
+            var a = s.Article(articleNo);
+            if (a == null || (bool?)a["IsStockGoods"] == false)
+                return;
+            var place = (string)a["StockPlace"] ?? "";
+            var own = s.Items("stock").FirstOrDefault(q => ServerState.Same(q["ArticleNo"], articleNo) && ServerState.Same(q["StockPlace"], place));
+            if (own == null)
+            {
+                own = new JObject { ["ArticleNo"] = articleNo, ["StockPlace"] = place, ["Quantity"] = 0.0 };
+                s.List("stock").Add(own);
+            }
+            own["Quantity"] = Num(own["Quantity"]) + qty;
+        }
+
+        /// <summary>GetSignatureRequest: DocumentNo (order no.). Answer: B64Data, the image stored
+        /// with StoreSignature.</summary>
+        static JObject GetSignature(ServerState s, JObject req)
+        {
+            var o = SalesOrder(s, req);
+            if (o == null)
+                return Fail($"Dokument {req.Str("DocumentNo")} finns inte");
+            if (string.IsNullOrEmpty((string)o["Signature"]))
+                return Fail($"Order {o["OrderNo"]} har ingen signatur");
+            return Ok(new { DocumentNo = (long)o["OrderNo"], B64Data = (string)o["Signature"] });
         }
 
         /// <summary>StoreSignatureRequest: DocumentNo (order no.), B64Data (image), UserId.</summary>
