@@ -475,7 +475,7 @@ namespace Logistik.Activities
 
             // No accounting year for the chosen date means no account plan, so the dialog is not
             // opened.
-            int? yearId = Globals.Instance.AccountPlanModel.GetYearId(date);
+            string yearId = Globals.Instance.AccountPlanModel.GetYearId(date);
             if (yearId == null)
             {
                 RunOnUiThread(() => Toast.MakeText(this, Resources.GetString(Resource.String.DzYearTxt), ToastLength.Short).Show());

@@ -76,13 +76,13 @@ namespace Logistik.Activities
             if (normalmodeRadio.Checked)
             {
                 _editor.PutInt(Defs.SharedPrefs.InventoryModes, 1);
-                Inventory.inventoryModeState = Defs.InventoryModeStates.NormalState;
+                InventoryActivity.inventoryModeState = Defs.InventoryModeStates.NormalState;
                 SQLiteController.DeleteHistoryWhenInventoryModesChanged(Defs.InventoryModeStates.OfflineState);
             }
             else
             {
                 _editor.PutInt(Defs.SharedPrefs.InventoryModes, 2);
-                Inventory.inventoryModeState = Defs.InventoryModeStates.OfflineState;
+                InventoryActivity.inventoryModeState = Defs.InventoryModeStates.OfflineState;
                 SQLiteController.DeleteHistoryWhenInventoryModesChanged(Defs.InventoryModeStates.NormalState);
             }
             
@@ -98,11 +98,11 @@ namespace Logistik.Activities
             {
                 case 1:
                     normalmodeRadio.Checked = true;
-                    Inventory.inventoryModeState = Defs.InventoryModeStates.NormalState;
+                    InventoryActivity.inventoryModeState = Defs.InventoryModeStates.NormalState;
                     break;
                 case 2:
                     offlinemodeRadio.Checked = true;
-                    Inventory.inventoryModeState = Defs.InventoryModeStates.OfflineState;
+                    InventoryActivity.inventoryModeState = Defs.InventoryModeStates.OfflineState;
                     break;
             }
 

@@ -30,7 +30,7 @@ namespace Logistik.Helpers
             }
         }
 
-        public static double ConvertToDouble(string doubleval)
+        public static double ConvertToDouble(this string doubleval)
         {
             try
             {
