@@ -61,7 +61,8 @@ namespace Logistik.Server.Galbemex
         }
 
         /// <summary>GetOfflineArticlesRequest: Quantity (page size), StartFromArticle (the last
-        /// article no. of the previous page; empty for the first page). Sorted by article no.</summary>
+        /// article no. of the previous page; empty for the first page). Sorted by article no. Stock
+        /// goods only: the app takes every row it gets as a stock article to count.</summary>
         static JObject LogistikOfflineArticles(ServerState s, JObject req)
         {
             var quantity = req.Int("Quantity", int.MaxValue);
@@ -69,6 +70,7 @@ namespace Logistik.Server.Galbemex
                 quantity = int.MaxValue;
             var start = req.Str("StartFromArticle") ?? "";
             var items = s.Items("articles")
+                .Where(a => (bool?)a["IsStockGoods"] != false)
                 .Where(a => string.Compare((string)a["ArticleNo"], start, StringComparison.OrdinalIgnoreCase) > 0)
                 .OrderBy(a => (string)a["ArticleNo"], StringComparer.OrdinalIgnoreCase)
                 .Take(quantity)
