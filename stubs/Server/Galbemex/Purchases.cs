@@ -48,18 +48,36 @@ namespace Logistik.Server.Galbemex
 
         static double Rest(JObject row) => Math.Max(0, Num(row["QuantityOrdered"]) - Num(row["QuantityDelivered"]));
 
-        /// <summary>GetBookingsRequest: UserId. The open purchase orders.</summary>
-        static JObject GetBookings(ServerState s, JObject req) => Ok(new
+        /// <summary>GetBookingsRequest: SearchField as TGetBookingsSearchFields (0 purchase order
+        /// no., 1 supplier no., 2 supplier name contains, 3 supplier order no.), SearchValue (empty:
+        /// all), UserId. The open purchase orders that match.</summary>
+        static JObject GetBookings(ServerState s, JObject req)
         {
-            Items = s.Items("purchaseOrders").Where(o => !ServerState.IsClosed(o)).OrderBy(o => (long)o["BookingNo"]).Select(o => new
+            var field = req.Int("SearchField");
+            var value = (req.Str("SearchValue") ?? "").Trim();
+            Func<JObject, bool> match = field switch
             {
-                BookingNo = (long)o["BookingNo"],
-                SupplierNo = (string)o["SupplierNo"],
-                SupplierName = (string)s.Supplier((string)o["SupplierNo"])?["SupplierName"],
-                BookingDate = (DateTime?)o["BookingDate"],
-                DeliveryDate = (DateTime?)o["DeliveryDate"],
-            })
-        });
+                0 => o => value.Length == 0 || ServerState.Same(o["BookingNo"], value),
+                1 => o => value.Length == 0 || ServerState.Same(o["SupplierNo"], value),
+                2 => o => Contains(s.Supplier((string)o["SupplierNo"])?["SupplierName"], value),
+                3 => o => value.Length == 0 || ServerState.Same(o["SupplierOrderNo"], value),
+                _ => null,
+            };
+            if (match == null)
+                return Fail($"Okänt sökfält {field}");
+            return Ok(new
+            {
+                Items = s.Items("purchaseOrders").Where(o => !ServerState.IsClosed(o)).Where(match).OrderBy(o => (long)o["BookingNo"]).Select(o => new
+                {
+                    BookingNo = (long)o["BookingNo"],
+                    SupplierNo = (string)o["SupplierNo"],
+                    SupplierName = (string)s.Supplier((string)o["SupplierNo"])?["SupplierName"],
+                    SupplierOrderNo = (string)o["SupplierOrderNo"],
+                    BookingDate = (DateTime?)o["BookingDate"],
+                    DeliveryDate = (DateTime?)o["DeliveryDate"],
+                })
+            });
+        }
 
         /// <summary>GetSingleBookingRequest: BookingNo, UserId. QuantityExpected is what is still to come.</summary>
         static JObject GetSingleBooking(ServerState s, JObject req)
