@@ -166,16 +166,19 @@ namespace Logistik.Activities
                 line.RestFlagIsSet = data.GetBooleanExtra("RestFlag", false);
                 line.QuantityPicked = line.QuantityAlreadyPicked;
                 line.ChangesMade = true;
-                lines.RemoveAll(x => x.PurchaseNo == line.PurchaseNo && x.RowNr == line.RowNr && x.ProductNo == line.ProductNo);
+                int index = lines.FindIndex(x => x.PurchaseNo == line.PurchaseNo && x.RowNr == line.RowNr && x.ProductNo == line.ProductNo);
+                if (index >= 0)
+                {
+                    lines.RemoveAt(index);
+                }
                 if (!data.GetBooleanExtra("remove", false))
                 {
-                    lines.Add(line);
+                    lines.Insert(index >= 0 ? index : lines.Count, line);
                 }
                 if (line.PurchaseNo >= 0)
                 {
                     SQLiteController.SavePurchaseItemsInSqlite(new List<PurchaseLineModel> { line });
                 }
-                lines = PurchaseController.Instance.ApplyLogicalStuffForQuantityAndRest(PurchaseController.PurchaseSort.PurchaseNo, PurchaseController.Instance.PurchaseItemsGalbemexOriginal, lines);
             }
             PopulateList();
         }
@@ -186,6 +189,7 @@ namespace Logistik.Activities
         /// </summary>
         private async Task ReportAsync()
         {
+            lines = PurchaseController.Instance.ApplyLogicalStuffForQuantityAndRest(PurchaseController.PurchaseSort.PurchaseNo, PurchaseController.Instance.PurchaseItemsGalbemexOriginal, lines);
             var received = lines.Where(x => x.ChangesMade).ToList();
             if (!received.Any())
             {

@@ -39,8 +39,10 @@ namespace Logistik.Controllers
 
         /// <summary>
         /// Each line takes the expected quantity of its original row (same purchase and row
-        /// number); a rest the user did not set becomes what is still expected after the
-        /// quantity already picked. The lines come back ordered by the sort key.
+        /// number); on a line with something picked, a rest the user did not set becomes what is
+        /// still expected after the quantity already picked (a rest set before any pick would
+        /// show in PurchaseProduct's rest field and be taken as typed). The lines come back
+        /// ordered by the sort key.
         /// </summary>
         public List<PurchaseLineModel> ApplyLogicalStuffForQuantityAndRest(PurchaseSort sort, List<PurchaseLineModel> original, List<PurchaseLineModel> lines)
         {
@@ -52,7 +54,7 @@ namespace Logistik.Controllers
                     line.ExpectedNo = originalLine.ExpectedNo;
                 }
 
-                if (!line.RestSetByUser)
+                if (!line.RestSetByUser && line.QuantityAlreadyPicked > 0)
                 {
                     line.Rest = Math.Max(0, line.ExpectedNo - line.QuantityAlreadyPicked);
                 }
