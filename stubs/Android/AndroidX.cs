@@ -132,6 +132,7 @@ namespace AndroidX.RecyclerView.Widget
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
             public virtual long GetItemId(int position) => -1;
             public void NotifyDataSetChanged() => Dirty = true;
+            public void NotifyItemChanged(int position) => Dirty = true;
         }
 
         public abstract class ViewHolder : Java.Lang.Object
