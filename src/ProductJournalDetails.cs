@@ -261,7 +261,7 @@ namespace Logistik
                     string barcode = e.Barcode.Trim();
 
                     // Returnerar en matchande artikel
-                    var product = await FiguratorController.GetProductsAsync(new() { SearchField = ProductSearchField.Barcode, Query = barcode });
+                    var product = await FiguratorController.GetProductsAsync(new Dpab.Figurator.Libs.Shared.Features.Journal.Stock.Product.Models.ProductListQuery() { SearchField = ProductSearchField.Barcode, Query = barcode });
                     // First() throws when no product matches the barcode. The catch below turns
                     // that into an error toast.
                     var productId = product.First().Id;
