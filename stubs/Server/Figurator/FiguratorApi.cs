@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Logistik.Server.Figurator
 {
-    public static class FiguratorApi
+    public static partial class FiguratorApi
     {
         private const string TokenHeader = "AuthorizationToken";
 
@@ -95,6 +95,8 @@ namespace Logistik.Server.Figurator
                     .Select(g => Location(g.Key.Item1, WarehouseLocation(company, g.Key.Item1, g.Key.Item2) ?? new JObject { ["LocationId"] = g.Key.Item2 }));
                 return Json(Page(http, locations));
             }));
+
+            MapJournals(app, state);
         }
 
         private static readonly string[] PickableStatuses = { "Released", "Started" };
