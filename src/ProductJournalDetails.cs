@@ -918,8 +918,8 @@ namespace Logistik
         /// <summary>
         /// A transfer is marked posted and committed on the server, and then the screen is
         /// finished, which releases the lock. A stock take has already saved each line as it was
-        /// edited, so here it only finishes. The finally block turns the button back on if the
-        /// commit throws.
+        /// edited, so here it is only committed ("save and complete") and finishes. The finally
+        /// block turns the button back on if the commit throws.
         /// </summary>
         private async void SaveProductJournal()
         {
@@ -940,6 +940,7 @@ namespace Logistik
                         Finish();
                         break;
                     case ProductJournalType.StockTake:
+                        await FiguratorController.CommitStockTakeJournalAsync(_journalId);
                         DismissProgressDialog();
                         Finish();
                         break;
