@@ -111,6 +111,9 @@ namespace OO4Service
 
     public enum SearchCustomerField
     {
+        Nr,
+        Name,
+        Smart
     }
 
     public class GetCustomerRequest : GenericRequest
@@ -195,6 +198,7 @@ namespace OO4Service
     {
         public int State { get; set; }
         public string ErrorMessage { get; set; }
+        public string Nr { get; set; }
     }
 
     public class UpdateCustomerRequest : GenericRequest
@@ -273,6 +277,10 @@ namespace OO4Service
 
     public enum SearchArticleFields
     {
+        Nr,
+        Name,
+        Barcode,
+        Smart
     }
 
     public class SearchArticleRequestOO : GenericRequest
@@ -522,6 +530,7 @@ namespace OO4Service
     {
         public int State { get; set; }
         public string ErrorMessage { get; set; }
+        public int OrderNr { get; set; }
     }
 
     public class SearchOrderData
@@ -546,6 +555,10 @@ namespace OO4Service
 
     public class SearchOrderModelResponse
     {
+        public int OrderNr { get; set; }
+        public string CustomerNr { get; set; }
+        public string Name { get; set; }
+        public decimal Total { get; set; }
         public bool Delivered { get; set; }
     }
 
