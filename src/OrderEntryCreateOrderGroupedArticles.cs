@@ -32,7 +32,9 @@ namespace Logistik
         {
             var intent = new Intent(this, typeof(OrderEntryarticleSearch));
             intent.PutExtra("orderId", orderId);
-            intent.PutExtra("searchText", FindViewById<Android.Widget.EditText>(Resource.Id.etArticleOE).Text ?? string.Empty);
+            var articleText = FindViewById<Android.Widget.EditText>(Resource.Id.etArticleOE);
+            intent.PutExtra("searchText", articleText.Text ?? string.Empty);
+            articleText.Text = string.Empty;
             intent.PutExtra("groups", true);
             StartActivity(intent);
         }

@@ -46,7 +46,11 @@ namespace Logistik.Adapters
         {
             var article = Lines[position];
             var view = convertView ?? LayoutInflater.From(context).Inflate(layout, parent, false);
-            var text = article.ArtNr + " " + article.Description + " (" + article.QuantityAvailable.ToString_With_Predefinied_Decimals(UnitHelper.NrOfDecimalsFromArticle(article)) + " " + article.Unit + ")";
+            var text = article.ArtNr + " " + article.Description;
+            if (article.QuantityAvailable != null)
+            {
+                text += " (" + article.QuantityAvailable.ToString_With_Predefinied_Decimals(UnitHelper.NrOfDecimalsFromArticle(article)) + " " + article.Unit + ")";
+            }
             if (ActionMode == ActionModes.AddToOrder && article.IsSelected)
             {
                 text = "[x] " + text + " : " + article.Quantity.ToString_With_Predefinied_Decimals(UnitHelper.NrOfDecimalsFromArticle(article));

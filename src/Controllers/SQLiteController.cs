@@ -1947,7 +1947,7 @@ namespace Logistik.Controllers
 					{
 						foreach (Order.OrderHead item in remlist)
 						{
-							conn.Delete<Order.OrderLine>(item.orderId);
+							conn.Delete<Order.OrderHead>(item.Id);
 						}
 					}
 

@@ -155,7 +155,8 @@ namespace Logistik.Server.Galbemex
                     ["ArticleNo"] = a["ArticleNo"],
                     ["QuantityOrdered"] = r.Dbl("QtyOrdered"),
                     ["QuantityDelivered"] = r.Dbl("QtyDelivered"),
-                    ["PriceEach"] = price?.Get("Price") is JToken p && p.Type != JTokenType.Null ? (double)p : Num(a["Price"]),
+                    // A currency discount is taken off the unit price.
+                    ["PriceEach"] = (price?.Get("Price") is JToken p && p.Type != JTokenType.Null ? (double)p : Num(a["Price"])) - (price == null ? 0 : price.Dbl("DiscountCurrency")),
                     ["Discount"] = price == null ? 0 : price.Dbl("DiscountPercent"),
                     ["Text"] = r.Str("Text"),
                 });

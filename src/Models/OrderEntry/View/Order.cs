@@ -52,7 +52,10 @@ namespace Logistik.Models.OrderEntry.View
 
             public int GalbemexRowNumber { get; set; }
 
-            public Defs.TypeOfRow RowType { get; set; }
+            /// <summary>
+            /// A new line (as the quantity screen makes it) is an article row.
+            /// </summary>
+            public Defs.TypeOfRow RowType { get; set; } = Defs.TypeOfRow.art;
 
             public string ArtNr { get; set; }
 
