@@ -168,7 +168,7 @@ namespace Logistik
             if (controller.GotSettings)
             {
               var hasUpdate = await CheckForUpdates();
-              if (!hasUpdate)
+              if (hasUpdate && updateModel != null)
               {
                 RunOnUiThread(CreateUpdateDialog);
               }
