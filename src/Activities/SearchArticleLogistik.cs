@@ -402,7 +402,7 @@ namespace Logistik.Activities
         else
         {
           var adapter = listViewOrderEntrySearcharticlesResultList.Adapter as OrderEntrySearchArticleItemAdapter;
-          adapter.Lines = new List<Article>(result);
+          adapter.Lines = result;
         }
       });
     }
