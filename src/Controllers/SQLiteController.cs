@@ -2511,6 +2511,7 @@ namespace Logistik.Controllers
 					user.UserId = login.UserId;
 					user.PrintServiceStandardTemplate = login.PrintServiceStandardTemplate;
 					user.ShipmentStandardPrinter = login.ShipmentStandardPrinter;
+					user.RememberMe = login.RememberMe;
 					return user;
 				}
 			}
