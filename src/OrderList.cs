@@ -42,6 +42,7 @@ namespace Logistik
         private OrderListAdapterRView adapter;
         private ISharedPreferences prefs;
         private int searchFieldPosition;
+        private bool loaded;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -98,8 +99,10 @@ namespace Logistik
         protected override async void OnResume()
         {
             base.OnResume();
-            if (OOApplicationData.Instance.OrderPickData.AutoUpdateOrderList)
+            // Loaded when first shown and again when a pick was reported or released.
+            if (!loaded || OOApplicationData.Instance.OrderPickData.AutoUpdateOrderList)
             {
+                loaded = true;
                 OOApplicationData.Instance.OrderPickData.AutoUpdateOrderList = false;
                 await LoadOrdersAsync();
             }

@@ -1,0 +1,156 @@
+using System.Net.Http;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Logistik.Tests
+{
+    /// <summary>Order picking (jobs 7 and 8): order list, pick list, kolli, report, sorting.</summary>
+    public class PickingTests
+    {
+        /// <summary>A logged-in phone with a Honeywell (FOXCONN) scanner, on the pick list of an order.</summary>
+        static Phone OpenOrder(Server server, string orderNo)
+        {
+            var phone = new Phone("FOXCONN");
+            phone.Configure(server);
+            phone.LogIn("erik", "Plock2026");
+            var list = phone.Do("start Logistik.OrderList");
+            var rows = list.Split('\n').Where(l => l.TrimStart().StartsWith("[")).ToList();
+            var index = rows.FindIndex(l => l.Contains($"lblOrderno=\"{orderNo}\""));
+            Assert.True(index >= 0, list);
+            phone.Do($"item orderListRecyclerView {index}");
+            return phone;
+        }
+
+        /// <summary>The server's answer to a Galbemex call, as the app would get it.</summary>
+        static JObject Call(Server server, string method, object request)
+        {
+            using var http = new HttpClient();
+            var body = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(request), Encoding.UTF8, "application/json");
+            return JObject.Parse(http.PostAsync(server.Url + method, body).Result.Content.ReadAsStringAsync().Result);
+        }
+
+        static double InStock(Server server, string articleNo) =>
+            (double)Call(server, "Logistik/SearchArticle", new { SearchField = 3, SearchValue = articleNo })["Items"][0]["QuantityInStock"];
+
+        static JObject DeliveryOrder(Server server, long orderNo) => Call(server, "Logistik/GetDeliveryOrder", new { OrderNo = orderNo });
+
+        static double Delivered(JObject order, int rowNo) =>
+            (double)order["Items"].First(i => (int)i["RowNo"] == rowNo)["QuantityDelivered"];
+
+        static string Line(string screen, string articleNo) =>
+            screen.Split('\n').First(l => l.TrimStart().StartsWith("[") && l.Contains($" {articleNo} "));
+
+        [Fact]
+        public void PickTwoLineOrderWithOneLineByScan_ReportLeavesListAndTakesStock()
+        {
+            using var server = new Server();
+            var phone = OpenOrder(server, "50234");
+            phone.Do("item orderLinesListView 0", "type pickQuantityTxt 10");
+            var screen = phone.Do("click pickLineBtn");
+            Assert.Contains("10/10 L", Line(screen, "40310"));
+
+            screen = phone.Do("scan 7312345001097 EAN13");
+            Assert.Contains("pickArtNoTxt TextView \"40300\"", screen);
+            Assert.Contains("pickQuantityTxt EditText \"1\"", screen);
+            screen = phone.Do("scan 7312345001097 EAN13", "type pickQuantityTxt 24", "click pickLineBtn");
+            Assert.Contains("24/24 ST", Line(screen, "40300"));
+
+            screen = phone.Do("click reportOrderBtn", "dialog positive");
+            Assert.Contains("Plocket är rapporterat", screen);
+            Assert.Contains("Logistik.OrderList", screen);
+            Assert.DoesNotContain("\"50234\"", screen);
+
+            var order = DeliveryOrder(server, 50234);
+            Assert.Equal(0, (int)order["State"]);
+            Assert.Equal(10, Delivered(order, 1));
+            Assert.Equal(24, Delivered(order, 2));
+            Assert.Equal(80, InStock(server, "40310"));
+            Assert.Equal(12, InStock(server, "40300"));
+        }
+
+        [Fact]
+        public void PartialPick_ReportsWhatWasPickedAndLeavesTheRest()
+        {
+            using var server = new Server();
+            var phone = OpenOrder(server, "50233");
+            var screen = phone.Do("item orderLinesListView 0");
+            Assert.Contains("0 / 15 FRP", screen);
+            phone.Do("type pickQuantityTxt 6", "click pickLineBtn", "click reportOrderBtn", "dialog positive");
+
+            var order = DeliveryOrder(server, 50233);
+            Assert.Equal(6, Delivered(order, 1));
+            Assert.Equal(0, Delivered(order, 2));
+            Assert.Equal(69, InStock(server, "10011"));
+            // The rest (20 ordered - 5 before - 6 now) stays reserved on the order.
+            Assert.Equal(60, (double)Call(server, "Logistik/SearchArticle", new { SearchField = 3, SearchValue = "10011" })["Items"][0]["QuantityAvailable"]);
+            Assert.Equal(60, InStock(server, "10020"));
+        }
+
+        [Fact]
+        public void SortSettings_OrderThePickListLines()
+        {
+            using var server = new Server();
+            var phone = OpenOrder(server, "50231");
+            phone.Do("menu menu_sort_settings", "check sortByStockPlace", "check sortDescending");
+            var screen = phone.Do("click saveSortSettingsBtn");
+            var lines = screen.Split('\n').Where(l => l.TrimStart().StartsWith("[")).ToList();
+            Assert.Contains("40300", lines[0]);
+            Assert.Contains("20100", lines[1]);
+            Assert.Contains("10010", lines[2]);
+
+            // Picked lines last: the picked line moves to the end.
+            phone.Do("menu menu_sort_settings", "check sortByPickedProductNo", "check sortAscending", "click saveSortSettingsBtn");
+            screen = phone.Do("item orderLinesListView 0", "type pickQuantityTxt 10", "click pickLineBtn");
+            lines = screen.Split('\n').Where(l => l.TrimStart().StartsWith("[")).ToList();
+            Assert.Contains("20100", lines[0]);
+            Assert.Contains("40300", lines[1]);
+            Assert.Contains("10010", lines[2]);
+        }
+
+        [Fact]
+        public void QuantityAboveWhatIsLeftToPick_IsRejected()
+        {
+            using var server = new Server();
+            var phone = OpenOrder(server, "50231");
+            var screen = phone.Do("item orderLinesListView 2", "type pickQuantityTxt 13", "click pickLineBtn");
+            Assert.Contains("Antalet får inte vara större än resterande antal: 12", screen);
+            Assert.Contains("0/12 ST", Line(screen, "40300"));
+
+            screen = phone.Do("type pickQuantityTxt 10", "click pickLineBtn", "item orderLinesListView 2", "type pickQuantityTxt 3", "click pickLineBtn");
+            Assert.Contains("resterande antal: 2", screen);
+            screen = phone.Do("type pickQuantityTxt 0", "click pickLineBtn");
+            Assert.Contains("10/12 ST", Line(screen, "40300"));
+        }
+
+        [Fact]
+        public void KolliMode_SsccMakesOneKolliPerCode_AutomaticPacksEverythingInOne()
+        {
+            using var server = new Server();
+            var phone = OpenOrder(server, "50234");
+            phone.Do("item orderLinesListView 0", "type pickQuantityTxt 4", "type pickSSCCTxt 373123450000000011", "click pickLineBtn");
+            var screen = phone.Do("item orderLinesListView 1", "type pickQuantityTxt 24", "click pickLineBtn", "click newKolliBtn");
+            Assert.Contains("Kolli: 2", screen);
+            phone.Do("click reportOrderBtn", "dialog positive");
+            var packages = (JArray)Call(server, "OO4Svc/GetPackagesForOrder", new { Ordernr = "50234" })["Packages"];
+            Assert.Equal(2, packages.Count);
+            Assert.Equal("373123450000000011", (string)packages[0]["PackageIdentity_SSCC"]);
+            Assert.Equal(4, (double)packages[0]["PackageRows"].Single()["Quantity"]);
+            Assert.Equal("40300", (string)packages[1]["PackageRows"].Single()["ArticleNr"]);
+
+            phone.Do("start Logistik.Activities.Settings.PicklistSettings", "check writeToKolliRows", "check createKolliRadioAutomaticaly", "click chooseControlItem", "back");
+            var list = phone.Do("start Logistik.OrderList");
+            var rows = list.Split('\n').Where(l => l.TrimStart().StartsWith("[")).ToList();
+            phone.Do($"item orderListRecyclerView {rows.FindIndex(l => l.Contains("\"50231\""))}");
+            screen = phone.Do("item orderLinesListView 0", "type pickQuantityTxt 10", "type pickSSCCTxt 373123450000000028", "click pickLineBtn",
+                "item orderLinesListView 1", "type pickQuantityTxt 2", "click pickLineBtn");
+            Assert.Contains("Kolli: 0", screen);
+            phone.Do("click reportOrderBtn", "dialog positive");
+            packages = (JArray)Call(server, "OO4Svc/GetPackagesForOrder", new { Ordernr = "50231" })["Packages"];
+            var package = packages.Single();
+            Assert.Equal("", (string)package["PackageIdentity_SSCC"]);
+            Assert.Equal(new[] { "10010", "20100" }, package["PackageRows"].Select(r => (string)r["ArticleNr"]));
+            Assert.Equal(10, Delivered(DeliveryOrder(server, 50231), 1));
+        }
+    }
+}
