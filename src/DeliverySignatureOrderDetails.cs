@@ -657,6 +657,7 @@ public class DeliverySignatureOrderDetails : BarcodeActivity
                     ArtNo = item.ProductNo,
                     Ordered = SVCultureInvaraint.ToString_With_Predefinied_Decimals(item.QtyDeliveredOriginal, UnitHelper.NrOfDecimalsFromArticle(item)),
                     Name = item.ProductName,
+                    Barcode = item.BarCode,
                     TextRows = item.MyTexts,
                     OrderNo = item.OrderNo,
                     OrderLineNo = item.OrderLineNo

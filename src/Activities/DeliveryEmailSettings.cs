@@ -33,10 +33,10 @@ namespace Logistik.Activities
             printReceiptChk = FindViewById<CheckBox>(Resource.Id.printReceiptChk);
             printOnServerChk = FindViewById<CheckBox>(Resource.Id.printOnServerChk);
 
-            // Without settings from the delivery screen the customer's address is proposed.
+            // Without an address from the delivery screen the customer's address is proposed.
             var request = JsonConvert.DeserializeObject<PrintDeliveryClaimRequest>(Intent.GetStringExtra("DeliverySettings") ?? "null");
             sendEmailChk.Checked = request?.SendEmail ?? false;
-            mailToTxt.Text = request?.MailTo ?? Intent.GetStringExtra("DeliveryCustomerEmail");
+            mailToTxt.Text = string.IsNullOrEmpty(request?.MailTo) ? Intent.GetStringExtra("DeliveryCustomerEmail") : request.MailTo;
             bccTxt.Text = request?.Bcc;
             printReceiptChk.Checked = Intent.GetBooleanExtra("PrintReceipt", false);
             printOnServerChk.Checked = Intent.GetBooleanExtra("PrintOnServer", false);

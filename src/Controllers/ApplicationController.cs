@@ -769,6 +769,7 @@ namespace Logistik.Controllers
                             QtyOrderedOriginal = item.qtyordered,
                             ProductNo = item.artnr,
                             ProductName = item.text,
+                            BarCode = item.streckkod,
                             Unit = item.enhet
                         });
                     }
