@@ -16,9 +16,9 @@ namespace Logistik.Tests
             return (double)answer["Items"][0]["QuantityInStock"];
         }
 
-        static Phone LoggedIn(Server server)
+        static Phone LoggedIn(Server server, string manufacturer = "unknown")
         {
-            var phone = new Phone();
+            var phone = new Phone(manufacturer);
             phone.Configure(server);
             phone.LogIn("anna", "Lager123");
             return phone;
@@ -54,10 +54,11 @@ namespace Logistik.Tests
         public void DeliverInFiveWithAPrice_StockRises()
         {
             using var server = new Server();
-            var phone = LoggedIn(server);
+            var phone = LoggedIn(server, "FOXCONN");
             var before = Stock(server, "40300");
 
-            Assert.Contains("Fogmassa akryl vit 300 ml", OpenIn(phone, "40300"));
+            // The article is scanned (its EAN) on a Honeywell handheld (make FOXCONN).
+            Assert.Contains("Fogmassa akryl vit 300 ml", phone.Do("start DeliveryIn", "scan 7312345001097 EAN13"));
             var screen = phone.Do("type deliveryInQty 5", "type deliveryInPrice 42,50", "click deliveryInReportBtn");
 
             Assert.Equal(before + 5, Stock(server, "40300"));
