@@ -64,7 +64,7 @@ namespace Logistik.Tests
             var open = await journals.GetListAsync(new ProductJournalListQuery { Posted = false }, 1, 10);
             var posted = await journals.GetListAsync(new ProductJournalListQuery { Posted = true }, 1, 10);
 
-            Assert.Equal(new[] { "INV-2412" }, open.Data.Select(j => j.JournalId));
+            Assert.Equal(new[] { "INV-2412", "INV-2413" }, open.Data.Select(j => j.JournalId));
             Assert.Equal(new[] { "INV-2411" }, posted.Data.Select(j => j.JournalId));
         }
 

@@ -181,10 +181,20 @@ namespace Logistik.Server.Figurator
             });
         }
 
-        /// <summary>Sets each counted location (and batch/serial) to the counted quantity.</summary>
+        /// <summary>
+        /// Sets each counted location (and batch/serial) to the counted quantity. A product tracked
+        /// by batch or serial is counted per batch or serial, so a line without one is refused.
+        /// </summary>
         private static string CommitStockTake(JObject company, JArray lines)
         {
-            foreach (var line in lines.Where(l => l["Counted"] != null && l["Counted"].Type != JTokenType.Null))
+            var counted = lines.Where(l => l["Counted"] != null && l["Counted"].Type != JTokenType.Null).ToList();
+            var untracked = counted.FirstOrDefault(l => Untracked(FindProduct(company, (string)l["ProductId"]), l));
+            if (untracked != null)
+            {
+                return $"Product {(string)untracked["ProductId"]} needs a batch or serial number.";
+            }
+
+            foreach (var line in counted)
             {
                 var product = FindProduct(company, (string)line["ProductId"]);
                 var rows = StockRows(product, line, "WarehouseId", "LocationId").ToList();
@@ -202,6 +212,11 @@ namespace Logistik.Server.Figurator
             foreach (var line in lines)
             {
                 var product = FindProduct(company, (string)line["ProductId"]);
+                if (Untracked(product, line))
+                {
+                    return $"Product {(string)line["ProductId"]} needs a batch or serial number.";
+                }
+
                 var available = StockRows(product, line, "WarehouseId", "LocationId").Sum(Available);
                 if ((decimal?)line["Quantity"] > available)
                 {
@@ -252,6 +267,12 @@ namespace Logistik.Server.Figurator
 
             stock.Add(row);
             return row;
+        }
+
+        private static bool Untracked(JToken product, JToken line)
+        {
+            return ((bool?)product?["BatchTracked"] == true && string.IsNullOrEmpty((string)line["BatchId"]))
+                || ((bool?)product?["SerialTracked"] == true && string.IsNullOrEmpty((string)line["SerialNumber"]));
         }
 
         private static bool Same(string a, string b) => (a ?? string.Empty) == (b ?? string.Empty);
