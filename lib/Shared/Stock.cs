@@ -188,7 +188,7 @@ namespace Dpab.Figurator.Libs.Shared.Features.Journal.Stock.JournalCommons.Model
     /// <summary>What every stock journal line has; the line kinds derive from it.</summary>
     public class ProductJournalLineCommon
     {
-        public string Id { get; set; }
+        public System.Guid Id { get; set; }
         public string JournalId { get; set; }
         public string ProductId { get; set; }
         public string Text { get; set; }

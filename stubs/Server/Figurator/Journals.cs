@@ -100,7 +100,7 @@ namespace Logistik.Server.Figurator
                     }
 
                     var line = LineIn(body);
-                    line["Id"] = (lines.Select(l => int.TryParse((string)l["Id"], out var n) ? n : 0).DefaultIfEmpty(0).Max() + 1).ToString();
+                    line["Id"] = Guid.NewGuid().ToString();
                     line["JournalId"] = journal["JournalId"];
                     lines.Add(line);
                     journal["ChangeTracking"] = Changed(journal, user);
@@ -409,6 +409,12 @@ namespace Logistik.Server.Figurator
                 if (company[listName] is not JArray journals)
                 {
                     company[listName] = journals = new JArray();
+                }
+
+                // Lines are identified by a Guid, which the server gives each line it holds.
+                foreach (var line in journals.SelectMany(j => Items(j, "Lines")).OfType<JObject>().Where(l => !Guid.TryParse((string)l["Id"], out _)))
+                {
+                    line["Id"] = Guid.NewGuid().ToString();
                 }
 
                 return handler(company, user, journals);
