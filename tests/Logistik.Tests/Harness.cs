@@ -15,13 +15,13 @@ namespace Logistik.Tests
         public int Port { get; }
         public string Url => "http://127.0.0.1:" + Port + "/";
 
-        public Server()
+        public Server(params string[] args)
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
             Port = ((IPEndPoint)l.LocalEndpoint).Port;
             l.Stop();
-            app = Logistik.Server.ServerHost.Build(new[] { "--urls", "http://127.0.0.1:" + Port });
+            app = Logistik.Server.ServerHost.Build(new[] { "--urls", "http://127.0.0.1:" + Port }.Concat(args).ToArray());
             app.StartAsync().GetAwaiter().GetResult();
         }
 
@@ -48,9 +48,10 @@ namespace Logistik.Tests
         readonly MethodInfo command;
         public string Data { get; }
 
-        public Phone(string manufacturer = "unknown")
+        /// <param name="data">The data folder of an earlier phone, to start the same installed app again.</param>
+        public Phone(string manufacturer = "unknown", string data = null)
         {
-            Data = Path.Combine(Path.GetTempPath(), "logistik-test-" + Guid.NewGuid().ToString("N"));
+            Data = data ?? Path.Combine(Path.GetTempPath(), "logistik-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Data);
             Environment.SetEnvironmentVariable("DEVICE_DATA", Data);
             Environment.SetEnvironmentVariable("DEVICE_MANUFACTURER", manufacturer);
