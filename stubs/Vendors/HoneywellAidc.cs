@@ -2,7 +2,9 @@
 // and BarcodeReader with its listeners. A read (`scan`) reaches a claimed reader: with
 // TRIG_CONTROL_MODE "clientControl" as a trigger press and release to the trigger listeners (the app
 // starts and stops the decode), with "autoControl" (the default) as a decode of its own; a decode
-// session the app started takes the read directly. Callbacks run on the UI thread.
+// session the app started takes the read directly. Callbacks run on the UI thread. GS1-128 data
+// comes with its symbology identifier "]C1" in front (the FNC1 in first position), as these
+// readers transmit it.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -158,7 +160,7 @@ namespace Com.Honeywell.Aidc
                     || !string.Equals(v?.ToString(), "false", StringComparison.OrdinalIgnoreCase);
             foreach (var l in Listeners(barcodeListeners))
             {
-                if (enabled) l.OnBarcodeEvent(new BarcodeReadEvent(read.Data, codeId, read.AimId));
+                if (enabled) l.OnBarcodeEvent(new BarcodeReadEvent(read.Sym == Sym.Gs1_128 ? read.AimId + read.Data : read.Data, codeId, read.AimId));
                 else l.OnFailureEvent(new BarcodeFailureEvent());
             }
         }

@@ -21,7 +21,7 @@ namespace Logistik.Server.Galbemex
                 case 0: match = a => Contains(a["ArticleNo"], value); break;
                 case 1: match = a => Contains(a["Name"], value) || Contains(a["Name2"], value); break;
                 case 2:
-                case 5: match = a => ServerState.Same(a["Barcode"], value); break;
+                case 5: match = a => ServerState.Same(a["Barcode"], value) || SameGtin((string)a["Barcode"], value); break;
                 case 3:
                 case 4: match = a => ServerState.Same(a["ArticleNo"], value); break;
                 default: return Fail($"Okänt sökfält {field}");
@@ -29,6 +29,12 @@ namespace Logistik.Server.Galbemex
 
             return Ok(new { Items = s.Items("articles").Where(match).Select(a => LogistikArticle(s, a)) });
         }
+
+        /// <summary>GS1: a GTIN-8/12/13 and its 14-digit form with leading zeros (AI 01 of a GS1
+        /// code) are the same GTIN.</summary>
+        static bool SameGtin(string barcode, string value) =>
+            !string.IsNullOrEmpty(barcode) && !string.IsNullOrEmpty(value) && barcode.Length <= 14 && value.Length <= 14
+            && barcode.All(char.IsDigit) && value.All(char.IsDigit) && barcode.TrimStart('0') == value.TrimStart('0');
 
         static JObject LogistikArticle(ServerState s, JObject a)
         {
