@@ -7,6 +7,8 @@ using Android.Widget;
 using Logistik.Activities;
 using Logistik.Barcode;
 using Logistik.Controllers;
+using Logistik.Erp.Figurator;
+using Dpab.Figurator.Libs.Shared.Features.Sales.SalesOrder.Models;
 using Logistik.Fragments;
 using Logistik.Helpers;
 using Logistik.Helpers.Print;
@@ -64,7 +66,7 @@ namespace Logistik
             newKolliBtn.Click += (s, e) => CreateManualKolli();
             // Kolli are packed by hand (or from scanned SSCC codes) only in that kolli mode; the
             // automatic mode packs everything in one kolli when reporting.
-            newKolliBtn.Visibility = Globals.Instance.Picklist_Kolli_SSCCMode == Defs.PicklistKolliMode_SSCC.CreateFrom_Aicodes_SSCC_Or_Manually ? ViewStates.Visible : ViewStates.Gone;
+            newKolliBtn.Visibility = Globals.Instance.Picklist_Kolli_SSCCMode == Defs.PicklistKolliMode_SSCC.CreateFrom_Aicodes_SSCC_Or_Manually && !ErpHelper.IsFiguratorActive ? ViewStates.Visible : ViewStates.Gone;
 
             prefs = PreferenceManager.GetDefaultSharedPreferences(this);
             OrderController.Instance.SortOrderBy = prefs.GetInt(Defs.SharedPrefs.OrderItemsSort, OrderController.Instance.SortOrderBy);
@@ -165,7 +167,11 @@ namespace Logistik
             try
             {
                 StartProgress(Resources.GetString(Resource.String.loadingitemdata));
-                if (numbers.Count > 1)
+                if (ErpHelper.IsFiguratorActive)
+                {
+                    orders = new List<OrderModel> { await GetFiguratorOrderAsync(numbers[0]) };
+                }
+                else if (numbers.Count > 1)
                 {
                     orders = await Task.Run(() => ApplicationController.GetMultipleOrdersSync(numbers, this));
                     Globals.Instance.CurrentPickedOrdersGalbemex = orders;
@@ -207,6 +213,36 @@ namespace Logistik
 
             headerTxt.Text = string.Join("\n", orders.SelectMany(o => o.OrderHeader ?? new string[] { }));
             ShowLines();
+        }
+
+        /// <summary>
+        /// Figurator: locks the sales order for the user and reads its lines; what is left to
+        /// deliver on a line is what is to pick.
+        /// </summary>
+        private static async Task<OrderModel> GetFiguratorOrderAsync(string orderNo)
+        {
+            var status = await FiguratorController.LockSalesOrderAsync(orderNo);
+            if (!status.LockAttemptSuccessful)
+                throw new Exception(Application.Context.Resources.GetString(Resource.String.Journal_Is_Locked));
+            var salesLines = await FiguratorController.GetSalesOrderLines(orderNo);
+            return new OrderModel
+            {
+                OrderNo = orderNo,
+                OrderHeader = new[] { orderNo },
+                OrderRows = salesLines.Select(l => new OrderLineModel
+                {
+                    OrderNo = orderNo,
+                    ExternalId = l.Id,
+                    OrderLineNo = int.TryParse(l.Id, out var n) ? n : 0,
+                    ProductNo = l.OrderLine.FK_ProductId,
+                    ProductName = l.OrderLine.LineText,
+                    Unit = l.OrderLine.FK_UnitId,
+                    StockPlace = l.OrderLine.DpabProductDimension?.DpabStorage?.LocationId ?? string.Empty,
+                    QuantityOrdered = (double)(l.Quantity - l.DeliveredQuantity),
+                    QtyOrderedOriginal = l.Quantity,
+                    QtyDeliveredOriginal = l.DeliveredQuantity
+                }).ToList()
+            };
         }
 
         private static bool IsPicked(OrderLineModel line) => line.PickedItems >= (decimal)line.QuantityOrdered;
@@ -327,7 +363,7 @@ namespace Logistik
             if (subModule != null)
             {
                 SQLiteController.SaveOrderSubModule(new List<OrderSubModule> { subModule });
-                if (!string.IsNullOrEmpty(subModule.SSCC) && Globals.Instance.Picklist_Kolli_SSCCMode == Defs.PicklistKolliMode_SSCC.CreateFrom_Aicodes_SSCC_Or_Manually)
+                if (!string.IsNullOrEmpty(subModule.SSCC) && !ErpHelper.IsFiguratorActive && Globals.Instance.Picklist_Kolli_SSCCMode == Defs.PicklistKolliMode_SSCC.CreateFrom_Aicodes_SSCC_Or_Manually)
                     SaveKolli(KolliModel.CreateKolliFromSubModule(subModule));
             }
 
@@ -468,17 +504,21 @@ namespace Logistik
                 bool reported;
                 try
                 {
-                    var kolli = KolliForReport(order, orderLines);
-                    if (Globals.Instance.PicklistSettingsWriteOrderRowMode == Defs.PickListSettingsWritMode.WriteToKolliRows)
+                    if (ErpHelper.IsFiguratorActive)
                     {
-                        var response = await controller.ReportPicklist(orderLines, order, kolli, this, isMaster);
+                        await ReportFiguratorOrderAsync(order, orderLines);
+                        reported = true;
+                    }
+                    else if (Globals.Instance.PicklistSettingsWriteOrderRowMode == Defs.PickListSettingsWritMode.WriteToKolliRows)
+                    {
+                        var response = await controller.ReportPicklist(orderLines, order, KolliForReport(order, orderLines), this, isMaster);
                         reported = response.State == (int)ResponseOK.OK;
                         if (!reported)
                             Toast.MakeText(this, response.ErrorMessage, ToastLength.Long).Show();
                     }
                     else
                     {
-                        reported = await controller.ReportOrderToGalbemex(orderLines, order, kolli, this);
+                        reported = await controller.ReportOrderToGalbemex(orderLines, order, KolliForReport(order, orderLines), this);
                     }
                 }
                 catch (Exception ex)
@@ -502,9 +542,34 @@ namespace Logistik
             Finish();
         }
 
+        /// <summary>
+        /// Figurator: the picked quantity (and location) of each line goes to the sales order,
+        /// then the order is posted; with freight export on, it is exported too.
+        /// </summary>
+        private static async Task ReportFiguratorOrderAsync(OrderModel order, List<OrderLineModel> orderLines)
+        {
+            foreach (var line in orderLines.Where(l => l.PickedItems > 0 && !string.IsNullOrEmpty(l.ExternalId)))
+            {
+                var salesLine = await FiguratorController.GetSalesOrderLine(order.OrderNo, line.ExternalId);
+                salesLine.PickedQuantity = line.PickedItems;
+                var subModule = (SQLiteController.GetOrderSubModule(line.OrderNo, line.OrderLineNo.ToString(), line.ProductNo) ?? new List<OrderSubModule>()).LastOrDefault();
+                if (subModule != null && salesLine.OrderLine.DpabProductDimension?.DpabTracking != null)
+                {
+                    salesLine.OrderLine.DpabProductDimension.DpabTracking.BatchId = subModule.BatchNumber;
+                    salesLine.OrderLine.DpabProductDimension.DpabTracking.SerialId = subModule.SerialNumber;
+                }
+                await FiguratorController.UpdateSalesOrderLine(order.OrderNo, line.ExternalId, salesLine);
+            }
+            await FiguratorController.PostingSalesOrder(new DpabSalesOrderPosting(), order.OrderNo);
+            if (ErpHelper.UsingFraktExport())
+                await FiguratorController.SalesFraktExport(order.OrderNo);
+        }
+
         private static void RemoveOrderFromDevice(string orderNo)
         {
             SQLiteController.DeleteOrdersSQLiteByOrderNo(orderNo);
+            if (ErpHelper.IsFiguratorActive)
+                return;
             SQLiteController.DeleteKolliForOrder(orderNo);
             SQLiteController.DeleteAllKolliRowsByOrderNo(Convert.ToInt32(orderNo));
         }
@@ -516,7 +581,9 @@ namespace Logistik
         {
             foreach (var order in orders)
             {
-                if (!await ApplicationController.ReleaseOrder(order.OrderNo, this))
+                if (ErpHelper.IsFiguratorActive)
+                    await FiguratorController.UnlockSalesOrderAsync(order.OrderNo);
+                else if (!await ApplicationController.ReleaseOrder(order.OrderNo, this))
                 {
                     Toast.MakeText(this, Resources.GetString(Resource.String.ReleaseOrderFailed) + " " + order.OrderNo, ToastLength.Long).Show();
                     return;

@@ -1,5 +1,5 @@
 // Stands in for the Figurator ERP's sales-order REST API (the paths Dpab.Figurator.Libs calls:
-// api/salesorders/search, {id}, {id}/lock, {id}/lines, {id}/posting): orders to pick, their lines,
+// api/salesorders/search, {id}, {id}/lock, {id}/lines, {id}/posting, {id}/fraktexport): orders to pick, their lines,
 // the lock a picker takes, and the posting that takes the picked quantities from stock. Orders live
 // in seed["Figurator"].Companies[].SalesOrders and change in memory.
 using Microsoft.AspNetCore.Builder;
@@ -56,6 +56,13 @@ namespace Logistik.Server.Figurator
                 }
 
                 return Results.Ok();
+            }));
+
+            // Freight export of a picked order: marked on the order.
+            app.MapPost("/api/salesorders/{id}/fraktexport", (HttpContext http, string id) => WithSalesOrder(http, state, id, (company, user, order) =>
+            {
+                order["FraktExported"] = true;
+                return Json(new JObject());
             }));
 
             app.MapGet("/api/salesorders/{id}/lines", (HttpContext http, string id) => WithSalesOrder(http, state, id, (company, user, order) =>
