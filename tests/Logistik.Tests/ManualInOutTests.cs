@@ -112,5 +112,27 @@ namespace Logistik.Tests
             Assert.Matches(@"deliveryInProject EditText ""P1001""", screen);
             Assert.Matches(@"deliveryInProfitCentre EditText ""20""", screen);
         }
+
+        [Fact]
+        public void Figurator_DeliverOutTwoFromALocation_ItsStockFallsByTwo()
+        {
+            using var server = new Server();
+            var phone = new Phone();
+            phone.Configure(server, figurator: true);
+            phone.LogIn("lager", "lager1");
+            // The warehouse can be chosen once signed in: edit the server row.
+            phone.Do("start GalbemexServerSettings", "click openLogistikaddressesBtn", "longclick SavedServersAddresses 0", "dialog positive",
+                "select WarehouseSpinner 0", "click SaveButton", "click btnSaveServerSettings");
+            phone.LogIn("lager", "lager1");
+
+            OpenOut(phone, "20015");
+            Assert.Contains("vdDeliveryCurrentStockText TextView \"85\"", phone.Do("click prodLocationsBtn", "dialog item 0"));
+            var screen = phone.Do("type vdDeliveryQty 2", "click prodCausesBtn", "dialog item 0",
+                "click vdPickableWorkOrder", "item vdPickableWorkOrder 0", "click saveReportDeliveryOutBtn");
+            Assert.Matches(@"deliveryOutHistoryList[\s\S]*20015  Träskruv 4,0x40 \(200 st\)  2", screen);
+
+            screen = phone.Do("click deliveryOutSearchBtn", "click prodLocationsBtn", "dialog item 0");
+            Assert.Contains("vdDeliveryCurrentStockText TextView \"83\"", screen);
+        }
     }
 }

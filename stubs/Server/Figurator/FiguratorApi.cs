@@ -244,8 +244,10 @@ namespace Logistik.Server.Figurator
                     {
                         ["WarehouseId"] = g.Key.Item1,
                         ["LocationId"] = g.Key.Item2,
-                        ["TrackingBatchId"] = g.Key.Item3,
-                        ["TrackingSerialId"] = g.Key.Item4,
+                        // Empty, not null, without a batch / serial: the app matches stock rows against
+                        // the (never null) batch and serial fields.
+                        ["TrackingBatchId"] = g.Key.Item3 ?? string.Empty,
+                        ["TrackingSerialId"] = g.Key.Item4 ?? string.Empty,
                         ["Available"] = g.Sum(Available),
                     }));
             }
