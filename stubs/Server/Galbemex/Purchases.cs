@@ -88,6 +88,7 @@ namespace Logistik.Server.Galbemex
             var sup = s.Supplier((string)o["SupplierNo"]);
             var supAddress = sup == null ? null : Address(new JObject(sup.Properties()) { ["Name"] = sup["SupplierName"] });
             var company = s.Section("company");
+            var delivery = o["DeliveryAddress"] as JObject;
             return Ok(new JObject
             {
                 ["BookingNo"] = o["BookingNo"],
@@ -99,9 +100,9 @@ namespace Logistik.Server.Galbemex
                 ["OurReference"] = o["OurReference"],
                 ["YourReference"] = o["YourReference"],
                 ["ContractNo"] = o["ContractNo"],
-                ["IsDeliveryAddressChanged"] = o["DeliveryAddress"] != null,
+                ["IsDeliveryAddressChanged"] = delivery != null,
                 ["InvoiceAddress"] = supAddress,
-                ["DeliveryAddress"] = o["DeliveryAddress"]?.DeepClone() ?? Address(new JObject(company.Properties()) { ["Name"] = company["CompanyName"] }),
+                ["DeliveryAddress"] = delivery?.DeepClone() ?? Address(new JObject(company.Properties()) { ["Name"] = company["CompanyName"] }),
                 ["Items"] = new JArray(ServerState.RowsOf(o).Select(r =>
                 {
                     var textRow = (bool?)r["IsTextRow"] == true;

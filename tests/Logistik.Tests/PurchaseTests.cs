@@ -1,0 +1,175 @@
+using System.Text;
+using Logistik.Controllers;
+using Logistik.Models;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Logistik.Tests
+{
+    /// <summary>Goods receipt against purchase orders (Purchase → PurchaseDetails → PurchaseProduct),
+    /// supplier search, new purchase orders and dispatch notes (SearchSupliers → PurchaseCreateNew), on Galbemex.</summary>
+    public class PurchaseTests
+    {
+        static JObject Call(Server server, string method, string json)
+        {
+            using var http = new HttpClient();
+            var body = new StringContent(json, Encoding.UTF8, "application/json");
+            return JObject.Parse(http.PostAsync(server.Url + "Logistik/" + method, body).Result.Content.ReadAsStringAsync().Result);
+        }
+
+        static double Stock(Server server, string articleNo) =>
+            (double)Call(server, "SearchArticle", "{\"SearchField\":3,\"SearchValue\":\"" + articleNo + "\"}")["Items"][0]["QuantityInStock"];
+
+        static JToken Row(Server server, long bookingNo, int rowNo) =>
+            Call(server, "GetSingleBooking", "{\"BookingNo\":" + bookingNo + "}")["Items"].First(r => (int)r["RowNo"] == rowNo);
+
+        static Phone LoggedIn(Server server)
+        {
+            var phone = new Phone("FOXCONN");
+            phone.Configure(server);
+            phone.LogIn("maria", "Inlev!77");
+            return phone;
+        }
+
+        /// <summary>Searches order 7101, chooses it and opens its lines.</summary>
+        static string Open7101(Phone phone) =>
+            phone.Do("start Purchase", "type purchaseSearchTxt 7101", "click purchaseSearchBtn", "item purchaseList 0", "click purchaseShowBtn");
+
+        [Fact]
+        public void ReceiveOneLineInFullByScanAndOneInPartWithRest_StockAndOrderChange()
+        {
+            using var server = new Server();
+            var phone = LoggedIn(server);
+            double screws = Stock(server, "10010"), sealant = Stock(server, "40300");
+
+            var screen = Open7101(phone);
+            Assert.Contains("[0] \"7101 10010 Träskruv 4,0x40 förzinkad 0/200\"", screen);
+            Assert.Contains("[1] \"7101 40300 Fogmassa akryl vit 300 ml 0/48\"", screen);
+            Assert.Contains("purchQty EditText \"1\"", phone.Do("scan 7312345001011", "scan 7312345001011"));
+            phone.Do("type purchQty 200", "click purchbtn", "item purchaseLinesList 1", "type purchQty 20", "type purRestQuant 28");
+            screen = phone.Do("click purchbtn");
+            Assert.Contains("10010 Träskruv 4,0x40 förzinkad 200/200 (klar)", screen);
+            Assert.Contains("40300 Fogmassa akryl vit 300 ml 20/48", screen);
+            Assert.Contains("toast: Följesedel skapad: 90001", phone.Do("type purchaseDeliveryNoteTxt FS-1", "click purchaseReportBtn"));
+
+            Assert.Equal(screws + 200, Stock(server, "10010"));
+            Assert.Equal(sealant + 20, Stock(server, "40300"));
+            Assert.Equal(200, (double)Row(server, 7101, 1)["QuantityDelivered"]);
+            Assert.Equal(20, (double)Row(server, 7101, 2)["QuantityDelivered"]);
+            screen = Open7101(phone);
+            Assert.DoesNotContain("10010", screen);
+            Assert.Contains("[0] \"7101 40300 Fogmassa akryl vit 300 ml 0/28\"", screen);
+        }
+
+        [Fact]
+        public void ArticleNotOnTheOrder_IsReceivedAsAnAdHocLine()
+        {
+            using var server = new Server();
+            var phone = LoggedIn(server);
+            double bits = Stock(server, "20110");
+
+            Open7101(phone);
+            var screen = phone.Do("scan 7312345001059");
+            Assert.Contains("purArtNrInput TextView \"20110\"", screen);
+            Assert.Contains("purOrdnrInput TextView \"\"", screen);
+            Assert.Contains("[2] \"- 20110 Bitssats 32 delar 3/0 (klar)\"", phone.Do("type purchQty 3", "click purchbtn"));
+            phone.Do("click purchaseReportBtn");
+
+            Assert.Equal(bits + 3, Stock(server, "20110"));
+            Assert.Equal(0, (double)Row(server, 7101, 1)["QuantityDelivered"]);
+        }
+
+        [Fact]
+        public void QuantityAndRestRules()
+        {
+            var original = new List<PurchaseLineModel>
+            {
+                new PurchaseLineModel { PurchaseNo = 7101, RowNr = 1, ExpectedNo = 200 },
+                new PurchaseLineModel { PurchaseNo = 7101, RowNr = 2, ExpectedNo = 48 },
+                new PurchaseLineModel { PurchaseNo = 7100, RowNr = 1, ExpectedNo = 5 },
+            };
+            var lines = new List<PurchaseLineModel>
+            {
+                new PurchaseLineModel { PurchaseNo = 7101, RowNr = 2, QuantityAlreadyPicked = 20 },
+                new PurchaseLineModel { PurchaseNo = 7101, RowNr = 1, QuantityAlreadyPicked = 50, Rest = 0, RestSetByUser = true },
+                new PurchaseLineModel { PurchaseNo = 7100, RowNr = 1 },
+                new PurchaseLineModel { PurchaseNo = -1, ProductNo = "20110", QuantityAlreadyPicked = 3 },
+            };
+
+            var result = new PurchaseController().ApplyLogicalStuffForQuantityAndRest(PurchaseController.PurchaseSort.PurchaseNo, original, lines);
+
+            Assert.Equal(new[] { -1d, 7100, 7101, 7101 }, result.Select(x => x.PurchaseNo));
+            Assert.Equal(new[] { 0d, 5, 200, 48 }, result.Select(x => x.ExpectedNo));
+            // Rest: none on the ad-hoc line, none before a pick, the typed 0 kept, 48 - 20 computed.
+            Assert.Equal(new[] { 0d, 0, 0, 28 }, result.Select(x => x.Rest));
+        }
+
+        [Fact]
+        public void SearchSuppliersByName_ListsTheMatchesAndOpensTheChosenOne()
+        {
+            using var server = new Server();
+            var phone = LoggedIn(server);
+
+            var screen = phone.Do("start SearchSupliers CreateType=NewPurchase", "select spinnerSearchSuppliersView 1", "type searchSuppliersView AB", "key ime");
+            Assert.Contains("[0] \"Wermlands Skruvfabrik AB - 2001\"", screen);
+            Assert.Contains("[2] \"Elkraft Distribution AB - 2003\"", screen);
+            screen = phone.Do("item listViewSearchSuppliers 1");
+            Assert.Contains("PurchaseCreateNew", screen);
+            Assert.Contains("purchaseCreateSupplierTxt TextView \"Verktygsgrossen Norden AB - 2002\"", screen);
+        }
+
+        static string FindSupplier(Phone phone, string createType, string supplierNo) =>
+            phone.Do("start SearchSupliers CreateType=" + createType, "select spinnerSearchSuppliersView 0", "type searchSuppliersView " + supplierNo, "key ime");
+
+        [Fact]
+        public void CreateATwoLinePurchaseOrder_GoodsReceiptFindsIt()
+        {
+            using var server = new Server();
+            var phone = LoggedIn(server);
+
+            Assert.Contains("Verktygsgrossen Norden AB - 2002", FindSupplier(phone, "NewPurchase", "2002"));
+            phone.Do("click purchaseCreateAddBtn", "type orderEntrySearchResultLayout 20110", "key ime", "type quantityTxt 5", "click saveQuantityBtn");
+            var screen = phone.Do("click purchaseCreateAddBtn", "scan 7312345001042", "type quantityTxt 2", "click saveQuantityBtn");
+            Assert.Contains("[1] \"20100 Skruvdragare 18V inkl 2 batterier 2\"", screen);
+            Assert.Contains("toast: Beställning skapad: 7104", phone.Do("click purchaseCreateSendBtn"));
+
+            Assert.Equal("2002", (string)Call(server, "GetSingleBooking", "{\"BookingNo\":7104}")["SupplierNo"]);
+            Assert.Equal(5, (double)Row(server, 7104, 1)["QuantityOrdered"]);
+            Assert.Equal(2, (double)Row(server, 7104, 2)["QuantityOrdered"]);
+            screen = phone.Do("start Purchase", "type purchaseSearchTxt 7104", "click purchaseSearchBtn", "item purchaseList 0", "click purchaseShowBtn");
+            Assert.Contains("7104 20110 Bitssats 32 delar 0/5", screen);
+            Assert.Contains("7104 20100 Skruvdragare 18V inkl 2 batterier 0/2", screen);
+        }
+
+        [Fact]
+        public void RegisterADispatchNote_StockRises()
+        {
+            using var server = new Server();
+            var phone = LoggedIn(server);
+            double sealant = Stock(server, "40300");
+
+            Assert.Contains("purchaseCreateDeliveryNoteTxt", FindSupplier(phone, "DispatchNote", "2001"));
+            phone.Do("type purchaseCreateDeliveryNoteTxt FS-77", "click purchaseCreateAddBtn", "scan 7312345001097", "type quantityTxt 12", "click saveQuantityBtn");
+            Assert.Contains("toast: Följesedel skapad: 90001", phone.Do("click purchaseCreateSendBtn"));
+
+            Assert.Equal(sealant + 12, Stock(server, "40300"));
+        }
+
+        [Fact]
+        public void SendingWithoutLines_IsRefused()
+        {
+            using var server = new Server();
+            var phone = LoggedIn(server);
+
+            FindSupplier(phone, "DispatchNote", "2001");
+            var screen = phone.Do("click purchaseCreateSendBtn");
+            Assert.Contains("toast: Misslyckades skapa inkommande följesedel: Tjänsten svarar med fel: Följesedeln har inga rader", screen);
+            Assert.Contains("PurchaseCreateNew", screen);
+            FindSupplier(phone, "NewPurchase", "2003");
+            screen = phone.Do("click purchaseCreateSendBtn");
+            Assert.Contains("toast: Misslyckades: Beställningen har inga rader", screen);
+            Assert.Contains("PurchaseCreateNew", screen);
+            Assert.Equal(3, ((JArray)Call(server, "GetBookings", "{}")["Items"]).Count);
+        }
+    }
+}
