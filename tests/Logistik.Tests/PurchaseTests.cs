@@ -118,6 +118,21 @@ namespace Logistik.Tests
             Assert.Contains("purchaseCreateSupplierTxt TextView \"Verktygsgrossen Norden AB - 2002\"", screen);
         }
 
+        [Fact]
+        public void SearchSuppliersByNameOnFigurator_ListsTheMatchesAndOpensASingleHit()
+        {
+            using var server = new Server();
+            var phone = new Phone("FOXCONN");
+            phone.Configure(server, figurator: true);
+            phone.LogIn("lager", "lager1");
+
+            var screen = phone.Do("start SearchSupliers CreateType=NewPurchase", "select spinnerSearchSuppliersView 1", "type searchSuppliersView AB", "key ime");
+            Assert.Contains("[0] \"L100 - L100\"", screen);
+            Assert.Contains("[1] \"L200 - L200\"", screen);
+            screen = phone.Do("type searchSuppliersView skogs", "key ime");
+            Assert.Contains("purchaseCreateSupplierTxt TextView \"Skogsbolaget Norr AB - L100\"", screen);
+        }
+
         static string FindSupplier(Phone phone, string createType, string supplierNo) =>
             phone.Do("start SearchSupliers CreateType=" + createType, "select spinnerSearchSuppliersView 0", "type searchSuppliersView " + supplierNo, "key ime");
 

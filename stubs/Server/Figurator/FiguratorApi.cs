@@ -97,6 +97,7 @@ namespace Logistik.Server.Figurator
             }));
 
             MapJournals(app, state);
+            MapPurchases(app, state);
         }
 
         private static readonly string[] PickableStatuses = { "Released", "Started" };
