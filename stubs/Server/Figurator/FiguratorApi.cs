@@ -99,6 +99,7 @@ namespace Logistik.Server.Figurator
             MapJournals(app, state);
             MapSalesOrders(app, state);
             MapAdjustments(app, state);
+            MapPurchases(app, state);
         }
 
         private static readonly string[] PickableStatuses = { "Released", "Started" };
