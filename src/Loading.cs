@@ -45,9 +45,10 @@ namespace Logistik
                 return;
             }
 
-            var progressDialog = ProgressDialog.Show(this, Resources.GetString(Resource.String.Settings), Resources.GetString(Resource.String.GetSettingsOrderEntry), true);
+            var progressDialog = ProgressDialog.Show(this, Resources.GetString(Resource.String.Settings), Resources.GetString(Resource.String.LoadingSettings), true);
             try
             {
+                settings.licenseResponse = await new LicenceHelper().GetLicences();
                 if (_erpService.IsActiveServerTypeFigurator())
                 {
                     FiguratorSettings.SetKolliSettings();
@@ -61,7 +62,6 @@ namespace Logistik
                     settings.KolliDefaultSettings = settings.LogistikSettings.Kolli;
                     settings.ServerSettings = settings.LogistikSettings.ServerSettings;
                     settings.DeliveryModuleSettings = settings.LogistikSettings.DeliveryModule;
-                    settings.licenseResponse = await new LicenceHelper().GetLicences();
                     await ApplicationController.UpdateOrderRegistries1();
                     settings.ListProjects = (await ProjectHelper.GetProjects()).Items;
                     settings.ListProfitCenter = (await ProfitCentreHelper.GetProfitCentres()).Items;
@@ -76,7 +76,7 @@ namespace Logistik
             }
             catch (Exception ex)
             {
-                Toast.MakeText(this, Resources.GetString(Resource.String.ErrorGetSettingsOrderEntry) + ", " + ex.Message, ToastLength.Long).Show();
+                Toast.MakeText(this, Resources.GetString(Resource.String.LoadingSettingsFailed) + ", " + ex.Message, ToastLength.Long).Show();
             }
             progressDialog.Dismiss();
 

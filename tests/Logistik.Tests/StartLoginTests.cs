@@ -26,6 +26,16 @@ namespace Logistik.Tests
         }
 
         [Fact]
+        public void UnreachableServerStillGoesOnToLogin()
+        {
+            var server = new Server();
+            server.Dispose();
+            var screen = new Phone().Configure(server);
+            Assert.Contains("== Logistik.Activities.Login", screen);
+            Assert.Contains("toast: Kunde inte hämta inställningarna från servern", screen);
+        }
+
+        [Fact]
         public void LogInWrongThenRightPassword()
         {
             using var server = new Server();
