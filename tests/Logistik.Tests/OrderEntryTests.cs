@@ -132,6 +132,20 @@ namespace Logistik.Tests
         }
 
         [Fact]
+        public void FavoriteSavedToTheServerIsOfferedOnAnotherDevice()
+        {
+            using var server = new Server();
+            var phone = OrderEntry(server);
+            phone.Do("type etCustomerOE 1001", "click btnNewOrderOE", "type etArticleOE 30200", "click btnAddArticleOE", "item lvSearchArticleOE 0", "check cbFavorite", "type etQuantity 1", "click btnSaveArticleQuantity");
+            Assert.Contains("toast: Favoriterna är sparade", phone.Do("menu menuSaveFavoritesOE"));
+
+            phone = OrderEntry(server);
+            var screen = phone.Do("type etCustomerOE 1002", "click btnNewOrderOE", "menu menuFavoritesOE");
+            Assert.Contains("text_articleno=\"30200\"", screen);
+            Assert.Contains("30200 Installationskabel EKK 3G1,5: 25,0 M x 14,50 = 362,50", Plain(phone.Do("item lvFavoritesOE 0", "type etQuantity 25", "click btnSaveArticleQuantity")));
+        }
+
+        [Fact]
         public void DiscountTypesOfTheListAndTheirPrices()
         {
             Assert.Equal(new[] { DiscountType.None, DiscountType.Percent, DiscountType.Currency, DiscountType.NewPrice, DiscountType.None },

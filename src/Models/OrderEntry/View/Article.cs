@@ -68,11 +68,6 @@ namespace Logistik.Models.OrderEntry.View
         /// </summary>
         public bool IsSelected { get; set; }
 
-        public Article()
-        {
-            Favorite = false;
-        }
-
         /// <summary>
         /// An article from a search hit: number, names, unit, barcode, remarks, stock place and
         /// the stock figures.
