@@ -1463,6 +1463,7 @@ namespace Logistik.Controllers
 						RowType = line.RowType,
 						Unit = line.Unit,
 						Price = line.Price,
+						GalbemexPrice = line.GalbemexPrice,
 						Discount = line.Discount,
 						DiscountType = line.DiscountType,
 						TotalSumma = line.TotalSumma,

@@ -68,6 +68,18 @@ namespace Logistik.Tests
         }
 
         [Fact]
+        public void ServerOrderFoundBySearchIsChangedAndUpdated()
+        {
+            using var server = new Server();
+            var phone = OrderEntry(server);
+            Assert.Contains("50232 1002 Elservice i Borås AB 2 534,20", Plain(phone.Do("click btnSearchOrderOE", "type etSearchOrderOE 50232", "click btnSearchOrderOE")));
+            phone.Do("item lvSearchOrdersOE 0", "item lvOrderLinesOE 0", "type etQuantity 50");
+            Assert.Contains("30200 Installationskabel EKK 3G1,5: 150,0 M x 14,50 = 2 175,00", Plain(phone.Do("click btnSaveArticleQuantity")));
+            Assert.Contains("Order 50232 skickad", phone.Do("click btnSendOrderOE"));
+            Assert.Contains("50232 1002 Elservice i Borås AB 3 259,20", Plain(phone.Do("dialog negative", "click btnSearchOrderOE")));
+        }
+
+        [Fact]
         public void SavedOrderIsReopenedAndChanged_AnotherIsDeleted()
         {
             using var server = new Server();
