@@ -190,16 +190,16 @@ namespace Logistik.Adapters
             // Value 0 hides both optional rows, 1 shows only linearLayout4, 2 shows only
             // linearLayout5, and any other value shows both. This runs after the filter, so it can
             // show these rows again for a hidden customer.
-            if(Globals.Instance.ServerGeneralSettings.LogistikSettings.Picklist.OrderPicklistShowCommentContract == 0)
+            if(Globals.Instance.ServerGeneralSettings.LogistikSettings?.Picklist.OrderPicklistShowCommentContract == 0)
             {
                 vh.linearLayout4.Visibility = ViewStates.Gone;
                 vh.linearLayout5.Visibility = ViewStates.Gone;
-            }else if (Globals.Instance.ServerGeneralSettings.LogistikSettings.Picklist.OrderPicklistShowCommentContract == 1)
+            }else if (Globals.Instance.ServerGeneralSettings.LogistikSettings?.Picklist.OrderPicklistShowCommentContract == 1)
             {
                 vh.linearLayout4.Visibility = ViewStates.Visible;
                 vh.linearLayout5.Visibility = ViewStates.Gone;
             }
-            else if (Globals.Instance.ServerGeneralSettings.LogistikSettings.Picklist.OrderPicklistShowCommentContract == 2)
+            else if (Globals.Instance.ServerGeneralSettings.LogistikSettings?.Picklist.OrderPicklistShowCommentContract == 2)
             {
                 vh.linearLayout4.Visibility = ViewStates.Gone;
                 vh.linearLayout5.Visibility = ViewStates.Visible;

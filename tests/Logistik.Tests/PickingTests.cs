@@ -152,5 +152,28 @@ namespace Logistik.Tests
             Assert.Equal(new[] { "10010", "20100" }, package["PackageRows"].Select(r => (string)r["ArticleNr"]));
             Assert.Equal(10, Delivered(DeliveryOrder(server, 50231), 1));
         }
+        [Fact]
+        public void FiguratorOrder_PickedAndPosted_LeavesListAndTakesStock()
+        {
+            using var server = new Server();
+            var phone = new Phone("FOXCONN");
+            phone.Configure(server, figurator: true);
+            phone.LogIn("lager", "lager1");
+            phone.Do("menu menu_settings", "item UserSettingsListView 0", "click openLogistikaddressesBtn",
+                "longclick SavedServersAddresses 0", "dialog positive", "select CompanySpinner 0", "select WarehouseSpinner 0",
+                "click SaveButton", "click btnSaveServerSettings");
+            phone.LogIn("lager", "lager1");
+            var screen = phone.Do("start Logistik.OrderList");
+            Assert.Contains("lblOrderno=\"SO-2001\"", screen);
+            screen = phone.Do("item orderListRecyclerView 0", "item orderLinesListView 0", "type pickQuantityTxt 11", "click pickLineBtn");
+            Assert.Contains("resterande antal: 10", screen);
+            screen = phone.Do("type pickQuantityTxt 10", "click pickLineBtn", "item orderLinesListView 1", "type pickQuantityTxt 4", "click pickLineBtn");
+            Assert.Contains("4/4 st", Line(screen, "40050"));
+
+            screen = phone.Do("click reportOrderBtn", "dialog positive");
+            Assert.Contains("Plocket är rapporterat", screen);
+            Assert.DoesNotContain("SO-2001", screen);
+            Assert.Equal(75m, FiguratorSdk.Stock(server, "20015", "A-01-01"));
+        }
     }
 }
