@@ -175,5 +175,18 @@ namespace Logistik.Tests
             Assert.DoesNotContain("SO-2001", screen);
             Assert.Equal(75m, FiguratorSdk.Stock(server, "20015", "A-01-01"));
         }
+        [Fact]
+        public void ArticleAddedWhilePicking_IsReportedAsANewRow()
+        {
+            using var server = new Server();
+            var phone = OpenOrder(server, "50234");
+            var screen = phone.Do("menu menu_search", "scan 7312345001011 EAN13");
+            screen = phone.Do("type quantityTxt 3", "click saveQuantityBtn");
+            Assert.Contains("3/3 FRP", Line(screen, "10010"));
+            phone.Do("click reportOrderBtn", "dialog positive");
+            var order = DeliveryOrder(server, 50234);
+            Assert.Equal(3, Delivered(order, 3));
+            Assert.Equal(157, InStock(server, "10010"));
+        }
     }
 }

@@ -196,7 +196,7 @@ namespace Logistik.Server.Galbemex
 
         /// <summary>ReportPicklistRowRequest: OrderNo, RowNo, ArticleNo, Quantity, Mode (1 = first
         /// report of the row, replaces earlier ones; 0 = one more batch/serial part), BatchNo,
-        /// SerialNo, BestBefore, UserId, Username.</summary>
+        /// SerialNo, BestBefore, UserId, Username. RowNo 0 adds the article as a new row.</summary>
         static JObject ReportPicklistRow(ServerState s, JObject req)
         {
             var o = SalesOrder(s, req);
@@ -205,6 +205,21 @@ namespace Logistik.Server.Galbemex
             if (!HasStatus(o, "Open"))
                 return Fail($"Order {o["OrderNo"]} är redan plockad");
             var row = ServerState.RowsOf(o).FirstOrDefault(r => (int?)r["RowNo"] == req.Int("RowNo"));
+            // Row 0: an article the picker added to the order; it becomes a new row of the order.
+            var added = req.Int("RowNo") == 0 ? s.Article(req.Str("ArticleNo")) : null;
+            if (added != null)
+            {
+                row = new JObject
+                {
+                    ["RowNo"] = ServerState.RowsOf(o).Select(r => (int?)r["RowNo"] ?? 0).DefaultIfEmpty(0).Max() + 1,
+                    ["ArticleNo"] = added["ArticleNo"],
+                    ["QuantityOrdered"] = req.Dbl("Quantity"),
+                    ["QuantityDelivered"] = 0,
+                    ["PriceEach"] = added["Price"],
+                    ["Discount"] = 0,
+                };
+                ((JArray)o["Rows"]).Add(row);
+            }
             if (row == null || (bool?)row["IsTextRow"] == true)
                 return Fail($"Rad {req.Int("RowNo")} finns inte på order {o["OrderNo"]}");
             if (!ServerState.Same(row["ArticleNo"], req.Str("ArticleNo") ?? ""))
