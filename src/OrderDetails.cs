@@ -13,6 +13,7 @@ using Logistik.Fragments;
 using Logistik.Helpers;
 using Logistik.Helpers.Print;
 using Logistik.Models;
+using Logistik.WS;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -111,6 +112,12 @@ namespace Logistik
                     return true;
                 case Resource.Id.menu_release_order:
                     _ = ReleaseOrdersAsync();
+                    return true;
+                case Resource.Id.menu_change_dispatcher:
+                    _ = ChangeOrderCodeAsync(true);
+                    return true;
+                case Resource.Id.menu_change_way_of_delivery:
+                    _ = ChangeOrderCodeAsync(false);
                     return true;
                 case Resource.Id.menu_print_picklist:
                     _ = PrintPicklistAsync(false);
@@ -592,6 +599,60 @@ namespace Logistik
             }
             OOApplicationData.Instance.OrderPickData.AutoUpdateOrderList = true;
             Finish();
+        }
+
+        /// <summary>
+        /// Galbemex: sets another dispatcher or way of delivery, chosen from the server's
+        /// register, on the order(s).
+        /// </summary>
+        private async Task ChangeOrderCodeAsync(bool dispatcher)
+        {
+            if (ErpHelper.IsFiguratorActive)
+                return;
+            var items = dispatcher
+                ? (await ApplicationController.GetDispatchers(this)).Select(d => (Code: d.code, Name: d.name)).ToList()
+                : (await ApplicationController.GetWayOfDelivery(this)).Select(w => (Code: w.Code, Name: w.Name)).ToList();
+            var view = LayoutInflater.Inflate(Resource.Layout.OrderCodeDialog, null);
+            var spinner = view.FindViewById<Spinner>(Resource.Id.orderCodeSpinner);
+            spinner.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerDropDownItem, items.Select(i => $"{i.Code} {i.Name}").ToList());
+            var position = 0;
+            spinner.ItemSelected += (s, e) => position = e.Position;
+
+            var builder = new AlertDialog.Builder(this);
+            builder.SetTitle(Resources.GetString(dispatcher ? Resource.String.mnu_change_dispatcher : Resource.String.mnu_change_way_of_delivery));
+            builder.SetView(view);
+            builder.SetPositiveButton(Resources.GetString(Resource.String.btn_save), async (s, e) =>
+            {
+                foreach (var order in orders)
+                {
+                    var code = items[position].Code;
+                    string error = null;
+                    if (dispatcher)
+                    {
+                        var response = await OrderHelper2.SetOrderDispatcher(Convert.ToInt64(order.OrderNo), code);
+                        if (response.State != (int)ResponseOK.OK)
+                            error = response.ErrorMessage;
+                    }
+                    else
+                    {
+                        var response = await OrderHelper2.SetOrderWayOfDelivery(Convert.ToInt64(order.OrderNo), code);
+                        if (response.State != (int)ResponseOK.OK)
+                            error = response.ErrorMessage;
+                    }
+                    if (error != null)
+                    {
+                        Toast.MakeText(this, error, ToastLength.Long).Show();
+                        return;
+                    }
+                    if (dispatcher)
+                        order.Dispatcher = code;
+                    else
+                        order.WayOfDelivery = code;
+                }
+                Toast.MakeText(this, Resources.GetString(Resource.String.OrderStatusUpdated), ToastLength.Short).Show();
+            });
+            builder.SetNegativeButton(Resources.GetString(Resource.String.Cancel), (s, e) => { });
+            builder.Create().Show();
         }
 
         /// <summary>

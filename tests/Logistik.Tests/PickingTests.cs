@@ -76,9 +76,13 @@ namespace Logistik.Tests
             var phone = OpenOrder(server, "50233");
             var screen = phone.Do("item orderLinesListView 0");
             Assert.Contains("0 / 15 FRP", screen);
-            phone.Do("type pickQuantityTxt 6", "click pickLineBtn", "click reportOrderBtn", "dialog positive");
+            screen = phone.Do("type pickQuantityTxt 6", "click pickLineBtn", "menu menu_change_way_of_delivery", "select orderCodeSpinner 2", "dialog positive");
+            Assert.Contains("Orderstatus uppdaterad", screen);
+            phone.Do("click reportOrderBtn", "dialog positive");
 
+            // The way of delivery is changed on the pick list (register order: DHL, PN, SCH, EGEN, HAM).
             var order = DeliveryOrder(server, 50233);
+            Assert.Equal("SCH", (string)order["WayOfDelivery"]);
             Assert.Equal(6, Delivered(order, 1));
             Assert.Equal(0, Delivered(order, 2));
             Assert.Equal(69, InStock(server, "10011"));
