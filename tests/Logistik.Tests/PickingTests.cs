@@ -76,9 +76,13 @@ namespace Logistik.Tests
             var phone = OpenOrder(server, "50233");
             var screen = phone.Do("item orderLinesListView 0");
             Assert.Contains("0 / 15 FRP", screen);
-            phone.Do("type pickQuantityTxt 6", "click pickLineBtn", "click reportOrderBtn", "dialog positive");
+            screen = phone.Do("type pickQuantityTxt 6", "click pickLineBtn", "menu menu_change_way_of_delivery", "select orderCodeSpinner 2", "dialog positive");
+            Assert.Contains("Orderstatus uppdaterad", screen);
+            phone.Do("click reportOrderBtn", "dialog positive");
 
+            // The way of delivery is changed on the pick list (register order: DHL, PN, SCH, EGEN, HAM).
             var order = DeliveryOrder(server, 50233);
+            Assert.Equal("SCH", (string)order["WayOfDelivery"]);
             Assert.Equal(6, Delivered(order, 1));
             Assert.Equal(0, Delivered(order, 2));
             Assert.Equal(69, InStock(server, "10011"));
@@ -151,6 +155,42 @@ namespace Logistik.Tests
             Assert.Equal("", (string)package["PackageIdentity_SSCC"]);
             Assert.Equal(new[] { "10010", "20100" }, package["PackageRows"].Select(r => (string)r["ArticleNr"]));
             Assert.Equal(10, Delivered(DeliveryOrder(server, 50231), 1));
+        }
+        [Fact]
+        public void FiguratorOrder_PickedAndPosted_LeavesListAndTakesStock()
+        {
+            using var server = new Server();
+            var phone = new Phone("FOXCONN");
+            phone.Configure(server, figurator: true);
+            phone.LogIn("lager", "lager1");
+            phone.Do("menu menu_settings", "item UserSettingsListView 0", "click openLogistikaddressesBtn",
+                "longclick SavedServersAddresses 0", "dialog positive", "select CompanySpinner 0", "select WarehouseSpinner 0",
+                "click SaveButton", "click btnSaveServerSettings");
+            phone.LogIn("lager", "lager1");
+            var screen = phone.Do("start Logistik.OrderList");
+            Assert.Contains("lblOrderno=\"SO-2001\"", screen);
+            screen = phone.Do("item orderListRecyclerView 0", "item orderLinesListView 0", "type pickQuantityTxt 11", "click pickLineBtn");
+            Assert.Contains("resterande antal: 10", screen);
+            screen = phone.Do("type pickQuantityTxt 10", "click pickLineBtn", "item orderLinesListView 1", "type pickQuantityTxt 4", "click pickLineBtn");
+            Assert.Contains("4/4 st", Line(screen, "40050"));
+
+            screen = phone.Do("click reportOrderBtn", "dialog positive");
+            Assert.Contains("Plocket är rapporterat", screen);
+            Assert.DoesNotContain("SO-2001", screen);
+            Assert.Equal(75m, FiguratorSdk.Stock(server, "20015", "A-01-01"));
+        }
+        [Fact]
+        public void ArticleAddedWhilePicking_IsReportedAsANewRow()
+        {
+            using var server = new Server();
+            var phone = OpenOrder(server, "50234");
+            var screen = phone.Do("menu menu_search", "scan 7312345001011 EAN13");
+            screen = phone.Do("type quantityTxt 3", "click saveQuantityBtn");
+            Assert.Contains("3/3 FRP", Line(screen, "10010"));
+            phone.Do("click reportOrderBtn", "dialog positive");
+            var order = DeliveryOrder(server, 50234);
+            Assert.Equal(3, Delivered(order, 3));
+            Assert.Equal(157, InStock(server, "10010"));
         }
     }
 }
