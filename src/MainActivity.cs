@@ -148,11 +148,9 @@ namespace Logistik
         deviceManufacturer = Build.Manufacturer;
         // The manufacturer name is upper-cased before it is compared with the known scanner vendor
         // lists. Other devices get no hardware scanner set up.
-        if (ManufacturorCLRS30.Contains(deviceManufacturer.ToUpper()))
-        {
-            InitCLRS30(this);
-        }
-        else if (CN51Manufacturors.Contains(deviceManufacturer.ToUpper()))
+        // CipherLab is set up by OnResume (InitScanners) alone: a second receiver registered here
+        // was never unregistered and delivered every read twice.
+        if (CN51Manufacturors.Contains(deviceManufacturer.ToUpper()))
         {
             InitIntermec();
         }
