@@ -15,13 +15,13 @@ namespace Logistik.Tests
         public int Port { get; }
         public string Url => "http://127.0.0.1:" + Port + "/";
 
-        public Server()
+        public Server(params string[] args)
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
             Port = ((IPEndPoint)l.LocalEndpoint).Port;
             l.Stop();
-            app = Logistik.Server.ServerHost.Build(new[] { "--urls", "http://127.0.0.1:" + Port });
+            app = Logistik.Server.ServerHost.Build(new[] { "--urls", "http://127.0.0.1:" + Port }.Concat(args).ToArray());
             app.StartAsync().GetAwaiter().GetResult();
         }
 
@@ -48,9 +48,10 @@ namespace Logistik.Tests
         readonly MethodInfo command;
         public string Data { get; }
 
-        public Phone(string manufacturer = "unknown")
+        /// <param name="data">The data folder of an earlier phone, to start the same installed app again.</param>
+        public Phone(string manufacturer = "unknown", string data = null)
         {
-            Data = Path.Combine(Path.GetTempPath(), "logistik-test-" + Guid.NewGuid().ToString("N"));
+            Data = data ?? Path.Combine(Path.GetTempPath(), "logistik-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Data);
             Environment.SetEnvironmentVariable("DEVICE_DATA", Data);
             Environment.SetEnvironmentVariable("DEVICE_MANUFACTURER", manufacturer);
@@ -65,6 +66,22 @@ namespace Logistik.Tests
         public string Do(string line) => (string)command.Invoke(device, new object[] { line });
 
         /// <summary>Runs the commands in turn and returns the last screen.</summary>
-        public string Do(params string[] lines) => lines.Select(Do).Last();
+        public string Do(params string[] lines) => lines.Select(Do).ToList().Last();
+
+        /// <summary>
+        /// On a freshly installed app: answers the "no settings" dialog, adds a server row for
+        /// 127.0.0.1 and the server's port in ServerSettings, saves it in GalbemexServerSettings and
+        /// so restarts through Loading. Returns the screen after the restart (Login).
+        /// </summary>
+        public string Configure(Server server, bool figurator = false) => Do(
+            "dialog positive", "click openLogistikaddressesBtn", "click addServerBtn",
+            "select ServerTypeSpinner " + (figurator ? 1 : 0),
+            "type addressEditText 127.0.0.1", "type PortOrderEntryEditText " + server.Port,
+            "type PortROEditText " + server.Port, "type SuffixEditText DPServices",
+            "type NameToShowEditText Test", "click SaveButton", "click btnSaveServerSettings");
+
+        /// <summary>Logs in on the Login screen; returns the screen after (MainActivity, or Login with its message).</summary>
+        public string LogIn(string user, string password) =>
+            Do("type username " + user, "type password " + password, "click loginBtn");
     }
 }
