@@ -45,6 +45,17 @@ namespace Logistik.Tests
         }
 
         [Fact]
+        public void KeyboardWedgeMakeTypesTheReadIntoTheSearch()
+        {
+            using var server = new Server();
+            var phone = LoggedIn(server, "HHG");
+            phone.Do("menu menu_search", "select spinner1 2");
+            var screen = phone.Do("scan 7312345001011");
+            Assert.Contains("artInfoArtNr TextView \"10010\"", screen);
+            Assert.Null(MainScreen(phone).GetType().GetField("BarcodeData").GetValue(MainScreen(phone)));
+        }
+
+        [Fact]
         public void CipherLabAimPrefixGivesTheSymbologyAndIsStripped()
         {
             using var server = new Server();
