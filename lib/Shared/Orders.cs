@@ -1,6 +1,7 @@
 // Shared models of the Figurator API: sales and purchase orders, shipping registers, suppliers,
 // printing.
 using System;
+using System.Collections.Generic;
 using Dpab.Figurator.Libs.Shared.Features.Journal.Common.OrderLine;
 
 namespace Dpab.Figurator.Libs.Shared.Features.Sales.SalesOrder.Models
@@ -49,14 +50,28 @@ namespace Dpab.Figurator.Libs.Shared.Features.Journal.Purchase.Models
 {
     public class DpabPurchaseOrder
     {
+        public string PurchaseOrderId { get; set; }
+        public string SupplierId { get; set; }
+        public DateTime? OrderDate { get; set; }
+        public List<DpabPurchaseOrderLine> Lines { get; set; }
     }
 
     public class DpabPurchaseOrderLine
     {
+        public string LineId { get; set; }
+        public string ProductId { get; set; }
+        public string Description { get; set; }
+        public decimal DeliveryRemainder { get; set; }
+        public decimal ReceivedQuantity { get; set; }
+        public string LocationId { get; set; }
+        public string BatchId { get; set; }
+        public string SerialId { get; set; }
     }
 
     public class DpabPurchaseOrderListQuery
     {
+        public string SupplierId { get; set; }
+        public string SupplierOrderId { get; set; }
     }
 
     public class DpabPurchaseOrderPosting

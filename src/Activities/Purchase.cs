@@ -4,7 +4,10 @@ using Android.OS;
 using Android.Preferences;
 using Android.Views.InputMethods;
 using Android.Widget;
+using Dpab.Figurator.Libs.Shared.Features.Journal.Purchase.Models;
 using Logistik.Controllers;
+using Logistik.Erp.Figurator;
+using Logistik.Helpers;
 using Logistik.Models;
 using LogistikService;
 using Newtonsoft.Json;
@@ -36,7 +39,7 @@ namespace Logistik.Activities
             searchTxt = FindViewById<EditText>(Resource.Id.purchaseSearchTxt);
             purchaseList = FindViewById<ListView>(Resource.Id.purchaseList);
 
-            var adapter = new ArrayAdapter<string>(this, Resource.Layout.support_simple_spinner_dropdown_item, Defs.searchPurchasesFields);
+            var adapter = new ArrayAdapter<string>(this, Resource.Layout.support_simple_spinner_dropdown_item, ErpHelper.IsFiguratorActive ? Defs.figuratorSearchPurchasesFields : Defs.searchPurchasesFields);
             searchSpinner.Adapter = adapter;
             _prefs = PreferenceManager.GetDefaultSharedPreferences(this);
             int position = adapter.GetPosition(_prefs.GetString("purchaseSearch", string.Empty));
@@ -66,18 +69,50 @@ namespace Logistik.Activities
         private async Task SearchAsync()
         {
             _prefs.Edit().PutString("purchaseSearch", searchSpinner.SelectedItem?.ToString()).Commit();
-            var request = new GetBookingsRequest
+            List<PurchaseModel> result;
+            if (ErpHelper.IsFiguratorActive)
             {
-                SearchField = Math.Max(0, Defs.searchPurchasesFields.IndexOf(searchSpinner.SelectedItem?.ToString())),
-                SearchValue = searchTxt.Text ?? string.Empty
-            };
-            var result = await new ApplicationController().GetPurchaseGalbemexNew_RO(this, request);
+                result = await SearchFiguratorAsync();
+            }
+            else
+            {
+                var request = new GetBookingsRequest
+                {
+                    SearchField = Math.Max(0, Defs.searchPurchasesFields.IndexOf(searchSpinner.SelectedItem?.ToString())),
+                    SearchValue = searchTxt.Text ?? string.Empty
+                };
+                result = await new ApplicationController().GetPurchaseGalbemexNew_RO(this, request);
+            }
             purchases = result ?? new List<PurchaseModel>();
             if (result == null)
             {
                 Toast.MakeText(this, Resources.GetString(Resource.String.txt_noPurchasesFound), ToastLength.Short).Show();
             }
             PopulateList();
+        }
+
+        /// <summary>
+        /// The open purchase orders of a supplier or with a supplier's order number; null when
+        /// none is found or the search fails.
+        /// </summary>
+        private async Task<List<PurchaseModel>> SearchFiguratorAsync()
+        {
+            try
+            {
+                string field = searchSpinner.SelectedItem?.ToString();
+                var orders = await FiguratorController.GetPurchaseOrders(new DpabPurchaseOrderListQuery
+                {
+                    SupplierId = field == "Levnr" ? searchTxt.Text : null,
+                    SupplierOrderId = field == "Levordernr" ? searchTxt.Text : null
+                });
+                var result = orders.Select(o => new PurchaseModel { Bestnr = o.PurchaseOrderId, SupplierNr = o.SupplierId, Bestdate = o.OrderDate?.ToString("yyyy-MM-dd") }).ToList();
+                return result.Any() ? result : null;
+            }
+            catch (Exception ex)
+            {
+                Android.Util.Log.Error("GetPurchaseOrders", ex.Message);
+                return null;
+            }
         }
 
         private void PopulateList()

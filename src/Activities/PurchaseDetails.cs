@@ -3,7 +3,10 @@ using Android.Content;
 using Android.OS;
 using Android.Runtime;
 using Android.Widget;
+using Dpab.Figurator.Libs.Shared.Features.Journal.Purchase.Models;
 using Logistik.Barcode;
+using Logistik.Erp.Figurator;
+using Logistik.Erp.Figurator.Modules;
 using Logistik.Services;
 using Logistik.Controllers;
 using Logistik.Helpers;
@@ -62,6 +65,25 @@ namespace Logistik.Activities
         /// </summary>
         private async Task LoadLinesAsync()
         {
+            if (ErpHelper.IsFiguratorActive)
+            {
+                foreach (var id in bestnrs)
+                {
+                    var order = await FiguratorController.GetPurchaseOrder(id);
+                    lines.AddRange(order.Lines.Where(l => l.DeliveryRemainder > 0).Select(l => new PurchaseLineModel
+                    {
+                        PurchaseId = order.PurchaseOrderId,
+                        ExternalId = l.LineId,
+                        ProductNo = l.ProductId,
+                        ProductName = l.Description,
+                        ExpectedNo = (double)l.DeliveryRemainder,
+                        DeliveryRemainder = l.DeliveryRemainder,
+                        LocationId = l.LocationId
+                    }));
+                }
+                PopulateList();
+                return;
+            }
             var original = await new ApplicationController().GetPurchaseRowsGalbemex_RO(this, bestnrs) ?? new List<PurchaseLineModel>();
             PurchaseController.Instance.PurchaseItemsGalbemexOriginal = original;
             var saved = SQLiteController.GetPurchaseLines_AlreadySaved(bestnrs);
@@ -78,7 +100,7 @@ namespace Logistik.Activities
         {
             shownLines = lines.Where(x => !string.IsNullOrEmpty(x.ProductNo) && (x.ExpectedNo > 0 || x.PurchaseNo == -1)).ToList();
             purchaseLinesList.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItem1,
-                shownLines.Select(x => (x.PurchaseNo == -1 ? "-" : x.PurchaseNo.ToString()) + " " + x.ProductNo + " " + x.ProductName + " "
+                shownLines.Select(x => (x.PurchaseNo == -1 ? "-" : x.PurchaseId ?? x.PurchaseNo.ToString()) + " " + x.ProductNo + " " + x.ProductName + " "
                     + x.QuantityAlreadyPicked + "/" + x.ExpectedNo + (x.RestFlagIsSet ? " " + Resources.GetString(Resource.String.txt_lineDone) : "")).ToList());
         }
 
@@ -111,6 +133,20 @@ namespace Logistik.Activities
 
         private async Task OpenLineAsync(PurchaseLineModel line, ScannerBuffer buffer, string barcode = null)
         {
+            if (ErpHelper.IsFiguratorActive)
+            {
+                if (line == null)
+                {
+                    Toast.MakeText(this, Resources.GetString(Resource.String.txt_articleNotFound) + " " + barcode, ToastLength.Short).Show();
+                    return;
+                }
+                PurchaseController.Instance.PurchaseProduct = line;
+                var figuratorIntent = new Intent(this, typeof(FiguratorProductDetails));
+                figuratorIntent.PutExtra("model", "ProductInfoModel");
+                figuratorIntent.PutExtra("ArticleInformation", new ProductInfoModel { ProdNo = line.ProductNo });
+                StartActivityForResult(figuratorIntent, ReceiveLineRequest);
+                return;
+            }
             var products = line != null
                 ? await _articleService.GetArticleFromProductInfoModel(line.ProductNo, this, TLogArtikelsokFalt.artnr_exakt)
                 : await _articleService.GetArticleFromProductInfoModel(barcode, this, TLogArtikelsokFalt.streckkod);
@@ -166,7 +202,7 @@ namespace Logistik.Activities
                 line.RestFlagIsSet = data.GetBooleanExtra("RestFlag", false);
                 line.QuantityPicked = line.QuantityAlreadyPicked;
                 line.ChangesMade = true;
-                int index = lines.FindIndex(x => x.PurchaseNo == line.PurchaseNo && x.RowNr == line.RowNr && x.ProductNo == line.ProductNo);
+                int index = lines.FindIndex(x => x.PurchaseNo == line.PurchaseNo && x.RowNr == line.RowNr && x.ProductNo == line.ProductNo && x.PurchaseId == line.PurchaseId && x.ExternalId == line.ExternalId);
                 if (index >= 0)
                 {
                     lines.RemoveAt(index);
@@ -175,7 +211,7 @@ namespace Logistik.Activities
                 {
                     lines.Insert(index >= 0 ? index : lines.Count, line);
                 }
-                if (line.PurchaseNo >= 0)
+                if (ErpHelper.IsGalbemexActive && line.PurchaseNo >= 0)
                 {
                     SQLiteController.SavePurchaseItemsInSqlite(new List<PurchaseLineModel> { line });
                 }
@@ -199,6 +235,13 @@ namespace Logistik.Activities
             purchaseHeads.First().DeliveryNoteNr = deliveryNoteTxt.Text;
             try
             {
+                if (ErpHelper.IsFiguratorActive)
+                {
+                    await PostFiguratorAsync(received);
+                    Toast.MakeText(this, Resources.GetString(Resource.String.txt_purchasePosted), ToastLength.Long).Show();
+                    Finish();
+                    return;
+                }
                 long documentNo = await new ApplicationController().ReportPurchase_RO(received.ToArray(), purchaseHeads.ToArray(), this);
                 SQLiteController.DeleteExistingPurchaseItems(bestnrs);
                 Toast.MakeText(this, Resources.GetString(Resource.String.txt_deliveryNoteCreated) + " " + documentNo, ToastLength.Long).Show();
@@ -207,6 +250,42 @@ namespace Logistik.Activities
             catch (Exception ex)
             {
                 Toast.MakeText(this, ex.Message, ToastLength.Long).Show();
+            }
+        }
+
+        /// <summary>
+        /// Each purchase order is locked, gets the received quantity, location, batch and serial
+        /// of its received lines, is posted, and is unlocked again.
+        /// </summary>
+        private async Task PostFiguratorAsync(List<PurchaseLineModel> received)
+        {
+            foreach (var order in received.Where(x => x.PurchaseId != null).GroupBy(x => x.PurchaseId))
+            {
+                var lockStatus = await FiguratorController.LockPurchaseOrderAsync(order.Key);
+                if (!lockStatus.LockAttemptSuccessful)
+                {
+                    throw new Exception(Resources.GetString(Resource.String.txt_purchaseLocked) + " " + order.Key);
+                }
+                try
+                {
+                    foreach (var line in order)
+                    {
+                        await FiguratorController.UpdatePurchaseOrderLine(order.Key, line.ExternalId, new DpabPurchaseOrderLine
+                        {
+                            LineId = line.ExternalId,
+                            ProductId = line.ProductNo,
+                            ReceivedQuantity = (decimal)line.QuantityAlreadyPicked,
+                            LocationId = line.LocationId,
+                            BatchId = line.BatchNr,
+                            SerialId = line.SerialNr
+                        });
+                    }
+                    await FiguratorController.PostingPurchaseOrder(new DpabPurchaseOrderPosting(), order.Key);
+                }
+                finally
+                {
+                    await FiguratorController.UnlockPurchaseOrderAsync(order.Key);
+                }
             }
         }
 

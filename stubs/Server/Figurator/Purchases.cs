@@ -1,7 +1,10 @@
 // Stands in for the Figurator ERP's supplier API (one supplier by id, the list searched by name or
-// id with paging), from seed["Figurator"].Companies[].Suppliers.
+// id with paging) and purchase-order API (search, get, lock/unlock, set a line's received quantity,
+// posting), from seed["Figurator"].Companies[].{Suppliers|PurchaseOrders}. Posting brings each
+// line's received quantity into stock at its location and takes it off the delivery remainder.
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Newtonsoft.Json.Linq;
 
 namespace Logistik.Server.Figurator
 {
@@ -26,6 +29,101 @@ namespace Logistik.Server.Figurator
                         || ((string)x["SupplierId"] ?? "").Contains(query, StringComparison.OrdinalIgnoreCase))
                     .Select(x => new { SupplierId = (string)x["SupplierId"], Name = (string)x["Name"] })));
             }));
+
+            app.MapPost("/api/purchaseorders/search", (HttpContext http) => WithCompany(http, state, company =>
+            {
+                var query = ReadJson(http);
+                var supplier = Field(query, "SupplierId") ?? "";
+                var supplierOrder = Field(query, "SupplierOrderId") ?? "";
+                return Json(Page(http, Items(company, "PurchaseOrders").OfType<JObject>()
+                    .Where(o => Items(o, "Lines").Any(l => (decimal)l["DeliveryRemainder"] > 0))
+                    .Where(o => supplier.Length == 0 || string.Equals((string)o["SupplierId"], supplier, StringComparison.OrdinalIgnoreCase))
+                    .Where(o => supplierOrder.Length == 0 || string.Equals((string)o["SupplierOrderId"], supplierOrder, StringComparison.OrdinalIgnoreCase))));
+            }));
+
+            app.MapGet("/api/purchaseorders/{id}", (HttpContext http, string id) => WithPurchaseOrder(http, state, id, (company, order) => Json(order)));
+
+            // The lock is held per user: taking it succeeds when it is free or already the user's.
+            app.MapPost("/api/purchaseorders/{id}/lock", (HttpContext http, string id) => WithPurchaseOrder(http, state, id, (company, order) =>
+            {
+                var user = state.Session(http.Request.Headers[TokenHeader].ToString()).UserName;
+                var free = string.IsNullOrEmpty((string)order["LockedBy"]) || (string)order["LockedBy"] == user;
+                if (free)
+                {
+                    order["LockedBy"] = user;
+                }
+
+                return Json(new { LockAttemptSuccessful = free, IsLockedByMe = free });
+            }));
+
+            app.MapDelete("/api/purchaseorders/{id}/lock", (HttpContext http, string id) => WithPurchaseOrder(http, state, id, (company, order) =>
+            {
+                order.Remove("LockedBy");
+                return Results.NoContent();
+            }));
+
+            app.MapPut("/api/purchaseorders/{id}/lines/{lineId}", (HttpContext http, string id, string lineId) => WithPurchaseOrder(http, state, id, (company, order) =>
+            {
+                var line = Items(order, "Lines").FirstOrDefault(l => (string)l["LineId"] == lineId) as JObject;
+                if (line == null)
+                {
+                    return Error(StatusCodes.Status404NotFound, $"Line {lineId} does not exist on purchase order {id}.");
+                }
+
+                var body = ReadJson(http);
+                var quantity = (decimal?)body.Properties().FirstOrDefault(p => p.Name.Equals("ReceivedQuantity", StringComparison.OrdinalIgnoreCase))?.Value ?? 0;
+                if (quantity < 0 || quantity > (decimal)line["DeliveryRemainder"])
+                {
+                    return Error(StatusCodes.Status400BadRequest, $"Received quantity {quantity} is outside 0..{line["DeliveryRemainder"]}.");
+                }
+
+                line["ReceivedQuantity"] = quantity;
+                line["LocationId"] = Field(body, "LocationId");
+                line["BatchId"] = Field(body, "BatchId");
+                line["SerialId"] = Field(body, "SerialId");
+                return Json(line);
+            }));
+
+            app.MapPost("/api/purchaseorders/{id}/posting", (HttpContext http, string id) => WithPurchaseOrder(http, state, id, (company, order) =>
+            {
+                foreach (var line in Items(order, "Lines").OfType<JObject>().Where(l => (decimal)l["ReceivedQuantity"] > 0))
+                {
+                    var product = FindProduct(company, (string)line["ProductId"]);
+                    var locationId = (string)line["LocationId"] ?? "";
+                    var warehouseId = (string)Items(company, "Warehouses").FirstOrDefault(w => WarehouseLocation(company, (string)w["WarehouseId"], locationId) != null)?["WarehouseId"];
+                    if (product == null || warehouseId == null)
+                    {
+                        return Error(StatusCodes.Status400BadRequest, $"Line {line["LineId"]}: unknown product or location {locationId}.");
+                    }
+
+                    var stock = (JArray)(product["Stock"] ??= new JArray());
+                    stock.Add(new JObject
+                    {
+                        ["WarehouseId"] = warehouseId,
+                        ["LocationId"] = locationId,
+                        ["BatchId"] = line["BatchId"],
+                        ["SerialId"] = line["SerialId"],
+                        ["OnHand"] = line["ReceivedQuantity"],
+                    });
+                    line["DeliveryRemainder"] = (decimal)line["DeliveryRemainder"] - (decimal)line["ReceivedQuantity"];
+                    line["ReceivedQuantity"] = 0m;
+                }
+
+                return Json(new { });
+            }));
         }
+
+        private static JObject ReadJson(HttpContext http)
+        {
+            using var reader = new StreamReader(http.Request.Body);
+            var text = reader.ReadToEndAsync().GetAwaiter().GetResult();
+            return string.IsNullOrWhiteSpace(text) || text.Trim() == "null" ? new JObject() : JObject.Parse(text);
+        }
+
+        private static IResult WithPurchaseOrder(HttpContext http, FiguratorState state, string id, Func<JObject, JObject, IResult> handler) => WithCompany(http, state, company =>
+        {
+            var order = Items(company, "PurchaseOrders").FirstOrDefault(o => string.Equals((string)o["PurchaseOrderId"], id, StringComparison.OrdinalIgnoreCase)) as JObject;
+            return order == null ? Error(StatusCodes.Status404NotFound, $"Purchase order {id} does not exist.") : handler(company, order);
+        });
     }
 }
