@@ -80,6 +80,29 @@ namespace Logistik.Tests
         }
 
         [Fact]
+        public void ReceiveALineOnFigurator_StockRisesAndTheRemainderFalls()
+        {
+            using var server = new Server();
+            var phone = new Phone("FOXCONN");
+            phone.Configure(server, figurator: true);
+            phone.LogIn("lager", "lager1");
+            phone.Do("start GalbemexServerSettings", "click openLogistikaddressesBtn", "longclick SavedServersAddresses 0", "dialog positive",
+                "select WarehouseSpinner 0", "click SaveButton", "click btnSaveServerSettings");
+            phone.LogIn("lager", "lager1");
+            var before = FiguratorSdk.Stock(server, "20015", "A-01-01");
+
+            var open = new[] { "start Purchase", "type purchaseSearchTxt L100", "click purchaseSearchBtn", "item purchaseList 0", "click purchaseShowBtn" };
+            Assert.Contains("[0] \"PO-1001 20015 Träskruv 4,0x40 (200 st) 0/50\"", phone.Do(open));
+            Assert.Contains("expectedTxt TextView \"50.00\"", phone.Do("item purchaseLinesList 0"));
+            var screen = phone.Do("type availableProductLocationsAC A-01-01", "type selectedQuantityTxt 20", "click saveBtn");
+            Assert.Contains("[0] \"PO-1001 20015 Träskruv 4,0x40 (200 st) 20/50\"", screen);
+            Assert.Contains("toast: Inleveransen är bokförd", phone.Do("click purchaseReportBtn"));
+
+            Assert.Equal(before + 20, FiguratorSdk.Stock(server, "20015", "A-01-01"));
+            Assert.Contains("[0] \"PO-1001 20015 Träskruv 4,0x40 (200 st) 0/30\"", phone.Do(open));
+        }
+
+        [Fact]
         public void QuantityAndRestRules()
         {
             var original = new List<PurchaseLineModel>
