@@ -83,5 +83,19 @@ namespace Logistik.Tests
         /// <summary>Logs in on the Login screen; returns the screen after (MainActivity, or Login with its message).</summary>
         public string LogIn(string user, string password) =>
             Do("type username " + user, "type password " + password, "click loginBtn");
+
+        /// <summary>
+        /// Configure for a Figurator server, then (logged in, so the app reaches the server) choose
+        /// the first company and warehouse of its lists for the row and log in again. Returns the
+        /// screen after that login (MainActivity).
+        /// </summary>
+        public string ConfigureFigurator(Server server, string user, string password)
+        {
+            Configure(server, figurator: true);
+            LogIn(user, password);
+            Do("menu menu_settings", "item UserSettingsListView 0", "click openLogistikaddressesBtn", "longclick SavedServersAddresses 0",
+                "dialog positive", "select CompanySpinner 0", "select WarehouseSpinner 0", "click SaveButton", "click btnSaveServerSettings");
+            return LogIn(user, password);
+        }
     }
 }

@@ -20,12 +20,12 @@ namespace Logistik.Tests
             CustomContext.Set("CompanyId", company);
         }
 
-        /// <summary>What the server holds of the product at the location (all batches and serials).</summary>
-        public static decimal Stock(Server server, string productId, string locationId)
+        /// <summary>The server's available stock of the product at the location (of one batch when given).</summary>
+        public static decimal Stock(Server server, string productId, string locationId, string batch = null)
         {
             SignIn(server);
             var product = CustomContext.Resolve<IProductProvider>().GetProductAsync(productId).GetAwaiter().GetResult();
-            return product.ProductStock.Where(s => s.LocationId == locationId).Sum(s => s.Available);
+            return product.ProductStock.Where(s => s.LocationId == locationId && (batch == null || s.TrackingBatchId == batch)).Sum(s => s.Available);
         }
     }
 
