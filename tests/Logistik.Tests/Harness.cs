@@ -86,15 +86,15 @@ namespace Logistik.Tests
 
         /// <summary>
         /// Configure for a Figurator server, then (logged in, so the app reaches the server) choose
-        /// the first company and warehouse of its lists for the row and log in again. Returns the
+        /// the first company and warehouse N of its lists for the row and log in again. Returns the
         /// screen after that login (MainActivity).
         /// </summary>
-        public string ConfigureFigurator(Server server, string user, string password)
+        public string ConfigureFigurator(Server server, string user, string password, int warehouse = 0)
         {
             Configure(server, figurator: true);
             LogIn(user, password);
             Do("menu menu_settings", "item UserSettingsListView 0", "click openLogistikaddressesBtn", "longclick SavedServersAddresses 0",
-                "dialog positive", "select CompanySpinner 0", "select WarehouseSpinner 0", "click SaveButton", "click btnSaveServerSettings");
+                "dialog positive", "select CompanySpinner 0", "select WarehouseSpinner " + warehouse, "click SaveButton", "click btnSaveServerSettings");
             return LogIn(user, password);
         }
     }

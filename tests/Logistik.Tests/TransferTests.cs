@@ -1,0 +1,61 @@
+using Dpab.Figurator.Libs.Sdk.Features.Application.Context;
+using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.JournalCommons.Models;
+using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.ProductTransferJournals.Interfaces;
+using Xunit;
+
+namespace Logistik.Tests
+{
+    public class TransferTests
+    {
+        /// <summary>Signed in on warehouse UTELAGER, a new transfer journal with product 10010 (U-01 holds 500 available).</summary>
+        private static Phone NewJournalWithProduct(Server server)
+        {
+            var phone = new Phone("FOXCONN");
+            Assert.Contains("Logistik.MainActivity", phone.ConfigureFigurator(server, "lager", "lager1", warehouse: 1));
+            Assert.Contains("FL-0001", phone.Do("click placeraarticle"));
+            var screen = phone.Do("click addJournalBtn", "type CreateTransferJournal_JournalId FL-0002",
+                "type CreateTransferJournal_Name Flytt regel", "click CreateTransferJournal_Save");
+            Assert.Contains("JournalName TextView \"Flytt regel\"", screen);
+            screen = phone.Do("menu menu_search", "type orderEntrySearchResultLayout 10010", "key ime");
+            Assert.Contains("available_quantity TextView \"500.00\"", screen);
+            Assert.Contains("selectAcceptanceAC AutoCompleteTextView \"U-01\"", screen);
+            phone.Do("type findAcceptance U-", "item findAcceptance 1");
+            return phone;
+        }
+
+        [Fact]
+        public void Moving_stock_with_a_new_transfer_journal_moves_it_on_the_server()
+        {
+            using var server = new Server();
+            var phone = NewJournalWithProduct(server);
+
+            var screen = phone.Do("type artNumber 3", "click saveButton");
+            Assert.Contains("locationid=\"U-01\"", screen);
+            Assert.Contains("targetlocationid=\"U-02\"", screen);
+
+            screen = phone.Do("click savingOrderBtn", "dialog positive");
+            Assert.Contains("ArticleChangeItemList", screen);
+            Assert.DoesNotContain("FL-0002", screen);
+
+            Assert.Equal(497m, FiguratorSdk.Stock(server, "10010", "U-01"));
+            Assert.Equal(123.5m, FiguratorSdk.Stock(server, "10010", "U-02"));
+            FiguratorSdk.SignIn(server);
+            var posted = CustomContext.Resolve<IProductTransferJournalProvider>().GetListAsync(new ProductJournalListQuery { Posted = true }, 1, 10).GetAwaiter().GetResult();
+            Assert.Contains(posted.Data, j => j.JournalId == "FL-0002");
+        }
+
+        [Fact]
+        public void A_quantity_above_what_the_source_holds_is_refused()
+        {
+            using var server = new Server();
+            var phone = NewJournalWithProduct(server);
+
+            var screen = phone.Do("type artNumber 600", "click saveButton");
+            Assert.Contains("toast: Quantity need to be less or equal to 500", screen);
+            Assert.Contains("TransferProductToOtherLocationActivity", screen);
+
+            Assert.DoesNotContain("productid=", phone.Do("back"));
+            Assert.Equal(500m, FiguratorSdk.Stock(server, "10010", "U-01"));
+        }
+    }
+}
