@@ -812,7 +812,7 @@ namespace Logistik.Activities
             var defproj = (_prefs.GetString("ManualDeliveryOut_LastProject", string.Empty) ?? string.Empty).ToUpper();
             var defprofit = (_prefs.GetString("ManualDeliveryOut_LastProfitCentre", string.Empty) ?? string.Empty).ToUpper();
 
-            if (Globals.Instance.ServerGeneralSettings.ListProjects?.Count > 0)
+            if (Globals.Instance.ServerGeneralSettings.ListProjects.Count > 0)
             {
 
                 List<TProject> projects = Globals.Instance.ServerGeneralSettings.ListProjects.ToList();
@@ -832,7 +832,7 @@ namespace Logistik.Activities
                     }
                 }
             }
-            if (Globals.Instance.ServerGeneralSettings.ListProfitCenter?.Count > 0)
+            if (Globals.Instance.ServerGeneralSettings.ListProfitCenter.Count > 0)
             {
 
                 List<string> profitcenter = new List<string>();

@@ -38,9 +38,9 @@ namespace Logistik.Controllers
 
         public List<TWayOfDeliveryItem> WayOfDeliveryItems { get; set; }
 
-        public List<TProject> ListProjects { get; set; }
+        public List<TProject> ListProjects { get; set; } = new List<TProject>();
 
-        public List<TProfitCentre> ListProfitCenter { get; set; }
+        public List<TProfitCentre> ListProfitCenter { get; set; } = new List<TProfitCentre>();
 
         /// <summary>
         /// E-mail after a delivery report; SendEmailAfterRepporting holds an EmailRepport value.
