@@ -25,7 +25,7 @@ namespace Logistik.Tests
             app.StartAsync().GetAwaiter().GetResult();
         }
 
-        public void Dispose() => app.StopAsync().GetAwaiter().GetResult();
+        public void Dispose() { app.StopAsync().GetAwaiter().GetResult(); app.DisposeAsync().AsTask().GetAwaiter().GetResult(); }
     }
 
     /// <summary>
