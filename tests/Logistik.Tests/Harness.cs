@@ -21,7 +21,7 @@ namespace Logistik.Tests
             l.Start();
             Port = ((IPEndPoint)l.LocalEndpoint).Port;
             l.Stop();
-            app = Logistik.Server.ServerHost.Build(new[] { "--urls", "http://127.0.0.1:" + Port }.Concat(args).ToArray());
+            app = Logistik.Server.ServerHost.Build(new[] { "--urls", "http://127.0.0.1:" + Port, "--hostBuilder:reloadConfigOnChange=false" }.Concat(args).ToArray());
             app.StartAsync().GetAwaiter().GetResult();
         }
 
