@@ -507,9 +507,9 @@ namespace Logistik
       { orderpickingBtn.SetImageResource(Resource.Drawable.orderpick); }
 
       if (Globals.Instance.ServerGeneralSettings?.licenseResponse?.Inventering == 0)
-      { inventoryBtn.SetImageResource(Resource.Drawable.inventory); }
-      else
       { inventoryBtn.SetImageResource(Resource.Drawable.inventory_negative); }
+      else
+      { inventoryBtn.SetImageResource(Resource.Drawable.inventory); }
 
       if (Globals.Instance.ServerGeneralSettings?.licenseResponse?.ManuellInleverans == 0)
       { deliveryInBtn.SetImageResource(Resource.Drawable.deliveryin_negative); }

@@ -55,7 +55,7 @@ namespace Logistik.Tests
         {
             using var server = new Server();
             var phone = LoggedIn(server, "CIPHERLAB");
-            phone.Do("click placeraarticle");
+            phone.Do("start articleChangeStockPlace");
             var screen = phone.Do("scan 7312345001035");
             Assert.Contains("prodNoDialogTxt TextView \"10020\"", screen);
             screen = phone.Do("type stockplaceDialogTxt D-09-9", "dialog positive");

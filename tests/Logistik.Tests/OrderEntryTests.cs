@@ -16,7 +16,7 @@ namespace Logistik.Tests
             var phone = new Phone();
             phone.Configure(server);
             phone.LogIn("anna", "Lager123");
-            Assert.Contains("OrderEntryMainView", phone.Do("click orderEntryBtn"));
+            Assert.Contains("OrderEntryMainView", phone.Do("start OrderEntryMainView"));
             return phone;
         }
 

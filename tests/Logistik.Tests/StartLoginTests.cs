@@ -73,6 +73,13 @@ namespace Logistik.Tests
             Assert.Contains("== Logistik.MainActivity", screen);
             Assert.Contains("toast: Orderplock ingår inte i din licens", screen);
             Assert.Contains("toast: Inleverans ingår inte i din licens", phone.Do("click purchaseBtn"));
+            Assert.Contains("orderEntryBtn ImageButton @orderentry_negative", screen);
+            Assert.Contains("inventoryBtn ImageButton @inventory_negative", screen);
+            screen = phone.Do("click orderEntryBtn");
+            Assert.Contains("toast: Orderregistrering ingår inte i din licens", screen);
+            Assert.Contains("== Logistik.MainActivity", screen);
+            Assert.Contains("toast: Placera artikel ingår inte i din licens", phone.Do("click placeraarticle"));
+            Assert.Contains("toast: Inventering ingår inte i din licens", phone.Do("click inventoryBtn"));
         }
 
         [Fact]

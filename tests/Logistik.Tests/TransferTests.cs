@@ -12,7 +12,7 @@ namespace Logistik.Tests
         {
             var phone = new Phone("FOXCONN");
             Assert.Contains("Logistik.MainActivity", phone.ConfigureFigurator(server, "lager", "lager1", warehouse: 1));
-            Assert.Contains("FL-0001", phone.Do("click placeraarticle"));
+            Assert.Contains("FL-0001", phone.Do("start ArticleChangeItemList"));
             var screen = phone.Do("click addJournalBtn", "type CreateTransferJournal_JournalId FL-0002",
                 "type CreateTransferJournal_Name Flytt regel", "click CreateTransferJournal_Save");
             Assert.Contains("JournalName TextView \"Flytt regel\"", screen);

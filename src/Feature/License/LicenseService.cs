@@ -18,7 +18,7 @@ namespace Logistik.Feature.License
         }
 
         /// <summary>
-        /// Throws with the server's message when it refuses.
+        /// A refusal is the server's answer too: it comes back with its features unset (0).
         /// </summary>
         public async Task<GetLicenseFeaturesResponse> Features()
         {
@@ -30,13 +30,7 @@ namespace Logistik.Feature.License
             };
 
             var methodUrl = ServiceHelper.GetMethodUrl(LogistikMethods.GetLicenseFeatures, activeServerModel.ServersFullAddress);
-            var response = await _apiClient.PostAsync<GetLicenseFeaturesResponse>(methodUrl.ToString(), m);
-            if (response != null && response.State != (int)ResponseOK.OK)
-            {
-                throw new Exception(response.ErrorMessage);
-            }
-
-            return response;
+            return await _apiClient.PostAsync<GetLicenseFeaturesResponse>(methodUrl.ToString(), m);
         }
     }
 }
