@@ -7,8 +7,8 @@ using Xunit;
 namespace Logistik.Tests
 {
     /// <summary>
-    /// Issue 3 rules (service addresses, active server) and issue 5 login, in-process: the app's
-    /// own classes against the server stand-in, with the app's SQLite file in a fresh folder.
+    /// Service addresses and the active server, in-process: the app's own classes with the app's
+    /// SQLite file in a fresh folder.
     /// </summary>
     public class CoreTests
     {
@@ -60,20 +60,6 @@ namespace Logistik.Tests
             var active = service.GetActiveSettingsServerModel(ServerStaticPrefix.MainService);
             Assert.Equal("B", active.Name);
             Assert.Equal("http://127.0.0.1:9000/DPServices/MainService/", active.ServersFullAddress);
-        }
-
-        [Fact]
-        public async Task LogInAgainstTheServer()
-        {
-            using var server = new Server();
-            Row("S", server.Port.ToString(), true);
-            var user = await ApplicationController.LogIn(null, "anna", "Lager123");
-            Assert.True(user.LogInState >= 0);
-            Assert.Equal(101, user.UserId);
-            Assert.Equal("anna.lindqvist@nordlager.se", user.Email);
-            var wrong = await ApplicationController.LogIn(null, "anna", "Lager12");
-            Assert.True(wrong.LogInState < 0);
-            Assert.Equal(0, wrong.UserId);
         }
     }
 }

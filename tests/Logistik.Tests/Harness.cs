@@ -2,6 +2,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Loader;
+using Dpab.Figurator.Libs.Sdk.Features.Application.Context;
+using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.Product.Interfaces;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -96,6 +98,26 @@ namespace Logistik.Tests
             Do("menu menu_settings", "item UserSettingsListView 0", "click openLogistikaddressesBtn", "longclick SavedServersAddresses 0",
                 "dialog positive", "select CompanySpinner 0", "select WarehouseSpinner " + warehouse, "click SaveButton", "click btnSaveServerSettings");
             return LogIn(user, password);
+        }
+    }
+
+    /// <summary>The Figurator SDK (lib/) against the server stand-in, signed in as a Figurator user.</summary>
+    internal static class FiguratorSdk
+    {
+        public static void SignIn(Server server, string user = "lager", string password = "lager1", string company = "Nordvik Trävaror AB")
+        {
+            CustomContext.Set("BaseUrl", server.Url);
+            CustomContext.Set("Username", user);
+            CustomContext.Set("Password", password);
+            CustomContext.Set("CompanyId", company);
+        }
+
+        /// <summary>The server's available stock of the product at the location (of one batch when given).</summary>
+        public static decimal Stock(Server server, string productId, string locationId, string batch = null)
+        {
+            SignIn(server);
+            var product = CustomContext.Resolve<IProductProvider>().GetProductAsync(productId).GetAwaiter().GetResult();
+            return product.ProductStock.Where(s => s.LocationId == locationId && (batch == null || s.TrackingBatchId == batch)).Sum(s => s.Available);
         }
     }
 }
