@@ -5,7 +5,6 @@ using Android.OS;
 using Android.Widget;
 using Logistik.Activities;
 using Logistik.Controllers;
-using Logistik.Erp.Figurator;
 using Logistik.Feature.Erp;
 using Logistik.Helpers;
 using Logistik.WS;
@@ -49,14 +48,8 @@ namespace Logistik
             try
             {
                 settings.licenseResponse = await new LicenceHelper().GetLicences();
-                if (_erpService.IsActiveServerTypeFigurator())
-                {
-                    FiguratorSettings.SetKolliSettings();
-                    FiguratorSettings.SetPackageType();
-                    FiguratorSettings.SetWayOfDelivery();
-                    FiguratorSettings.SetDispatchers();
-                }
-                else
+                // A Figurator server's lists are loaded at Login, once the user is signed in.
+                if (!_erpService.IsActiveServerTypeFigurator())
                 {
                     settings.LogistikSettings = await SettingsHelper.GetLogistikSettings();
                     settings.KolliDefaultSettings = settings.LogistikSettings.Kolli;

@@ -9,6 +9,7 @@ using Logistik.Barcode;
 using Logistik.Controllers;
 using Logistik.Erp.Figurator;
 using Dpab.Figurator.Libs.Shared.Features.Sales.SalesOrder.Models;
+using Dpab.Figurator.Libs.Shared.Features.Sales.OrderShippingInfo.Models;
 using Logistik.Fragments;
 using Logistik.Helpers;
 using Logistik.Helpers.Print;
@@ -602,16 +603,15 @@ namespace Logistik
         }
 
         /// <summary>
-        /// Galbemex: sets another dispatcher or way of delivery, chosen from the server's
-        /// register, on the order(s).
+        /// Sets another dispatcher or way of delivery on the order(s): on Galbemex chosen from the
+        /// server's register; on Figurator from the lists loaded at login, as the order's shipping info.
         /// </summary>
         private async Task ChangeOrderCodeAsync(bool dispatcher)
         {
-            if (ErpHelper.IsFiguratorActive)
-                return;
+            var settings = Globals.Instance.ServerGeneralSettings;
             var items = dispatcher
-                ? (await ApplicationController.GetDispatchers(this)).Select(d => (Code: d.code, Name: d.name)).ToList()
-                : (await ApplicationController.GetWayOfDelivery(this)).Select(w => (Code: w.Code, Name: w.Name)).ToList();
+                ? (ErpHelper.IsFiguratorActive ? settings.Dispatchers.ToArray() : await ApplicationController.GetDispatchers(this)).Select(d => (Code: d.code, Name: d.name)).ToList()
+                : (ErpHelper.IsFiguratorActive ? settings.WayOfDeliveryItems.ToArray() : await ApplicationController.GetWayOfDelivery(this)).Select(w => (Code: w.Code, Name: w.Name)).ToList();
             var view = LayoutInflater.Inflate(Resource.Layout.OrderCodeDialog, null);
             var spinner = view.FindViewById<Spinner>(Resource.Id.orderCodeSpinner);
             spinner.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerDropDownItem, items.Select(i => $"{i.Code} {i.Name}").ToList());
@@ -627,7 +627,19 @@ namespace Logistik
                 {
                     var code = items[position].Code;
                     string error = null;
-                    if (dispatcher)
+                    if (ErpHelper.IsFiguratorActive)
+                    {
+                        try
+                        {
+                            var info = dispatcher ? new DpabOrderShippingInfo { FreightForwarderID = code } : new DpabOrderShippingInfo { DeliveryMethodId = code };
+                            await FiguratorController.PostOrderShippingInfo(await FiguratorController.GetSalesOrder(order.OrderNo), info);
+                        }
+                        catch (Exception ex)
+                        {
+                            error = ex.Message;
+                        }
+                    }
+                    else if (dispatcher)
                     {
                         var response = await OrderHelper2.SetOrderDispatcher(Convert.ToInt64(order.OrderNo), code);
                         if (response.State != (int)ResponseOK.OK)

@@ -8,6 +8,7 @@ namespace Dpab.Figurator.Libs.Shared.Features.Sales.SalesOrder.Models
 {
     public class DpabSalesOrder
     {
+        public string Id { get; set; }
     }
 
     public class DpabSalesOrderLine
@@ -43,6 +44,8 @@ namespace Dpab.Figurator.Libs.Shared.Features.Sales.OrderShippingInfo.Models
 {
     public class DpabOrderShippingInfo
     {
+        public string FreightForwarderID { get; set; }
+        public string DeliveryMethodId { get; set; }
     }
 }
 

@@ -368,6 +368,11 @@ namespace Logistik.Activities
 
                    context: this);
 
+                FiguratorSettings.SetKolliSettings();
+                FiguratorSettings.SetPackageType();
+                FiguratorSettings.SetWayOfDelivery();
+                FiguratorSettings.SetDispatchers();
+
                 ApplicationController.CurrentUser.Username = user.Username;
                 ApplicationController.CurrentUser.RememberMe = login_remember_User.Checked;
 

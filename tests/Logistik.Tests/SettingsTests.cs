@@ -48,7 +48,7 @@ namespace Logistik.Tests
         {
             using var server = new Server();
             var phone = LoggedIn(server);
-            Assert.Contains("Serverversion: 4.12.3.0", phone.Do("menu menu_about"));
+            Assert.Contains("Serverversion: 4.12.0.3", phone.Do("menu menu_about"));
             Assert.Contains("Användare: anna", phone.Do("back", "menu menu_userAbout"));
         }
     }

@@ -125,5 +125,21 @@ namespace Logistik.Tests
             Assert.Contains("== Logistik.Activities.Login", screen);
             Assert.Contains("loggedUser TextView \"anna\"", phone.LogIn("anna", "anna2"));
         }
+
+        [Fact]
+        public void FiguratorLoginLoadsTheShippingListsAnOrderOffers()
+        {
+            using var server = new Server();
+            var phone = new Phone();
+            phone.ConfigureFigurator(server, "lager", "lager1");
+            Assert.Contains("Företag: Nordvik Trävaror AB", phone.Do("menu menu_about"));
+            // The seed's freight forwarders and delivery methods, set on the order through its shipping info.
+            var screen = phone.Do("back", "start Logistik.OrderList", "item orderListRecyclerView 0", "menu menu_change_dispatcher", "select orderCodeSpinner 2");
+            Assert.Contains("orderCodeSpinner Spinner \"EGEN Egen bil\"", screen);
+            Assert.Contains("toast: Orderstatus uppdaterad", phone.Do("dialog positive"));
+            screen = phone.Do("menu menu_change_way_of_delivery", "select orderCodeSpinner 1");
+            Assert.Contains("orderCodeSpinner Spinner \"HAMT Kunden hämtar\"", screen);
+            Assert.Contains("toast: Orderstatus uppdaterad", phone.Do("dialog positive"));
+        }
     }
 }
