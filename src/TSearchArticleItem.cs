@@ -24,4 +24,5 @@ public class TSearchArticleItem
 	public virtual bool InvFlg { get; set; }
 	public virtual DateTime? InvDat { get; set; }
 	public virtual DateTime? InvDatOld { get; set; }
+	public virtual TSearchArticleStock[] Stocks { get; set; }
 }

@@ -73,6 +73,7 @@ namespace Dpab.Figurator.Libs.Shared.Features.Journal.Stock.Product
         public string LocationId { get; set; }
         public string TrackingBatchId { get; set; }
         public string TrackingSerialId { get; set; }
+        public decimal StockQuantity { get; set; }
         public decimal Available { get; set; }
     }
 
@@ -89,7 +90,8 @@ namespace Dpab.Figurator.Libs.Shared.Features.Journal.Stock.Product.Enums
 {
     public enum ProductSearchField
     {
-        Barcode
+        Barcode,
+        Name
     }
 }
 

@@ -46,7 +46,9 @@ namespace Logistik.Activities
             var stocks = JsonConvert.DeserializeObject<List<ProductInfoStock>>(Intent.GetStringExtra("Stocks") ?? "null");
             FindViewById<TextView>(Resource.Id.artInfoStocks).Text = stocks == null ? string.Empty
                 : string.Join("\n", stocks.Select(s => $"{s.LocationId}: {s.StockQuantity.ToString_With_Predefinied_Decimals()}"));
-            FindViewById<TextView>(Resource.Id.artInfoBookings).Text = Intent.GetStringExtra("BookingInfo") ?? string.Empty;
+            var bookings = JsonConvert.DeserializeObject<OO4Service.GetArticleBookingsResponse>(Intent.GetStringExtra("BookingInfo") ?? "null");
+            FindViewById<TextView>(Resource.Id.artInfoBookings).Text = bookings?.Items == null ? string.Empty
+                : string.Join("\n", bookings.Items.Select(b => $"{b.Type} {b.DocumentNo}: {b.Quantity.ToString_With_Predefinied_Decimals()}"));
         }
 
         private void PopulateView()

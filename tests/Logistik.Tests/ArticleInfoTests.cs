@@ -29,6 +29,15 @@ namespace Logistik.Tests
         }
 
         [Fact]
+        public void CardListsTheStockPerPlaceAndTheBookings()
+        {
+            using var server = new Server();
+            var screen = Search(LoggedIn(server), 0, "10010");
+            Assert.Contains("artInfoStocks TextView \"A-01-1: 140,0\\nINLEV: 20,0\"", screen);
+            Assert.Contains("artInfoBookings TextView \"Order 50231: \u221210,0\\nInköp 7101: 200,0\"", screen);
+        }
+
+        [Fact]
         public void SearchByNameWithSeveralHitsOffersAPick()
         {
             using var server = new Server();

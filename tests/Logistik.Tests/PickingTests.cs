@@ -174,10 +174,17 @@ namespace Logistik.Tests
             screen = phone.Do("type pickQuantityTxt 10", "click pickLineBtn", "item orderLinesListView 1", "type pickQuantityTxt 4", "click pickLineBtn");
             Assert.Contains("4/4 st", Line(screen, "40050"));
 
+            // A product that is not on the order, found by its name, picked on its location and serial number.
+            screen = phone.Do("menu menu_search", "select spinnerSearchEntity 1", "type orderEntrySearchResultLayout Kapsåg", "key ime",
+                "type availableProductLocationsAC A-02", "item availableProductLocationsAC 0", "type serialNumberAC KS", "item serialNumberAC 0",
+                "type selectedQuantityTxt 1", "click saveBtn");
+            Assert.Contains("30001 Kapsåg 305 mm  1/1 st  A-02-01", Line(screen, "30001"));
+
             screen = phone.Do("click reportOrderBtn", "dialog positive");
             Assert.Contains("Plocket är rapporterat", screen);
             Assert.DoesNotContain("SO-2001", screen);
             Assert.Equal(75m, FiguratorSdk.Stock(server, "20015", "A-01-01"));
+            Assert.Equal(1m, FiguratorSdk.Stock(server, "30001", "A-02-01"));
         }
         [Fact]
         public void ArticleAddedWhilePicking_IsReportedAsANewRow()

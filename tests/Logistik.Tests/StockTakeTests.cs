@@ -20,14 +20,15 @@ namespace Logistik.Tests
             Assert.Contains("\"5.00\"", phone.Do("type editTextProductJournalLinesCounted 4", "scan 7350012340059"));
             phone.Do("click saveButton");
 
-            // An article that is not on the journal, counted on a location and batch.
-            phone.Do("menu menu_search", "type orderEntrySearchResultLayout 10020", "key ime",
-                "type availableProductLocationsAC B-", "item availableProductLocationsAC 0",
-                "type batchNumberAC B2", "item batchNumberAC 0", "type editTextProductJournalLinesCounted 30");
+            // An article that is not on the journal, found by its name, counted on a location and serial number.
+            phone.Do("menu menu_search", "select spinnerSearchEntity 1", "type orderEntrySearchResultLayout Kapsåg", "key ime",
+                "type availableProductLocationsAC A-02", "item availableProductLocationsAC 0",
+                "type serialNumberAC KS", "item serialNumberAC 1", "type editTextProductJournalLinesCounted 0");
             screen = phone.Do("click saveButton");
             Assert.Contains("counted=\"80\"", screen);
             Assert.Contains("counted=\"5\"", screen);
-            Assert.Contains("tv_val_batch_id=\"B2411\"", screen);
+            Assert.Contains("text=\"Kapsåg 305 mm\"", screen);
+            Assert.Contains("tv_val_serial_number=\"KS-0002\"", screen);
 
             screen = phone.Do("click savingOrderBtn", "dialog positive");
             Assert.Contains("Logistik.StockTake", screen);
@@ -36,8 +37,7 @@ namespace Logistik.Tests
             Assert.Equal(80m, FiguratorSdk.Stock(server, "20015", "A-01-01"));
             Assert.Equal(12m, FiguratorSdk.Stock(server, "20015", "A-01-02"));
             Assert.Equal(5m, FiguratorSdk.Stock(server, "40050", "A-01-02"));
-            Assert.Equal(30m, FiguratorSdk.Stock(server, "10020", "B-01-01", "B2411"));
-            Assert.Equal(10m, FiguratorSdk.Stock(server, "10020", "B-01-01", "B2412"));
+            Assert.Equal(1m, FiguratorSdk.Stock(server, "30001", "A-02-01"));
         }
 
         [Fact]
@@ -57,9 +57,10 @@ namespace Logistik.Tests
             Assert.Contains("productid=\"10020\"", screen);
 
             // JournalValidator: a new line needs a location.
-            screen = phone.Do("menu menu_search", "type orderEntrySearchResultLayout 10020", "key ime",
+            screen = phone.Do("menu menu_search", "select spinnerSearchEntity 1", "type orderEntrySearchResultLayout Lasyr", "key ime",
                 "type editTextProductJournalLinesCounted 3", "click saveButton");
             Assert.Contains("toast: Lagerplats saknas", screen);
+            Assert.Contains("\"Lasyr vit 3 l\"", screen);
             Assert.Contains("ProductJournalItemEdit", screen);
             phone.Do("back");
 

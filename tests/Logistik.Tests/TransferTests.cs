@@ -7,19 +7,19 @@ namespace Logistik.Tests
 {
     public class TransferTests
     {
-        /// <summary>Signed in on warehouse UTELAGER, a new transfer journal with product 10010 (U-01 holds 500 available).</summary>
+        /// <summary>Signed in on warehouse HUVUDLAGER, a new transfer journal with product 20015 found by its name (A-01-01 holds 85 available).</summary>
         private static Phone NewJournalWithProduct(Server server)
         {
             var phone = new Phone("FOXCONN");
-            Assert.Contains("Logistik.MainActivity", phone.ConfigureFigurator(server, "lager", "lager1", warehouse: 1));
+            Assert.Contains("Logistik.MainActivity", phone.ConfigureFigurator(server, "lager", "lager1"));
             Assert.Contains("FL-0001", phone.Do("start ArticleChangeItemList"));
             var screen = phone.Do("click addJournalBtn", "type CreateTransferJournal_JournalId FL-0002",
                 "type CreateTransferJournal_Name Flytt regel", "click CreateTransferJournal_Save");
             Assert.Contains("JournalName TextView \"Flytt regel\"", screen);
-            screen = phone.Do("menu menu_search", "type orderEntrySearchResultLayout 10010", "key ime");
-            Assert.Contains("available_quantity TextView \"500.00\"", screen);
-            Assert.Contains("selectAcceptanceAC AutoCompleteTextView \"U-01\"", screen);
-            phone.Do("type findAcceptance U-", "item findAcceptance 1");
+            screen = phone.Do("menu menu_search", "select spinnerSearchEntity 1", "type orderEntrySearchResultLayout Träskruv", "key ime");
+            Assert.Contains("available_quantity TextView \"85.00\"", screen);
+            Assert.Contains("selectAcceptanceAC AutoCompleteTextView \"A-01-01\"", screen);
+            phone.Do("type findAcceptance A-01-", "item findAcceptance 1");
             return phone;
         }
 
@@ -30,15 +30,16 @@ namespace Logistik.Tests
             var phone = NewJournalWithProduct(server);
 
             var screen = phone.Do("type artNumber 3", "click saveButton");
-            Assert.Contains("locationid=\"U-01\"", screen);
-            Assert.Contains("targetlocationid=\"U-02\"", screen);
+            Assert.Contains("locationid=\"A-01-01\"", screen);
+            Assert.Contains("targetlocationid=\"A-01-02\"", screen);
+            Assert.Contains("Träskruv 4,0x40 (200 st)", screen);
 
             screen = phone.Do("click savingOrderBtn", "dialog positive");
             Assert.Contains("ArticleChangeItemList", screen);
             Assert.DoesNotContain("FL-0002", screen);
 
-            Assert.Equal(497m, FiguratorSdk.Stock(server, "10010", "U-01"));
-            Assert.Equal(123.5m, FiguratorSdk.Stock(server, "10010", "U-02"));
+            Assert.Equal(82m, FiguratorSdk.Stock(server, "20015", "A-01-01"));
+            Assert.Equal(15m, FiguratorSdk.Stock(server, "20015", "A-01-02"));
             FiguratorSdk.SignIn(server);
             var posted = CustomContext.Resolve<IProductTransferJournalProvider>().GetListAsync(new ProductJournalListQuery { Posted = true }, 1, 10).GetAwaiter().GetResult();
             Assert.Contains(posted.Data, j => j.JournalId == "FL-0002");
@@ -51,11 +52,11 @@ namespace Logistik.Tests
             var phone = NewJournalWithProduct(server);
 
             var screen = phone.Do("type artNumber 600", "click saveButton");
-            Assert.Contains("toast: Quantity need to be less or equal to 500", screen);
+            Assert.Contains("toast: Quantity need to be less or equal to 85", screen);
             Assert.Contains("TransferProductToOtherLocationActivity", screen);
 
             Assert.DoesNotContain("productid=", phone.Do("back"));
-            Assert.Equal(500m, FiguratorSdk.Stock(server, "10010", "U-01"));
+            Assert.Equal(85m, FiguratorSdk.Stock(server, "20015", "A-01-01"));
         }
     }
 }

@@ -1,6 +1,13 @@
 using Android.Content;
+using Dpab.Figurator.Libs.Sdk.Features.Api.Exceptions;
+using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.Product;
+using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.Product.Enums;
+using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.Product.Models;
 using Logistik.Common.Clients;
+using Logistik.Common.Enums;
+using Logistik.Common.Helpers;
 using Logistik.Controllers;
+using Logistik.Erp.Figurator;
 using Logistik.Helpers;
 using Logistik.Models;
 using LogistikService;
@@ -52,10 +59,16 @@ namespace Logistik.Services
         }
 
         /// <summary>
-        /// The articles matching the search, as product info for the article screens.
+        /// The articles matching the search, as product info for the article screens; on a
+        /// Figurator server the products of its API.
         /// </summary>
         public async Task<List<ProductInfoModel>> GetArticleFromProductInfoModel(string searchValue, Context context, TLogArtikelsokFalt searchField)
         {
+            if (ErpHelper.IsFiguratorActive)
+            {
+                return await GetFiguratorProducts(searchValue, searchField);
+            }
+
             var products = new List<ProductInfoModel>();
             var response = await SearchArticle(searchValue, searchField);
             if (response?.Items == null)
@@ -77,11 +90,66 @@ namespace Logistik.Services
                     Note2 = item.Remark2,
                     MainSupplier = item.MainSupplier,
                     QuantityInStock = SVCultureInvaraint.ToString_With_Predefinied_Decimals(item.QuantityInStock),
-                    AvailableInStock = SVCultureInvaraint.ToString_With_Predefinied_Decimals(item.QuantityAvailable)
+                    AvailableInStock = SVCultureInvaraint.ToString_With_Predefinied_Decimals(item.QuantityAvailable),
+                    Stocks = item.Stocks?.Select(s => new ProductInfoStock { LocationId = s.StockPlace, StockQuantity = s.Quantity }).ToList()
                 });
             }
 
             return products;
+        }
+
+        /// <summary>
+        /// Figurator products by number, name or barcode, with unit, standard location and stock
+        /// (on hand and available, per location) in the active server row's warehouse. An unknown
+        /// number gives no product.
+        /// </summary>
+        private static async Task<List<ProductInfoModel>> GetFiguratorProducts(string searchValue, TLogArtikelsokFalt searchField)
+        {
+            List<DpabProduct> found;
+            switch (searchField)
+            {
+                case TLogArtikelsokFalt.ben:
+                    found = await FiguratorController.GetProductsAsync(new ProductListQuery { SearchField = ProductSearchField.Name, Query = searchValue });
+                    break;
+                case TLogArtikelsokFalt.streckkod:
+                case TLogArtikelsokFalt.streckkod_galbemex:
+                    found = await FiguratorController.GetProductsAsync(new ProductListQuery { SearchField = ProductSearchField.Barcode, Query = searchValue });
+                    break;
+                default:
+                    try
+                    {
+                        found = new List<DpabProduct> { await FiguratorController.GetProductsAsync(searchValue) };
+                    }
+                    catch (NotFoundException)
+                    {
+                        found = new List<DpabProduct>();
+                    }
+                    break;
+            }
+
+            var warehouseId = SQLiteController.GetActiveServerByServerType(ServerType.Figurator).WarehouseId;
+            return found.Select(p =>
+            {
+                var stock = p.ProductStock.Where(s => s.WarehouseId == warehouseId).ToList();
+                var decimals = p.NrOfDecimalsFromArticle(TypeOfUnit.Stock);
+                return new ProductInfoModel
+                {
+                    ProdNo = p.Id,
+                    ProdName = p.Name,
+                    Barcode = p.Barcode,
+                    Unit = !string.IsNullOrWhiteSpace(p.StockSetup?.FK_UnitId) ? p.StockSetup.FK_UnitId : p.BaseUnit,
+                    StockPlace = p.ProductStandardLocations.FirstOrDefault(l => l.WarehouseId == warehouseId)?.LocationId,
+                    QuantityInStock = stock.Sum(s => s.StockQuantity).ToString_With_Predefinied_Decimals(decimals),
+                    AvailableInStock = stock.Sum(s => s.Available).ToString_With_Predefinied_Decimals(decimals),
+                    Stocks = stock.GroupBy(s => s.LocationId).Select(g => new ProductInfoStock
+                    {
+                        LocationId = g.Key,
+                        WarehouseId = warehouseId,
+                        StockQuantity = g.Sum(s => s.StockQuantity),
+                        AvailableQuantity = g.Sum(s => s.Available)
+                    }).ToList()
+                };
+            }).ToList();
         }
 
         /// <summary>

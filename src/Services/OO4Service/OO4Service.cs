@@ -379,6 +379,21 @@ namespace OO4Service
     {
         public int State { get; set; }
         public string ErrorMessage { get; set; }
+        public List<GetArticleBookingsResponseItem> Items { get; set; }
+    }
+
+    /// <summary>
+    /// One booking of the article: an open sales-order row (negative) or purchase-order row.
+    /// </summary>
+    public class GetArticleBookingsResponseItem
+    {
+        public string Type { get; set; }
+        public string DocumentNo { get; set; }
+        public int RowNo { get; set; }
+        public DateTime? Date { get; set; }
+        public string No { get; set; }
+        public string Name { get; set; }
+        public decimal Quantity { get; set; }
     }
 
     public class FavoritesItem

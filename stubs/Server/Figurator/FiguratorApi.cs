@@ -250,6 +250,7 @@ namespace Logistik.Server.Figurator
                         // the (never null) batch and serial fields.
                         ["TrackingBatchId"] = g.Key.Item3 ?? string.Empty,
                         ["TrackingSerialId"] = g.Key.Item4 ?? string.Empty,
+                        ["StockQuantity"] = g.Sum(s => (decimal?)s["OnHand"] ?? 0),
                         ["Available"] = g.Sum(Available),
                     }));
             }
