@@ -9,6 +9,7 @@ using Logistik.Barcode;
 using Logistik.Controllers;
 using Logistik.Erp.Figurator;
 using Dpab.Figurator.Libs.Shared.Features.Sales.SalesOrder.Models;
+using Dpab.Figurator.Libs.Shared.Features.Printing.Models;
 using Logistik.Fragments;
 using Logistik.Helpers;
 using Logistik.Helpers.Print;
@@ -90,6 +91,8 @@ namespace Logistik
         public override bool OnCreateOptionsMenu(IMenu menu)
         {
             MenuInflater.Inflate(Resource.Menu.menu_orderdetails, menu);
+            // The Figurator API prints on its own printers and sends no e-mail.
+            menu.FindItem(Resource.Id.menu_email_picklist).SetVisible(!ErpHelper.IsFiguratorActive);
             return base.OnCreateOptionsMenu(menu);
         }
 
@@ -120,7 +123,7 @@ namespace Logistik
                     _ = ChangeOrderCodeAsync(false);
                     return true;
                 case Resource.Id.menu_print_picklist:
-                    _ = PrintPicklistAsync(false);
+                    _ = ErpHelper.IsFiguratorActive ? PrintFiguratorPicklistAsync() : PrintPicklistAsync(false);
                     return true;
                 case Resource.Id.menu_email_picklist:
                     _ = PrintPicklistAsync(true);
@@ -232,6 +235,10 @@ namespace Logistik
             if (!status.LockAttemptSuccessful)
                 throw new Exception(Application.Context.Resources.GetString(Resource.String.Journal_Is_Locked));
             var salesLines = await FiguratorController.GetSalesOrderLines(orderNo);
+            // The lines name only the product; its barcode, which a scan matches, comes with the product.
+            var barcodes = new Dictionary<string, string>();
+            foreach (var productId in salesLines.Select(l => l.OrderLine.FK_ProductId).Distinct())
+                barcodes[productId] = (await FiguratorController.GetProductsAsync(productId))?.Barcode;
             return new OrderModel
             {
                 OrderNo = orderNo,
@@ -243,6 +250,7 @@ namespace Logistik
                     OrderLineNo = int.TryParse(l.Id, out var n) ? n : 0,
                     ProductNo = l.OrderLine.FK_ProductId,
                     ProductName = l.OrderLine.LineText,
+                    BarCode = barcodes[l.OrderLine.FK_ProductId],
                     Unit = l.OrderLine.FK_UnitId,
                     StockPlace = l.OrderLine.DpabProductDimension?.DpabStorage?.LocationId ?? string.Empty,
                     QuantityOrdered = (double)(l.Quantity - l.DeliveredQuantity),
@@ -273,6 +281,9 @@ namespace Logistik
             shownLines = sorted.ToList();
             if (OrderController.Instance.SortingMode == (int)OrderSortingMode.Desc && (OrderSorting)OrderController.Instance.SortOrderBy != OrderSorting.None)
                 shownLines.Reverse();
+            // Descending turns the rest of the list around; picked lines stay last.
+            if ((OrderSorting)OrderController.Instance.SortOrderBy is OrderSorting.PickedItems or OrderSorting.PickedItemsStockPlace or OrderSorting.PickedItemsArticleNo)
+                shownLines = shownLines.OrderBy(IsPicked).ToList();
 
             linesView.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItem1, shownLines.Select(l =>
                 $"{(IsPicked(l) ? "✓" : " ")} {l.ProductNo} {l.ProductName}  {l.PickedItems.ToString("0.##", CultureInfo.InvariantCulture)}/{l.QuantityOrdered.ToString("0.##", CultureInfo.InvariantCulture)} {l.Unit}  {l.StockPlace}").ToList());
@@ -324,7 +335,15 @@ namespace Logistik
                 var buffer = ScannerBuffer.newInstance(BCType.NONE, Defs.Activity_Request_ScannerBuffer_Settings.Logistik);
                 buffer.FullScannedBarcode = buffer.OriginalParsedBarcode = e.Barcode;
                 if (BarcodeHelper.AiParserVerifyBarcode(e, out var ai))
+                {
                     buffer = BarcodeHelper.GS1_Read_Create_SearchQuery(e, ai, Defs.Activity_Request_ScannerBuffer_Settings.Logistik)?.buffer ?? buffer;
+                    // The count of contained items (AI 37, else AI 30) is the quantity; an SSCC (AI 00)
+                    // names the kolli the quantity is packed in, in the kolli mode that packs by SSCC.
+                    var aicodes = ai.GetAiCode();
+                    buffer.Items[DataType.QUANTITY].Value = aicodes.ContentQuantity ?? aicodes.Quantity;
+                    if (Globals.Instance.Picklist_Kolli_SSCCMode == Defs.PicklistKolliMode_SSCC.CreateFrom_Aicodes_SSCC_Or_Manually)
+                        buffer.Items[DataType.SSCC].Value = aicodes.SSCC;
+                }
                 var code = (buffer.OriginalParsedBarcode ?? string.Empty).TrimStart('0');
                 var matching = lines.Where(l => (l.BarCode ?? string.Empty).TrimStart('0') == code || string.Equals(l.ProductNo, buffer.OriginalParsedBarcode, StringComparison.OrdinalIgnoreCase)).ToList();
                 if (!matching.Any())
@@ -338,7 +357,7 @@ namespace Logistik
                     ((ArticlePickingMainFragment)pickingAdapter.GetFragment(0)).AddQuantity(1);
                     return;
                 }
-                buffer.ArticlesScanned = 1;
+                buffer.ArticlesScanned = int.TryParse(buffer.Items[DataType.QUANTITY].Value, out var count) && count > 0 ? count : 1;
                 SelectLine(line, buffer);
             });
         }
@@ -551,7 +570,8 @@ namespace Logistik
 
         /// <summary>
         /// Figurator: the picked quantity (and location) of each line goes to the sales order,
-        /// then the order is posted; with freight export on, it is exported too.
+        /// then the order is posted with a delivery note, which is printed; with freight export
+        /// on, it is exported too.
         /// </summary>
         private static async Task ReportFiguratorOrderAsync(OrderModel order, List<OrderLineModel> orderLines)
         {
@@ -567,7 +587,8 @@ namespace Logistik
                 }
                 await FiguratorController.UpdateSalesOrderLine(order.OrderNo, line.ExternalId, salesLine);
             }
-            await FiguratorController.PostingSalesOrder(new DpabSalesOrderPosting(), order.OrderNo);
+            await FiguratorController.PostingSalesOrder(new DpabSalesOrderPosting { DeliveryNote = true }, order.OrderNo);
+            await FiguratorController.PrintDeliveryNote(order.OrderNo);
             if (ErpHelper.UsingFraktExport())
                 await FiguratorController.SalesFraktExport(order.OrderNo);
         }
@@ -673,6 +694,45 @@ namespace Logistik
                 };
                 var ok = email ? await ApplicationController.EmailPickList(model) : await ApplicationController.PrintPickList(model);
                 Toast.MakeText(this, Resources.GetString(ok ? (email ? Resource.String.EmailSent : Resource.String.OrderStatePrinted) : Resource.String.ErrorOccur) + " " + order.OrderNo, ToastLength.Short).Show();
+            }
+        }
+
+        /// <summary>
+        /// Figurator: the pick list goes as a print job (PostLabelAsync) to the printer the user
+        /// chooses among the server's printers (GetPrintListAsync).
+        /// </summary>
+        private async Task PrintFiguratorPicklistAsync()
+        {
+            try
+            {
+                var printers = await FiguratorController.GetPrintListAsync();
+                var view = LayoutInflater.Inflate(Resource.Layout.OrderCodeDialog, null);
+                var spinner = view.FindViewById<Spinner>(Resource.Id.orderCodeSpinner);
+                spinner.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerDropDownItem, printers);
+                var position = 0;
+                spinner.ItemSelected += (s, e) => position = e.Position;
+
+                var builder = new AlertDialog.Builder(this);
+                builder.SetTitle(Resources.GetString(Resource.String.lbl_printer));
+                builder.SetView(view);
+                builder.SetPositiveButton(Resources.GetString(Resource.String.mnu_print_picklist), async (s, e) =>
+                {
+                    try
+                    {
+                        await FiguratorController.PostLabelAsync(new PrintLabel { PrinterName = printers[position], SalesOrderId = orders.First().OrderNo });
+                        Toast.MakeText(this, Resources.GetString(Resource.String.PicklistPrinted) + " " + printers[position], ToastLength.Short).Show();
+                    }
+                    catch (Exception ex)
+                    {
+                        Toast.MakeText(this, ex.Message, ToastLength.Long).Show();
+                    }
+                });
+                builder.SetNegativeButton(Resources.GetString(Resource.String.Cancel), (s, e) => { });
+                builder.Create().Show();
+            }
+            catch (Exception ex)
+            {
+                Toast.MakeText(this, ex.Message, ToastLength.Long).Show();
             }
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Android.App;
 using Android.Content;
+using Android.Graphics;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
@@ -55,13 +56,14 @@ namespace Logistik
     }
 
     /// <summary>
-    /// A pad that records the strokes drawn on it and gives them as a black-on-white BMP image of
-    /// PadWidth x PadHeight pixels.
+    /// A pad that records the strokes drawn on it, draws them as they are made, and gives them as a
+    /// black-on-white BMP image of PadWidth x PadHeight pixels.
     /// </summary>
     public class SignatureView : View
     {
         private const int PadWidth = 400, PadHeight = 160;
         private readonly List<List<(int X, int Y)>> strokes = new List<List<(int X, int Y)>>();
+        private readonly Paint pen = new Paint { Color = Color.Black, StrokeWidth = 3 };
 
         public SignatureView(Context context) : base(context)
         {
@@ -69,7 +71,11 @@ namespace Logistik
 
         public bool IsBlank => strokes.Count == 0;
 
-        public void Clear() => strokes.Clear();
+        public void Clear()
+        {
+            strokes.Clear();
+            Invalidate();
+        }
 
         public override bool OnTouchEvent(MotionEvent e)
         {
@@ -79,7 +85,22 @@ namespace Logistik
                 strokes.Add(new List<(int X, int Y)>());
             }
             strokes[strokes.Count - 1].Add(point);
+            Invalidate();
             return true;
+        }
+
+        /// <summary>The strokes as in the saved image: a line from each point to the one before.</summary>
+        protected override void OnDraw(Canvas canvas)
+        {
+            base.OnDraw(canvas);
+            foreach (var stroke in strokes)
+            {
+                for (int i = 0; i < stroke.Count; i++)
+                {
+                    var from = stroke[Math.Max(0, i - 1)];
+                    canvas.DrawLine(from.X, from.Y, stroke[i].X, stroke[i].Y, pen);
+                }
+            }
         }
 
         public byte[] GetBitmap()

@@ -126,7 +126,10 @@ namespace Dpab.Figurator.Libs.Shared.Features.Supplier.Models
 
 namespace Dpab.Figurator.Libs.Shared.Features.Printing.Models
 {
+    /// <summary>A print job of a sales order's document (the pick list) on one of the API's printers.</summary>
     public class PrintLabel
     {
+        public string PrinterName { get; set; }
+        public string SalesOrderId { get; set; }
     }
 }

@@ -67,6 +67,7 @@ namespace Android.Graphics
 
         private static Color Of(uint v) => new Color(unchecked((int)v));
         public static Color White => Of(0xFFFFFFFF);
+        public static Color Black => Of(0xFF000000);
         public static Color Red => Of(0xFFFF0000);
         public static Color Gray => Of(0xFF808080);
         public static Color Blue => Of(0xFF0000FF);
@@ -82,6 +83,21 @@ namespace Android.Graphics
         public static Color Yellow => Of(0xFFFFFF00);
 
         public override string ToString() => "#" + ((uint)argb).ToString("X8");
+    }
+
+    /// <summary>How a view draws: its colour and pen width.</summary>
+    public class Paint : Java.Lang.Object
+    {
+        public Color Color { get; set; }
+        public float StrokeWidth { get; set; }
+    }
+
+    /// <summary>What a view draws in OnDraw, kept as the lines drawn with their pen (the screen shows their count).</summary>
+    public class Canvas : Java.Lang.Object
+    {
+        internal readonly List<(float StartX, float StartY, float StopX, float StopY, Color Color, float Width)> Lines = new List<(float, float, float, float, Color, float)>();
+
+        public void DrawLine(float startX, float startY, float stopX, float stopY, Paint paint) => Lines.Add((startX, startY, stopX, stopY, paint.Color, paint.StrokeWidth));
     }
 
     /// <summary>A bitmap kept as the bytes of its file.</summary>

@@ -132,6 +132,23 @@ namespace Android.Views
         /// <summary>A touch on this view (the device's draw command); true when handled.</summary>
         public virtual bool OnTouchEvent(MotionEvent e) => false;
 
+        /// <summary>As on Android, a view is drawn when first shown and again after Invalidate.</summary>
+        private bool invalid = true;
+        internal Canvas Drawn = new Canvas();
+
+        public void Invalidate() => invalid = true;
+
+        protected virtual void OnDraw(Canvas canvas) { }
+
+        /// <summary>The device draws the screen: the view runs OnDraw if it is invalid.</summary>
+        internal void DrawIfInvalid()
+        {
+            if (!invalid) return;
+            invalid = false;
+            Drawn = new Canvas();
+            OnDraw(Drawn);
+        }
+
         /// <summary>Handles a key sent to this view while focused; true when consumed.</summary>
         internal virtual bool OnKey(KeyEvent e) => false;
 

@@ -61,7 +61,8 @@ namespace Logistik.Tests
             Assert.Contains("t_ordered=\"12\"", phone.Do("click saveQuantityBtn"));
 
             Assert.Contains("signaturePad", phone.Do("click signBtn"));
-            phone.Do("draw signaturePad 20,120 60,40 100,120 140,40", "draw signaturePad 180,80 260,80");
+            // The pad draws each stroke as it is made: a line to every point.
+            Assert.Contains("signaturePad SignatureView (drawn: 8 lines)", phone.Do("draw signaturePad 20,120 60,40 100,120 140,40", "draw signaturePad 180,80 260,80"));
             Assert.Contains("Signaturen har sparats", phone.Do("click saveSignatureBtn"));
 
             var email = phone.Do("click email_settingsBtn");

@@ -41,6 +41,24 @@ namespace Logistik.Tests
         static string Line(string screen, string articleNo) =>
             screen.Split('\n').First(l => l.TrimStart().StartsWith("[") && l.Contains($" {articleNo} "));
 
+        /// <summary>A call to the Figurator stand-in as user lager (a GET without a body): test set-up and checks.</summary>
+        static JToken Figurator(Server server, string path, object body = null)
+        {
+            using var http = new HttpClient();
+            StringContent Json(object o) => new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(o), Encoding.UTF8, "application/json");
+            var token = JObject.Parse(http.PostAsync(server.Url + "api/authenticate", Json(new { UserName = "lager", Password = "lager1" })).Result.Content.ReadAsStringAsync().Result)["Token"];
+            http.DefaultRequestHeaders.Add("AuthorizationToken", (string)token);
+            var response = body == null ? http.GetAsync(server.Url + "api/" + path).Result : http.PostAsync(server.Url + "api/" + path, Json(body)).Result;
+            return JToken.Parse(response.Content.ReadAsStringAsync().Result);
+        }
+
+        /// <summary>Books the quantity in at the location of HUVUDLAGER (an adjustment journal, committed).</summary>
+        static void BookIn(Server server, string productId, string locationId, int quantity)
+        {
+            var journal = Figurator(server, "journals/adjustment", new { Lines = new[] { new { ProductId = productId, WarehouseId = "HUVUDLAGER", LocationId = locationId, Quantity = quantity } } });
+            Figurator(server, $"journals/adjustment/{journal["JournalId"]}/commit", new { });
+        }
+
         [Fact]
         public void PickTwoLineOrderWithOneLineByScan_ReportLeavesListAndTakesStock()
         {
@@ -110,6 +128,13 @@ namespace Logistik.Tests
             Assert.Contains("20100", lines[0]);
             Assert.Contains("40300", lines[1]);
             Assert.Contains("10010", lines[2]);
+
+            // Descending turns the unpicked lines around; the picked line stays last.
+            screen = phone.Do("menu menu_sort_settings", "check sortDescending", "click saveSortSettingsBtn");
+            lines = screen.Split('\n').Where(l => l.TrimStart().StartsWith("[")).ToList();
+            Assert.Contains("40300", lines[0]);
+            Assert.Contains("20100", lines[1]);
+            Assert.Contains("10010", lines[2]);
         }
 
         [Fact]
@@ -173,12 +198,78 @@ namespace Logistik.Tests
             Assert.Contains("resterande antal: 10", screen);
             screen = phone.Do("type pickQuantityTxt 10", "click pickLineBtn", "item orderLinesListView 1", "type pickQuantityTxt 4", "click pickLineBtn");
             Assert.Contains("4/4 st", Line(screen, "40050"));
+            // 40050 has no stock: four are booked in at A-01-02 first, so the whole order can be delivered.
+            BookIn(server, "40050", "A-01-02", 4);
 
             screen = phone.Do("click reportOrderBtn", "dialog positive");
             Assert.Contains("Plocket är rapporterat", screen);
             Assert.DoesNotContain("SO-2001", screen);
             Assert.Equal(75m, FiguratorSdk.Stock(server, "20015", "A-01-01"));
         }
+
+        [Fact]
+        public void FiguratorPickList_ScanByBarcode_PrintPickList_PostingTakesOnlyStockThatIsThere()
+        {
+            using var server = new Server();
+            var phone = new Phone("FOXCONN");
+            phone.ConfigureFigurator(server, "lager", "lager1");
+            phone.Do("start Logistik.OrderList", "item orderListRecyclerView 0");
+            var screen = phone.Do("scan 7350012340035 EAN13");
+            Assert.Contains("pickArtNoTxt TextView \"20015\"", screen);
+            Assert.DoesNotContain("menu_email_picklist", screen);
+            screen = phone.Do("type pickQuantityTxt 10", "click pickLineBtn", "menu menu_print_picklist", "select orderCodeSpinner 0", "dialog positive");
+            Assert.Contains("Plocklistan skickad till skrivaren PLOCK-ZEBRA", screen);
+
+            // 40050 has no stock at A-01-02: nothing is posted until four are booked in there.
+            screen = phone.Do("item orderLinesListView 1", "type pickQuantityTxt 4", "click pickLineBtn", "click reportOrderBtn", "dialog positive");
+            Assert.Contains("Only 0 of 40050 in stock at A-01-02", screen);
+            Assert.Equal(85m, FiguratorSdk.Stock(server, "20015", "A-01-01"));
+            BookIn(server, "40050", "A-01-02", 4);
+            Assert.Contains("Plocket är rapporterat", phone.Do("click reportOrderBtn", "dialog positive"));
+            Assert.Equal(75m, FiguratorSdk.Stock(server, "20015", "A-01-01"));
+
+            // The pick list on the chosen printer; the delivery note of the posting on the default one.
+            var jobs = Figurator(server, "printing/jobs");
+            Assert.Equal(new[] { "PLOCK-ZEBRA Plocklista SO-2001", "KONTOR-HP Följesedel SO-2001" }, jobs.Select(j => $"{j["Printer"]} {j["Document"]} {j["SalesOrderId"]}"));
+            Assert.Equal(new[] { "20015 10", "40050 4" }, jobs[1]["Lines"].Select(l => $"{l["ProductId"]} {(int)l["Quantity"]}"));
+        }
+
+        [Fact]
+        public void Gs1ReadWithSsccAndCount_FillsTheQuantity_SsccNamesTheKolliInSsccMode()
+        {
+            using var server = new Server();
+            var phone = OpenOrder(server, "50234");
+            // (00) an SSCC, (02) the GTIN of the content (40300), (37) the count: 12.
+            const string label = "scan 0037312345000000004602073123450010973712 GS1128";
+            var screen = phone.Do(label);
+            Assert.Contains("pickQuantityTxt EditText \"12\"", screen);
+            Assert.Contains("pickSSCCTxt EditText \"373123450000000046\"", screen);
+            Assert.Contains("Kolli: 1", phone.Do("click pickLineBtn"));
+            phone.Do("click reportOrderBtn", "dialog positive");
+            var package = ((JArray)Call(server, "OO4Svc/GetPackagesForOrder", new { Ordernr = "50234" })["Packages"]).Single();
+            Assert.Equal("373123450000000046", (string)package["PackageIdentity_SSCC"]);
+            Assert.Equal(12, (double)package["PackageRows"].Single()["Quantity"]);
+
+            // Kolli made automatically ignore the SSCC.
+            phone.Do("start Logistik.Activities.Settings.PicklistSettings", "check writeToKolliRows", "check createKolliRadioAutomaticaly", "click chooseControlItem");
+            screen = phone.Do("item orderListRecyclerView 1", label);
+            Assert.Contains("pickQuantityTxt EditText \"12\"", screen);
+            Assert.Contains("pickSSCCTxt EditText  hint", screen);
+        }
+
+        [Fact]
+        public void KolliRowMode_ArticleAddedWhilePicking_ReachesTheOrder()
+        {
+            using var server = new Server();
+            var phone = OpenOrder(server, "50231");
+            phone.Do("start Logistik.Activities.Settings.PicklistSettings", "check writeToKolliRows", "click chooseControlItem");
+            var screen = phone.Do("menu menu_search", "scan 7312345001059 EAN13", "type quantityTxt 3", "click saveQuantityBtn");
+            Assert.Contains("3/3 ST", Line(screen, "20110"));
+            phone.Do("click reportOrderBtn", "dialog positive");
+            Assert.Equal(3, (double)DeliveryOrder(server, 50231)["Items"].Single(i => (string)i["ArticleNo"] == "20110")["QuantityDelivered"]);
+            Assert.Equal(22, InStock(server, "20110"));
+        }
+
         [Fact]
         public void ArticleAddedWhilePicking_IsReportedAsANewRow()
         {

@@ -327,8 +327,10 @@ namespace Android.StandIn
         private static void DrawView(StringBuilder sb, View v, int depth)
         {
             if (v == null || v.Visibility != ViewStates.Visible) return;
+            v.DrawIfInvalid();
             var name = ResourceTable.NameOf(v.Id);
             var desc = v.Describe();
+            if (v.Drawn.Lines.Count > 0) desc = (desc + $" (drawn: {v.Drawn.Lines.Count} lines)").TrimStart();
             var show = name.Length > 0 || desc.Length > 0;
             if (show)
             {

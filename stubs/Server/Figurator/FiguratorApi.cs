@@ -100,6 +100,7 @@ namespace Logistik.Server.Figurator
             MapSalesOrders(app, state);
             MapAdjustments(app, state);
             MapPurchases(app, state);
+            MapPrinting(app, state);
         }
 
         private static readonly string[] PickableStatuses = { "Released", "Started" };

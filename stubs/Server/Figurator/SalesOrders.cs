@@ -1,7 +1,8 @@
 // Stands in for the Figurator ERP's sales-order REST API (the paths Dpab.Figurator.Libs calls:
-// api/salesorders/search, {id}, {id}/lock, {id}/lines, {id}/posting, {id}/fraktexport): orders to pick, their lines,
-// the lock a picker takes, and the posting that takes the picked quantities from stock. Orders live
-// in seed["Figurator"].Companies[].SalesOrders and change in memory.
+// api/salesorders/search, {id}, {id}/lock, {id}/lines, {id}/posting, {id}/deliverynote, {id}/fraktexport): orders to pick,
+// their lines, the lock a picker takes, the posting that takes the picked quantities from stock (with a
+// delivery note of them when asked), and the printing of that delivery note. Orders live in
+// seed["Figurator"].Companies[].SalesOrders and change in memory.
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
@@ -57,6 +58,12 @@ namespace Logistik.Server.Figurator
 
                 return Results.Ok();
             }));
+
+            // The order's latest delivery note, printed on the company's default printer.
+            app.MapPost("/api/salesorders/{id}/deliverynote", (HttpContext http, string id) => WithSalesOrder(http, state, id, (company, user, order) =>
+                order["DeliveryNote"] is JArray note
+                    ? Print(company, user, (string)company["DefaultPrinter"], "Följesedel", order, note.OfType<JObject>(), new JObject())
+                    : Error(StatusCodes.Status409Conflict, $"Sales order {id} has no delivery note.")));
 
             // Freight export of a picked order: marked on the order.
             app.MapPost("/api/salesorders/{id}/fraktexport", (HttpContext http, string id) => WithSalesOrder(http, state, id, (company, user, order) =>
@@ -133,32 +140,45 @@ namespace Logistik.Server.Figurator
                 return line == null ? Error(StatusCodes.Status404NotFound, $"Line {lineId} does not exist on order {id}.") : Results.Ok();
             }));
 
-            // Posting delivers what is picked: it leaves the line's location in the order's
-            // warehouse, and the order is delivered once nothing is left; the lock is released.
+            // Posting delivers what is picked: it leaves the picked location (and batch or serial)
+            // in the order's warehouse, and the order is delivered once nothing is left; the lock is
+            // released. Nothing is posted when a place holds less than is picked from it. With
+            // DeliveryNote, the delivered lines make the order's latest delivery note.
             app.MapPost("/api/salesorders/{id}/posting", async (HttpContext http, string id) =>
             {
                 var body = await ReadBody(http);
                 return WithLockedSalesOrder(http, state, id, (company, user, order) =>
                 {
-                    foreach (var line in Items(order, "Lines").OfType<JObject>())
+                    var picked = Items(order, "Lines").OfType<JObject>().Where(l => ((decimal?)l["PickedQuantity"] ?? 0) > 0).ToList();
+                    foreach (var line in picked)
                     {
-                        var picked = (decimal?)line["PickedQuantity"] ?? 0;
-                        if (picked <= 0)
+                        var onHand = PickedStock(company, order, line).Sum(s => (decimal?)s["OnHand"] ?? 0);
+                        if (onHand < (decimal)line["PickedQuantity"])
                         {
-                            continue;
+                            return Error(StatusCodes.Status409Conflict, $"Only {onHand} of {(string)line["ProductId"]} in stock at {(string)line["LocationId"]}{((string)line["BatchId"] is { Length: > 0 } batch ? ", batch " + batch : string.Empty)}.");
+                        }
+                    }
+
+                    var note = new JArray();
+                    foreach (var line in picked)
+                    {
+                        var quantity = (decimal)line["PickedQuantity"];
+                        var rest = quantity;
+                        foreach (var stock in PickedStock(company, order, line))
+                        {
+                            var take = Math.Min(rest, (decimal?)stock["OnHand"] ?? 0);
+                            stock["OnHand"] = ((decimal?)stock["OnHand"] ?? 0) - take;
+                            rest -= take;
                         }
 
-                        var product = FindProduct(company, (string)line["ProductId"]);
-                        var stock = Items(product, "Stock").OfType<JObject>()
-                            .Where(s => (string)s["WarehouseId"] == (string)order["WarehouseId"])
-                            .OrderByDescending(s => (string)s["LocationId"] == (string)line["LocationId"]).FirstOrDefault();
-                        if (stock != null)
-                        {
-                            stock["OnHand"] = ((decimal?)stock["OnHand"] ?? 0) - picked;
-                        }
-
-                        line["DeliveredQuantity"] = ((decimal?)line["DeliveredQuantity"] ?? 0) + picked;
+                        line["DeliveredQuantity"] = ((decimal?)line["DeliveredQuantity"] ?? 0) + quantity;
                         line["PickedQuantity"] = 0m;
+                        note.Add(new JObject { ["ProductId"] = line["ProductId"], ["LineText"] = line["LineText"], ["Quantity"] = quantity, ["UnitId"] = line["UnitId"], ["LocationId"] = line["LocationId"], ["BatchId"] = line["BatchId"], ["SerialId"] = line["SerialId"] });
+                    }
+
+                    if ((bool?)body?["DeliveryNote"] == true && note.Count > 0)
+                    {
+                        order["DeliveryNote"] = note;
                     }
 
                     if (Items(order, "Lines").All(l => (decimal?)l["DeliveredQuantity"] >= (decimal?)l["Quantity"]))
@@ -170,6 +190,13 @@ namespace Logistik.Server.Figurator
                     return Json(body ?? new JObject());
                 });
             });
+        }
+
+        /// <summary>The stock rows the line is picked from: its location, batch and serial in the order's warehouse.</summary>
+        private static IEnumerable<JObject> PickedStock(JObject company, JObject order, JObject line)
+        {
+            var place = new JObject { ["WarehouseId"] = order["WarehouseId"], ["LocationId"] = line["LocationId"], ["BatchId"] = line["BatchId"], ["SerialNumber"] = line["SerialId"] };
+            return StockRows(FindProduct(company, (string)line["ProductId"]), place, "WarehouseId", "LocationId").ToList();
         }
 
         private static void SetPick(JObject line, JObject body)

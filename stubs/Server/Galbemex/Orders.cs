@@ -244,8 +244,9 @@ namespace Logistik.Server.Galbemex
         /// <summary>ReportPicklistRequest (ReportPicklist and ReportPicklist2): DocumentNo (order
         /// no.), KolliData (packages with Lines: RowNo, ArticleNo, Quantity, ...), Printername,
         /// SendDate, IsMaster, UserId, Username. The picked quantity of a row is what ReportPicklistRow
-        /// reported, or else the sum of the package lines for the row. It leaves stock, is added to
-        /// the row's delivered quantity, and the order goes on to delivery.</summary>
+        /// reported, or else the sum of the package lines for the row (package lines with row 0 make
+        /// new rows). It leaves stock, is added to the row's delivered quantity, and the order goes
+        /// on to delivery.</summary>
         static JObject ReportPicklist(ServerState s, JObject req)
         {
             var o = SalesOrder(s, req);
@@ -257,6 +258,24 @@ namespace Logistik.Server.Galbemex
             var kolli = req.Get("KolliData") as JArray ?? new JArray();
             var lines = kolli.OfType<JObject>().SelectMany(k => (k.Get("Lines") as JArray)?.OfType<JObject>() ?? Enumerable.Empty<JObject>()).ToList();
             var rowsReported = ServerState.RowsOf(o).Any(r => r["Picks"] is JArray);
+            // Lines with row 0 (when no rows were reported one by one): articles the picker added;
+            // each article becomes a new row of the order.
+            foreach (var added in lines.Where(l => !rowsReported && l.Int("RowNo") == 0 && s.Article(l.Str("ArticleNo")) != null).GroupBy(l => (string)s.Article(l.Str("ArticleNo"))["ArticleNo"]))
+            {
+                var a = s.Article(added.Key);
+                var row = new JObject
+                {
+                    ["RowNo"] = ServerState.RowsOf(o).Select(r => (int?)r["RowNo"] ?? 0).DefaultIfEmpty(0).Max() + 1,
+                    ["ArticleNo"] = a["ArticleNo"],
+                    ["QuantityOrdered"] = added.Sum(l => l.Dbl("Quantity")),
+                    ["QuantityDelivered"] = 0,
+                    ["PriceEach"] = a["Price"],
+                    ["Discount"] = 0,
+                };
+                ((JArray)o["Rows"]).Add(row);
+                foreach (var l in added)
+                    l["RowNo"] = row["RowNo"];
+            }
 
             foreach (var r in ServerState.RowsOf(o).Where(r => (bool?)r["IsTextRow"] != true))
             {
