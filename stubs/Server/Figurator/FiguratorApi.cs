@@ -101,6 +101,7 @@ namespace Logistik.Server.Figurator
             MapAdjustments(app, state);
             MapPurchases(app, state);
             MapShipping(app, state);
+            MapPrinting(app, state);
         }
 
         private static readonly string[] PickableStatuses = { "Released", "Started" };
