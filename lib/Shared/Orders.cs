@@ -61,6 +61,7 @@ namespace Dpab.Figurator.Libs.Shared.Features.Journal.Purchase.Models
         public string LineId { get; set; }
         public string ProductId { get; set; }
         public string Description { get; set; }
+        public decimal Quantity { get; set; }
         public decimal DeliveryRemainder { get; set; }
         public decimal ReceivedQuantity { get; set; }
         public string LocationId { get; set; }

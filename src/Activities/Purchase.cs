@@ -105,7 +105,12 @@ namespace Logistik.Activities
                     SupplierId = field == "Levnr" ? searchTxt.Text : null,
                     SupplierOrderId = field == "Levordernr" ? searchTxt.Text : null
                 });
-                var result = orders.Select(o => new PurchaseModel { Bestnr = o.PurchaseOrderId, SupplierNr = o.SupplierId, Bestdate = o.OrderDate?.ToString("yyyy-MM-dd") }).ToList();
+                var names = new Dictionary<string, string>();
+                foreach (var supplierId in orders.Select(o => o.SupplierId).Distinct())
+                {
+                    names[supplierId] = (await FiguratorController.GetSupplierAsync(supplierId)).Name;
+                }
+                var result = orders.Select(o => new PurchaseModel { Bestnr = o.PurchaseOrderId, SupplierNr = o.SupplierId, SupplierName = names[o.SupplierId], Bestdate = o.OrderDate?.ToString("yyyy-MM-dd") }).ToList();
                 return result.Any() ? result : null;
             }
             catch (Exception ex)

@@ -4,7 +4,9 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
+using Dpab.Figurator.Libs.Shared.Features.Journal.Purchase.Models;
 using Logistik.Controllers;
+using Logistik.Erp.Figurator;
 using Logistik.Helpers;
 using Logistik.Models;
 using Logistik.Models.OrderEntry.View;
@@ -19,7 +21,9 @@ namespace Logistik.Activities
     /// <summary>
     /// A new purchase order for the supplier chosen in SearchSupliers (or for each article's main
     /// supplier), or a dispatch note from that supplier. Lines are added through
-    /// SearchArticleLogistik.
+    /// SearchArticleLogistik, and removed by a tap. On Figurator the order lives on the server: it is
+    /// created with the first line, each line is added to it and removed from it at once, and a
+    /// dispatch note is that order received in full.
     /// </summary>
     [Activity(Label = "@string/PurchaseCreateNew_Title")]
     public class PurchaseCreateNew : Activity
@@ -29,6 +33,7 @@ namespace Logistik.Activities
         private EditText deliveryNoteTxt;
         private ListView linesList;
         private List<PurchaseLineModel> rows = new List<PurchaseLineModel>();
+        private string purchaseOrderId;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -47,6 +52,7 @@ namespace Logistik.Activities
             FindViewById<LinearLayout>(Resource.Id.purchaseCreateDeliveryNoteRow).Visibility =
                 purchaseType == Defs.PurchaseTypes.DispatchNote ? ViewStates.Visible : ViewStates.Gone;
 
+            linesList.ItemClick += LinesList_ItemClick;
             FindViewById<Button>(Resource.Id.purchaseCreateAddBtn).Click += AddBtn_Click;
             FindViewById<Button>(Resource.Id.purchaseCreateSendBtn).Click += async (s, e) => await SendAsync();
             PopulateList();
@@ -59,7 +65,7 @@ namespace Logistik.Activities
             StartActivityForResult(intent, (int)Defs.ActivitiesIntentRequest.PurchaseNewItem);
         }
 
-        protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
+        protected override async void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
         {
             base.OnActivityResult(requestCode, resultCode, data);
             if (resultCode != Result.Ok || data == null)
@@ -67,7 +73,7 @@ namespace Logistik.Activities
                 return;
             }
             var articles = JsonConvert.DeserializeObject<List<Article>>(data.GetStringExtra("articleInfo"));
-            rows.AddRange(articles.Select(a => new PurchaseLineModel
+            var added = articles.Select(a => new PurchaseLineModel
             {
                 ProductNo = a.ArtNr,
                 ProductName = a.Description,
@@ -75,9 +81,65 @@ namespace Logistik.Activities
                 Unit = a.Unit,
                 MainSupplierNr = a.MainSupplier,
                 PurchaseNo = -1,
-                QuantityPicked = (double)a.Quantity
-            }));
+                QuantityPicked = (double)a.Quantity,
+                QuantityAlreadyPicked = (double)a.Quantity,
+                LocationId = a.LocationId,
+                BatchNr = a.Batch,
+                SerialNr = a.SerialNumber
+            });
+            try
+            {
+                foreach (var row in added)
+                {
+                    if (ErpHelper.IsFiguratorActive)
+                    {
+                        purchaseOrderId ??= (await FiguratorController.AddPurchaseOrder(new DpabPurchaseOrder { SupplierId = supplier.SupplierNr, OrderDate = DateTime.Today })).PurchaseOrderId;
+                        row.PurchaseId = purchaseOrderId;
+                        row.ExternalId = (await FiguratorController.AddPurchaseOrderLine(purchaseOrderId, new DpabPurchaseOrderLine
+                        {
+                            ProductId = row.ProductNo,
+                            Quantity = (decimal)row.QuantityPicked,
+                            LocationId = row.LocationId,
+                            BatchId = row.BatchNr,
+                            SerialId = row.SerialNr
+                        })).LineId;
+                    }
+                    rows.Add(row);
+                }
+            }
+            catch (Exception ex)
+            {
+                Toast.MakeText(this, ex.Message, ToastLength.Long).Show();
+            }
             PopulateList();
+        }
+
+        private void LinesList_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
+        {
+            var row = rows[e.Position];
+            new AlertDialog.Builder(this)
+                .SetTitle(Resources.GetString(Resource.String.Delete))
+                .SetMessage(Resources.GetString(Resource.String.AskRemoveLine))
+                .SetPositiveButton(Resources.GetString(Resource.String.Yes), async (s, a) => await RemoveRowAsync(row))
+                .SetNegativeButton(Resources.GetString(Resource.String.No), (s, a) => { })
+                .Show();
+        }
+
+        private async Task RemoveRowAsync(PurchaseLineModel row)
+        {
+            try
+            {
+                if (ErpHelper.IsFiguratorActive)
+                {
+                    await FiguratorController.RemovePurchaseOrderLine(row.PurchaseId, row.ExternalId);
+                }
+                rows.Remove(row);
+                PopulateList();
+            }
+            catch (Exception ex)
+            {
+                Toast.MakeText(this, ex.Message, ToastLength.Long).Show();
+            }
         }
 
         private void PopulateList()
@@ -90,7 +152,23 @@ namespace Logistik.Activities
         {
             try
             {
-                if (purchaseType == Defs.PurchaseTypes.DispatchNote)
+                if (ErpHelper.IsFiguratorActive)
+                {
+                    if (!rows.Any())
+                    {
+                        Toast.MakeText(this, Resources.GetString(Resource.String.txt_nothingToReport), ToastLength.Short).Show();
+                        return;
+                    }
+                    if (purchaseType == Defs.PurchaseTypes.DispatchNote)
+                    {
+                        await PurchaseDetails.PostFiguratorAsync(this, rows);
+                    }
+                    Toast.MakeText(this, purchaseType == Defs.PurchaseTypes.DispatchNote
+                        ? Resources.GetString(Resource.String.txt_purchasePosted)
+                        : Resources.GetString(Resource.String.txt_purchaseCreated) + " " + purchaseOrderId, ToastLength.Long).Show();
+                    Finish();
+                }
+                else if (purchaseType == Defs.PurchaseTypes.DispatchNote)
                 {
                     var head = new PurchaseModel { SupplierNr = supplier.SupplierNr, SupplierName = supplier.SupplierName, DeliveryNoteNr = deliveryNoteTxt.Text };
                     var resp = await new ApplicationController().CreateDeliveryNote_From_Purchases(rows.ToArray(), new[] { head });

@@ -81,6 +81,10 @@ namespace Logistik.Activities
                         LocationId = l.LocationId
                     }));
                 }
+                foreach (var line in lines)
+                {
+                    line.Barcode = (await FiguratorController.GetProductsAsync(line.ProductNo)).Barcode;
+                }
                 PopulateList();
                 return;
             }
@@ -237,7 +241,7 @@ namespace Logistik.Activities
             {
                 if (ErpHelper.IsFiguratorActive)
                 {
-                    await PostFiguratorAsync(received);
+                    await PostFiguratorAsync(this, received);
                     Toast.MakeText(this, Resources.GetString(Resource.String.txt_purchasePosted), ToastLength.Long).Show();
                     Finish();
                     return;
@@ -257,14 +261,14 @@ namespace Logistik.Activities
         /// Each purchase order is locked, gets the received quantity, location, batch and serial
         /// of its received lines, is posted, and is unlocked again.
         /// </summary>
-        private async Task PostFiguratorAsync(List<PurchaseLineModel> received)
+        internal static async Task PostFiguratorAsync(Context context, List<PurchaseLineModel> received)
         {
             foreach (var order in received.Where(x => x.PurchaseId != null).GroupBy(x => x.PurchaseId))
             {
                 var lockStatus = await FiguratorController.LockPurchaseOrderAsync(order.Key);
                 if (!lockStatus.LockAttemptSuccessful)
                 {
-                    throw new Exception(Resources.GetString(Resource.String.txt_purchaseLocked) + " " + order.Key);
+                    throw new Exception(context.Resources.GetString(Resource.String.txt_purchaseLocked) + " " + order.Key);
                 }
                 try
                 {

@@ -1,4 +1,6 @@
 using System.Text;
+using Dpab.Figurator.Libs.Sdk.Features.Application.Context;
+using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.Product.Interfaces;
 using Logistik.Controllers;
 using Logistik.Models;
 using Newtonsoft.Json.Linq;
@@ -7,7 +9,7 @@ using Xunit;
 namespace Logistik.Tests
 {
     /// <summary>Goods receipt against purchase orders (Purchase → PurchaseDetails → PurchaseProduct),
-    /// supplier search, new purchase orders and dispatch notes (SearchSupliers → PurchaseCreateNew), on Galbemex.</summary>
+    /// supplier search, new purchase orders and dispatch notes (SearchSupliers → PurchaseCreateNew), on Galbemex and Figurator.</summary>
     public class PurchaseTests
     {
         static JObject Call(Server server, string method, string json)
@@ -46,15 +48,16 @@ namespace Logistik.Tests
             Assert.Contains("[0] \"7101 10010 Träskruv 4,0x40 förzinkad 0/200\"", screen);
             Assert.Contains("[1] \"7101 40300 Fogmassa akryl vit 300 ml 0/48\"", screen);
             Assert.Contains("purchQty EditText \"1\"", phone.Do("scan 7312345001011", "scan 7312345001011"));
-            phone.Do("type purchQty 200", "click purchbtn", "item purchaseLinesList 1", "type purchQty 20", "type purRestQuant 28");
+            phone.Do("type purchQty 201", "click purchbtn", "item purchaseLinesList 1", "type purchQty 20", "type purRestQuant 28");
             screen = phone.Do("click purchbtn");
-            Assert.Contains("10010 Träskruv 4,0x40 förzinkad 200/200 (klar)", screen);
+            Assert.Contains("10010 Träskruv 4,0x40 förzinkad 201/200 (klar)", screen);
             Assert.Contains("40300 Fogmassa akryl vit 300 ml 20/48", screen);
             Assert.Contains("toast: Följesedel skapad: 90001", phone.Do("type purchaseDeliveryNoteTxt FS-1", "click purchaseReportBtn"));
 
-            Assert.Equal(screws + 200, Stock(server, "10010"));
+            Assert.Equal(screws + 201, Stock(server, "10010"));
             Assert.Equal(sealant + 20, Stock(server, "40300"));
-            Assert.Equal(200, (double)Row(server, 7101, 1)["QuantityDelivered"]);
+            Assert.Equal(201, (double)Row(server, 7101, 1)["QuantityDelivered"]);
+            Assert.Equal(200, (double)Row(server, 7101, 1)["QuantityOrdered"]);
             Assert.Equal(20, (double)Row(server, 7101, 2)["QuantityDelivered"]);
             screen = Open7101(phone);
             Assert.DoesNotContain("10010", screen);
@@ -177,6 +180,36 @@ namespace Logistik.Tests
             screen = phone.Do("start Purchase", "type purchaseSearchTxt 7104", "click purchaseSearchBtn", "item purchaseList 0", "click purchaseShowBtn");
             Assert.Contains("7104 20110 Bitssats 32 delar 0/5", screen);
             Assert.Contains("7104 20100 Skruvdragare 18V inkl 2 batterier 0/2", screen);
+        }
+
+        [Fact]
+        public async Task CreateAPurchaseOrderOnFigurator_ThenReceiveItInFull()
+        {
+            using var server = new Server();
+            var phone = new Phone("FOXCONN");
+            phone.ConfigureFigurator(server, "lager", "lager1", warehouse: 1);
+            var before = FiguratorSdk.Stock(server, "10010", "U-01");
+
+            FindSupplier(phone, "NewPurchase", "L100");
+            foreach (var (location, quantity) in new[] { ("U-01", 12), ("U-02", 3) })
+                phone.Do("click purchaseCreateAddBtn", "type orderEntrySearchResultLayout 10010", "key ime",
+                    "type availableProductLocationsAC " + location, "type selectedQuantityTxt " + quantity, "click saveBtn");
+            phone.Do("item purchaseCreateLinesList 1", "dialog positive");
+            Assert.Contains("toast: Beställning skapad: PO-1002", phone.Do("click purchaseCreateSendBtn"));
+
+            var screen = phone.Do("start Purchase", "type purchaseSearchTxt L100", "click purchaseSearchBtn", "item purchaseList 1");
+            Assert.Contains("[1] \"[x] PO-1002 L100 Skogsbolaget Norr AB", screen);
+            screen = phone.Do("click purchaseShowBtn");
+            Assert.Contains("[0] \"PO-1002 10010 Regel 45x95 furu 0/12\"", screen);
+            Assert.DoesNotContain("[1]", screen);
+            Assert.Contains("availableProductLocationsAC AutoCompleteTextView \"U-01\"", phone.Do("scan 7350012340011"));
+            Assert.Contains("toast: Inleveransen är bokförd", phone.Do("type selectedQuantityTxt 12", "click saveBtn", "click purchaseReportBtn"));
+
+            // One stock row at the location, with the received quantity added to it.
+            FiguratorSdk.SignIn(server);
+            var stock = (await CustomContext.Resolve<IProductProvider>().GetProductAsync("10010")).ProductStock;
+            Assert.Equal(before + 12, stock.Single(s => s.LocationId == "U-01").Available);
+            Assert.DoesNotContain("PO-1002", phone.Do("start Purchase", "type purchaseSearchTxt L100", "click purchaseSearchBtn"));
         }
 
         [Fact]

@@ -1,7 +1,8 @@
 // Stands in for the Figurator ERP's supplier API (one supplier by id, the list searched by name or
-// id with paging) and purchase-order API (search, get, lock/unlock, set a line's received quantity,
-// posting), from seed["Figurator"].Companies[].{Suppliers|PurchaseOrders}. Posting brings each
-// line's received quantity into stock at its location and takes it off the delivery remainder.
+// id with paging) and purchase-order API (search, get, create, add and delete lines, lock/unlock,
+// set a line's received quantity, posting), from seed["Figurator"].Companies[].{Suppliers|PurchaseOrders}.
+// Posting brings each line's received quantity into stock at its location (one stock row per
+// location, batch and serial) and takes it off the delivery remainder.
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
@@ -42,6 +43,69 @@ namespace Logistik.Server.Figurator
             }));
 
             app.MapGet("/api/purchaseorders/{id}", (HttpContext http, string id) => WithPurchaseOrder(http, state, id, (company, order) => Json(order)));
+
+            // A new order of a known supplier, numbered after the highest PO-number so far, with no lines yet.
+            app.MapPost("/api/purchaseorders", (HttpContext http) => WithCompany(http, state, company =>
+            {
+                var body = ReadJson(http);
+                var supplierId = Field(body, "SupplierId");
+                if (!Items(company, "Suppliers").Any(x => string.Equals((string)x["SupplierId"], supplierId, StringComparison.OrdinalIgnoreCase)))
+                {
+                    return Error(StatusCodes.Status400BadRequest, $"Supplier {supplierId} does not exist.");
+                }
+
+                var orders = (JArray)(company["PurchaseOrders"] ??= new JArray());
+                var number = orders.Select(o => int.TryParse(((string)o["PurchaseOrderId"] ?? "").Replace("PO-", ""), out var n) ? n : 0).DefaultIfEmpty(1000).Max() + 1;
+                var order = new JObject
+                {
+                    ["PurchaseOrderId"] = "PO-" + number,
+                    ["SupplierId"] = supplierId,
+                    ["OrderDate"] = (DateTime?)body.Properties().FirstOrDefault(p => p.Name.Equals("OrderDate", StringComparison.OrdinalIgnoreCase))?.Value ?? DateTime.Today,
+                    ["Lines"] = new JArray(),
+                };
+                orders.Add(order);
+                return Json(order);
+            }));
+
+            // A line of a known product; all of its quantity is still to be delivered.
+            app.MapPost("/api/purchaseorders/{id}/lines", (HttpContext http, string id) => WithPurchaseOrder(http, state, id, (company, order) =>
+            {
+                var body = ReadJson(http);
+                var product = FindProduct(company, Field(body, "ProductId"));
+                var quantity = (decimal?)body.Properties().FirstOrDefault(p => p.Name.Equals("Quantity", StringComparison.OrdinalIgnoreCase))?.Value ?? 0;
+                if (product == null || quantity <= 0)
+                {
+                    return Error(StatusCodes.Status400BadRequest, $"Unknown product {Field(body, "ProductId")} or quantity {quantity} not above 0.");
+                }
+
+                var lines = (JArray)(order["Lines"] ??= new JArray());
+                var line = new JObject
+                {
+                    ["LineId"] = (lines.Select(l => int.TryParse((string)l["LineId"], out var n) ? n : 0).DefaultIfEmpty(0).Max() + 1).ToString(),
+                    ["ProductId"] = (string)product["Id"],
+                    ["Description"] = (string)product["Name"],
+                    ["Quantity"] = quantity,
+                    ["DeliveryRemainder"] = quantity,
+                    ["ReceivedQuantity"] = 0m,
+                    ["LocationId"] = Field(body, "LocationId"),
+                    ["BatchId"] = Field(body, "BatchId"),
+                    ["SerialId"] = Field(body, "SerialId"),
+                };
+                lines.Add(line);
+                return Json(line);
+            }));
+
+            app.MapDelete("/api/purchaseorders/{id}/lines/{lineId}", (HttpContext http, string id, string lineId) => WithPurchaseOrder(http, state, id, (company, order) =>
+            {
+                var line = Items(order, "Lines").FirstOrDefault(l => (string)l["LineId"] == lineId);
+                if (line == null)
+                {
+                    return Error(StatusCodes.Status404NotFound, $"Line {lineId} does not exist on purchase order {id}.");
+                }
+
+                line.Remove();
+                return Results.NoContent();
+            }));
 
             // The lock is held per user: taking it succeeds when it is free or already the user's.
             app.MapPost("/api/purchaseorders/{id}/lock", (HttpContext http, string id) => WithPurchaseOrder(http, state, id, (company, order) =>
@@ -96,15 +160,9 @@ namespace Logistik.Server.Figurator
                         return Error(StatusCodes.Status400BadRequest, $"Line {line["LineId"]}: unknown product or location {locationId}.");
                     }
 
-                    var stock = (JArray)(product["Stock"] ??= new JArray());
-                    stock.Add(new JObject
-                    {
-                        ["WarehouseId"] = warehouseId,
-                        ["LocationId"] = locationId,
-                        ["BatchId"] = line["BatchId"],
-                        ["SerialId"] = line["SerialId"],
-                        ["OnHand"] = line["ReceivedQuantity"],
-                    });
+                    var place = new JObject { ["WarehouseId"] = warehouseId, ["LocationId"] = locationId, ["BatchId"] = line["BatchId"], ["SerialNumber"] = line["SerialId"] };
+                    var stock = StockRows(product, place, "WarehouseId", "LocationId").FirstOrDefault() ?? AddStockRow(product, place, "WarehouseId", "LocationId");
+                    stock["OnHand"] = ((decimal?)stock["OnHand"] ?? 0) + (decimal)line["ReceivedQuantity"];
                     line["DeliveryRemainder"] = (decimal)line["DeliveryRemainder"] - (decimal)line["ReceivedQuantity"];
                     line["ReceivedQuantity"] = 0m;
                 }

@@ -174,7 +174,7 @@ namespace Logistik.Server.Galbemex
                 var row = FindBookingRow(o, i);
                 row["QuantityDelivered"] = Num(row["QuantityDelivered"]) + qty;
                 if (i.Get("QuantityBackOrder") != null && i.Dbl("QuantityBackOrder") <= 0)
-                    row["QuantityOrdered"] = row["QuantityDelivered"];
+                    row["QuantityOrdered"] = Math.Min(Num(row["QuantityOrdered"]), Num(row["QuantityDelivered"]));
                 touched.Add(o);
             }
             foreach (var o in touched.Where(o => ServerState.RowsOf(o).All(r => (bool?)r["IsTextRow"] == true || Rest(r) <= 0)))
