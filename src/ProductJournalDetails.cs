@@ -744,6 +744,7 @@ namespace Logistik
                 existingLine.productStockTakeJournalLine.LocationId = transferJournalLine.LocationId;
                 (existingLine.productStockTakeJournalLine as ProductTransferJournalLine).ToLocationId = transferJournalLine.ToLocationId;
                 existingLine.productStockTakeJournalLine.SerialNumber = transferJournalLine.SerialNumber;
+                existingLine.productStockTakeJournalLine.BatchId = transferJournalLine.BatchId;
 
                 mAdapter.NotifyItemChanged(mAdapter.DataSource.IndexOf(existingLine));
 

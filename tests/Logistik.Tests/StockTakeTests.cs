@@ -41,6 +41,18 @@ namespace Logistik.Tests
         }
 
         [Fact]
+        public void Scanning_the_product_on_an_uncounted_line_counts_it_up_from_one()
+        {
+            using var server = new Server();
+            var phone = new Phone("FOXCONN");
+            Assert.Contains("Logistik.MainActivity", phone.ConfigureFigurator(server, "lager", "lager1"));
+
+            var screen = phone.Do("start StockTake", "item recyclerView1 0", "scan 7350012340059");
+            Assert.Contains("editTextProductJournalLinesCounted EditText \"\"", screen);
+            Assert.Contains("editTextProductJournalLinesCounted EditText \"1.00\"", phone.Do("scan 7350012340059"));
+        }
+
+        [Fact]
         public void A_locked_journal_a_line_without_location_and_a_batch_product_without_batch_are_refused()
         {
             using var server = new Server();

@@ -57,5 +57,28 @@ namespace Logistik.Tests
             Assert.DoesNotContain("productid=", phone.Do("back"));
             Assert.Equal(500m, FiguratorSdk.Stock(server, "10010", "U-01"));
         }
+
+        [Fact]
+        public void Batches_typed_on_new_lines_and_changed_on_an_edited_line_are_moved()
+        {
+            using var server = new Server();
+            var phone = new Phone("FOXCONN");
+            Assert.Contains("Logistik.MainActivity", phone.ConfigureFigurator(server, "lager", "lager1"));
+            phone.Do("start ArticleChangeItemList", "click addJournalBtn", "type CreateTransferJournal_JournalId FL-0002",
+                "type CreateTransferJournal_Name Flytt batch", "click CreateTransferJournal_Save");
+
+            // 10020 holds stock at its standard location B-01-01, so the screen stacks a second batch field on the first.
+            foreach (var (quantity, target) in new[] { (5, 1), (3, 2) })
+                phone.Do("menu menu_search", "type orderEntrySearchResultLayout 10020", "key ime", "type batchNumberAC B2411",
+                    "type artNumber " + quantity, "type findAcceptance A-", "item findAcceptance " + target, "click saveButton");
+            var screen = phone.Do("item productinfolines 1", "type batchNumberAC B2412", "click saveButton");
+            Assert.Contains("tv_val_batch_id=\"B2412\"", screen);
+            Assert.Contains("ArticleChangeItemList", phone.Do("click savingOrderBtn", "dialog positive"));
+
+            Assert.Equal(31m, FiguratorSdk.Stock(server, "10020", "B-01-01", "B2411"));
+            Assert.Equal(5m, FiguratorSdk.Stock(server, "10020", "A-01-02", "B2411"));
+            Assert.Equal(7m, FiguratorSdk.Stock(server, "10020", "B-01-01", "B2412"));
+            Assert.Equal(3m, FiguratorSdk.Stock(server, "10020", "A-02-01", "B2412"));
+        }
     }
 }

@@ -286,7 +286,7 @@ namespace Logistik.Activities.Picklist
             // Produktens basstreckkod i raden, räkna upp
             if (activeProduct != null && activeProduct.Barcode == e.Barcode)
             {
-                _productJournalLinesCounted.Text = (decimal.Parse(_productJournalLinesCounted.Text) + decimal.One).ToString("0.00");
+                _productJournalLinesCounted.Text = (decimal.Parse(string.IsNullOrEmpty(_productJournalLinesCounted.Text) ? "0" : _productJournalLinesCounted.Text) + decimal.One).ToString("0.00");
             }
         }
 

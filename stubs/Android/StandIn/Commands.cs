@@ -184,10 +184,14 @@ namespace Android.StandIn
         {
             var id = ResourceTable.IdOf(name);
             if (id == 0) throw new CommandException("no id " + name);
-            var v = All(FrontContent()).FirstOrDefault(x => x.Id == id && x.Shown);
+            var v = OnTopFirst(FrontContent()).FirstOrDefault(x => x.Id == id && x.Shown);
             if (v == null) throw new CommandException("no visible view " + name + " on the screen");
             return v as T ?? throw new CommandException($"{name} is a {v.TagName}");
         }
+
+        /// <summary>All(root), but a FrameLayout's children from the last added: it draws them stacked, the last on top, and that one takes the touch.</summary>
+        private static IEnumerable<View> OnTopFirst(View root) => root == null ? Enumerable.Empty<View>()
+            : new[] { root }.Concat((root is FrameLayout ? root.Children.Reverse() : root.Children).ToList().SelectMany(OnTopFirst));
 
         private static void ClickItem(View v, int n, bool longClick)
         {
