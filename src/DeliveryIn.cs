@@ -250,6 +250,9 @@ namespace Logistik
 
                 SQLiteController.ReportDeliveryInSQLite(productToReport);
                 StoreValuesTilNextTime();
+                // Fields not remembered are cleared; remembered ones show what was just stored.
+                projectTxt.Text = profitCentreTxt.Text = accountTxt.Text = commentTxt.Text = string.Empty;
+                PopulateRememberedValues();
                 Toast.MakeText(this, Resources.GetString(Resource.String.SuccessfulReportedIn), ToastLength.Long).Show();
                 currentProd = null;
                 artNo.Text = artName.Text = artUnit.Text = string.Empty;

@@ -4,6 +4,7 @@ using Android.OS;
 using Android.Views.InputMethods;
 using Android.Widget;
 using Logistik.Barcode;
+using Dpab.Figurator.Libs.Sdk.Features.Api.Exceptions;
 using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.Product;
 using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.Product.Enums;
 using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.Product.Models;
@@ -166,6 +167,11 @@ namespace Logistik
                 intent.PutExtra("ProductsDelivery", JsonConvert.SerializeObject(products, dateTimeConverter));
                 intent.PutExtra("ScannerBuffer", JsonConvert.SerializeObject(search.buffer));
                 StartActivity(intent);
+            }
+            catch (NotFoundException)
+            {
+                // Figurator answers an unknown product id with 404; that is no hit, as on Galbemex.
+                Toast.MakeText(this, Resources.GetString(Resource.String.ID_NO_SUCH_ARTICLE) + " " + search.SearchName, ToastLength.Short).Show();
             }
             catch (Exception ex)
             {

@@ -1100,6 +1100,7 @@ namespace Logistik.Activities
                     Toast.MakeText(this, Resources.GetString(Resource.String.ErrorDeliveryOut) ?? "", ToastLength.Short).Show();
                     // The click counter is reset after a failed report.
                     nr_of_clicks_count = 0;
+                    SaveBtn.Enabled = true;
                 }
             }
             catch (Exception ex)

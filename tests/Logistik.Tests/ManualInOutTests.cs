@@ -93,6 +93,29 @@ namespace Logistik.Tests
         }
 
         [Fact]
+        public void ARefusedReport_CorrectedAndSentAgainFromTheSameScreen()
+        {
+            using var server = new Server();
+            var phone = LoggedIn(server);
+            var outBefore = Stock(server, "10020");
+            var inBefore = Stock(server, "30210");
+
+            OpenOut(phone, "10020");
+            Assert.Contains("Antalet måste vara större än noll", phone.Do("type vdDeliveryQty 0", "click saveReportDeliveryOutBtn"));
+            Assert.Contains("Utleveransen är rapporterad", phone.Do("type vdDeliveryQty 3", "click saveReportDeliveryOutBtn"));
+            Assert.Equal(outBefore - 3, Stock(server, "10020"));
+
+            // A refusal keeps what was typed; after the report only the remembered project stays (comments are not remembered by default).
+            OpenIn(phone, "30210");
+            var screen = phone.Do("type deliveryInQty 0", "type deliveryInProject P1001", "type deliveryInComment pall 2", "click deliveryInReportBtn");
+            Assert.Contains("deliveryInComment EditText \"pall 2\"", screen);
+            screen = phone.Do("type deliveryInQty 3", "click deliveryInReportBtn");
+            Assert.Equal(inBefore + 3, Stock(server, "30210"));
+            Assert.Contains("deliveryInProject EditText \"P1001\"", screen);
+            Assert.Contains("deliveryInComment EditText \"\"", screen);
+        }
+
+        [Fact]
         public void RememberedProjectAndProfitCentre_ComeBackOnTheNextEntry()
         {
             using var server = new Server();
@@ -125,6 +148,7 @@ namespace Logistik.Tests
                 "select WarehouseSpinner 0", "click SaveButton", "click btnSaveServerSettings");
             phone.LogIn("lager", "lager1");
 
+            Assert.Contains("toast: Ingen artikel hittades: 99999", OpenOut(phone, "99999"));
             OpenOut(phone, "20015");
             Assert.Contains("vdDeliveryCurrentStockText TextView \"85\"", phone.Do("click prodLocationsBtn", "dialog item 0"));
             var screen = phone.Do("type vdDeliveryQty 2", "click prodCausesBtn", "dialog item 0",
