@@ -266,6 +266,11 @@ namespace Logistik
 
         public Defs.OrderOnlineUseKolliMode CreateKolliMode { get; set; }
 
+        /// <summary>
+        /// How CreateAutomatically packs an entered order (the settings' createKolliAutomaticallySpinner).
+        /// </summary>
+        public Defs.KolliAutomaticMode KolliAutomaticMode { get; set; }
+
         public Defs.PicklistKolliMode_SSCC Picklist_Kolli_SSCCMode { get; set; }
 
         public Defs.PickListSettingsWritMode PicklistSettingsWriteOrderRowMode { get; set; }

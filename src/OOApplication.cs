@@ -61,6 +61,8 @@ namespace Logistik
 
             SetGlobalsFromPrefsOrderMode(prefs.GetString("OrderOnlineOrderMode", Defs.OrderOnlineOrderMode.SimpleMode.ToString()));
             SetGlobalFromPrefsKolliModeOO4(prefs.GetString("OrderOnlineUseKolliMode", Defs.OrderOnlineUseKolliMode.None.ToString()));
+            if (Enum.TryParse(prefs.GetString("OrderOnlineKolliAutomaticMode", string.Empty), out Defs.KolliAutomaticMode automaticMode))
+                Globals.Instance.KolliAutomaticMode = automaticMode;
             SetPicklistSettingsFromPrefs(prefs.GetString("PicklistSettingsWriteMode", Defs.PickListSettingsWritMode.WriteToOrderRows.ToString()));
 
             // Missing boolean keys read as false.

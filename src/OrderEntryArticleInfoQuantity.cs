@@ -377,12 +377,14 @@ namespace Logistik
                 //Here we aggregate and update to the data store
 
                 Models.OrderEntry.View.Order.OrderLine orderLine = new Models.OrderEntry.View.Order.OrderLine();
-                // When an existing line is edited, its ids, prices, group and Galbemex row number
-                // carry over, so the update targets the same row and keeps its original price
-                // basis.
+                // When an existing line is edited, its ids, place, package, prices, group and
+                // Galbemex row number carry over, so the update targets the same row and keeps its
+                // original price basis.
                 if (this.orderLine != null)
                 {
                     orderLine.Id = this.orderLine.Id;
+                    orderLine.RowNumber = this.orderLine.RowNumber;
+                    orderLine.KolliNr = this.orderLine.KolliNr;
                     orderLine.OrderId = this.orderLine.OrderId;
                     orderLine.Price = this.orderLine.Price;
                     orderLine.GalbemexPrice = this.orderLine.GalbemexPrice;

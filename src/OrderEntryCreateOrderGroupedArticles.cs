@@ -20,7 +20,7 @@ namespace Logistik
             Globals.Instance.TotalArticle_Grouped_Preorder = lines;
             foreach (var group in lines.GroupBy(x => x.GroupName ?? string.Empty).OrderBy(x => x.Key))
             {
-                yield return ("== " + (group.Key.Length == 0 ? "Övrigt" : group.Key) + " ==", null);
+                yield return (Text(Resource.String.OEGroupHeading, group.Key.Length == 0 ? Resources.GetString(Resource.String.OEOtherGroup) : group.Key), null);
                 foreach (var line in group.OrderBy(x => x.RowNumber).ThenBy(x => x.Id))
                 {
                     yield return (LineText(line), line);

@@ -7,6 +7,7 @@ using Android.Widget;
 using Logistik.Activities.OrderEntry;
 using Logistik.Activities.Settings;
 using Logistik.Controllers;
+using Logistik.Helpers;
 using Logistik.Models.OrderEntry;
 using OO4Service;
 using static Logistik.OOApplication;
@@ -63,10 +64,10 @@ namespace Logistik
                 else
                 {
                     new AlertDialog.Builder(this)
-                        .SetTitle("Kunden finns inte")
-                        .SetMessage("Skapa kunden \"" + value + "\"?")
-                        .SetPositiveButton("Ja", async (s, a) => await CreateCustomer(value))
-                        .SetNegativeButton("Nej", (s, a) => { })
+                        .SetTitle(Resources.GetString(Resource.String.OENoCustomerTitle))
+                        .SetMessage(string.Format(Resources.GetString(Resource.String.OECreateCustomer), value))
+                        .SetPositiveButton(Resource.String.Yes, async (s, a) => await CreateCustomer(value))
+                        .SetNegativeButton(Resource.String.No, (s, a) => { })
                         .Show();
                 }
             }
@@ -80,7 +81,7 @@ namespace Logistik
         {
             var list = new ListView(this);
             list.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItem1, hits.Select(x => x.Nr + " " + x.Name).ToList());
-            var dialog = new AlertDialog.Builder(this).SetTitle("Välj kund").SetView(list).SetNegativeButton("Avbryt", (s, a) => { }).Create();
+            var dialog = new AlertDialog.Builder(this).SetTitle(Resources.GetString(Resource.String.OEChooseCustomer)).SetView(list).SetNegativeButton(Resource.String.Cancel, (s, a) => { }).Create();
             list.ItemClick += async (s, a) =>
             {
                 dialog.Dismiss();
@@ -94,7 +95,7 @@ namespace Logistik
             var resp = await ApplicationController.CreateCustomer(new Models.OrderEntry.View.Customer { Name = name });
             if (resp == null || resp.State != 0)
             {
-                Toast.MakeText(this, resp?.ErrorMessage ?? "Kunden kunde inte skapas", ToastLength.Long).Show();
+                Toast.MakeText(this, resp?.ErrorMessage ?? Resources.GetString(Resource.String.OECustomerNotCreated), ToastLength.Long).Show();
                 return;
             }
             await StartNewOrder(resp.Nr);
@@ -109,7 +110,7 @@ namespace Logistik
             var customer = await ApplicationController.GetCustomer(customerNr);
             if (customer == null || string.IsNullOrEmpty(customer.Nr))
             {
-                Toast.MakeText(this, "Kunden " + customerNr + " kunde inte hämtas", ToastLength.Long).Show();
+                Toast.MakeText(this, string.Format(Resources.GetString(Resource.String.OECustomerNotFetched), customerNr), ToastLength.Long).Show();
                 return;
             }
 
@@ -140,6 +141,7 @@ namespace Logistik
                     valuta = customer.Currency
                 }
             };
+            OrderHelper.SetDocumentsFromSettings(order.orderHead);
 
             OOApplicationData.Instance.OrderData.ActiveOrderId = SQLiteController.CreateOrder(order);
             OOApplicationData.Instance.OrderData.CurrentOOCustomer = customer;

@@ -52,7 +52,7 @@ namespace Logistik
                 orders.Select(x => x.OrderNr + " " + x.CustomerNr + " " + x.Name + " " + x.Total.ToString_With_Predefinied_Decimals(2)).ToList());
             if (orders.Count == 0)
             {
-                Toast.MakeText(this, "Inga ordrar hittades", ToastLength.Short).Show();
+                Toast.MakeText(this, Resources.GetString(Resource.String.OENoOrdersFound), ToastLength.Short).Show();
             }
         }
 
@@ -64,11 +64,13 @@ namespace Logistik
                 var order = await OO4Helper.LoadOrder(ServiceHelper.GetActiveOO4Server().AccessKey, item.OrderNr, item.CustomerNr);
                 if (order == null)
                 {
-                    Toast.MakeText(this, "Order " + item.OrderNr + " kunde inte hämtas", ToastLength.Long).Show();
+                    Toast.MakeText(this, string.Format(Resources.GetString(Resource.String.OEOrderNotFetched), item.OrderNr), ToastLength.Long).Show();
                     return;
                 }
 
-                OOApplicationData.Instance.OrderData.ActiveOrderId = SQLiteController.Create_Loaded_Order(SQLiteController.Save_Loaded_Order_FromGalbemex_To_Sqlite(order));
+                var loaded = SQLiteController.Save_Loaded_Order_FromGalbemex_To_Sqlite(order);
+                OrderHelper.SetDocumentsFromSettings(loaded.orderHead);
+                OOApplicationData.Instance.OrderData.ActiveOrderId = SQLiteController.Create_Loaded_Order(loaded);
                 await ApplicationController.GetCustomer(item.CustomerNr);
                 Globals.Instance.OrderOnline_LoadOrderStatus = Defs.OrderOnlineLoadOrderStatus.LoadedOrderGalbemex;
                 StartActivity(new Intent(this, OrderEntryCreateOrder.EditorFor(Globals.Instance.OrderOnline_OrderMode)));

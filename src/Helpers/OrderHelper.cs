@@ -155,7 +155,10 @@ namespace Logistik.Helpers
                 USERS_MAP_TO_SALESMAN = resp.USERS_MAP_TO_SALESMAN,
                 USERS_MAP_TO_SALESMAN_DEF = resp.USERS_MAP_TO_SALESMAN_DEF,
                 USERS_MAP_TO_OUR_REFERENCE = resp.USERS_MAP_TO_OUR_REFERENCE,
-                USERS_MAP_TO_OUR_REFERENCE_DEF = resp.USERS_MAP_TO_OUR_REFERENCE_DEF
+                USERS_MAP_TO_OUR_REFERENCE_DEF = resp.USERS_MAP_TO_OUR_REFERENCE_DEF,
+                ORDERACK = resp.ORDERACK,
+                PICKLIST = resp.PICKLIST,
+                DELIVERYNOTE = resp.DELIVERYNOTE
             };
         }
 
@@ -291,9 +294,63 @@ namespace Logistik.Helpers
             return items == null ? new List<OO4Service.SearchOrderModelResponse>() : new List<OO4Service.SearchOrderModelResponse>(items);
         }
 
+        /// <summary>
+        /// The documents of an order as the OO4 settings ORDERACK, PICKLIST and DELIVERYNOTE give
+        /// them; a document is made when it is printed or e-mailed.
+        /// </summary>
+        public static void SetDocumentsFromSettings(Models.OrderEntry.Order.OrderHead head)
+        {
+            var settings = OOApplicationData.Instance.SettingsOO4;
+            (head.ordererkannande_skriv_ut, head.ordererkannande_skicka_epost, head.ordererkannande_epost_adress, head.ordererkannande_bcc) = DocumentFromSettings(settings?.ORDERACK, head.epost);
+            (head.plocklista_skriv_ut, head.plocklista_skicka_epost, head.plocklista_epost_adress, head.plocklista_bcc) = DocumentFromSettings(settings?.PICKLIST, head.epost);
+            (head.foljesedel_skriv_ut, head.foljesedel_skicka_epost, head.foljesedel_epost_adress, head.foljesedel_bcc) = DocumentFromSettings(settings?.DELIVERYNOTE, head.epost);
+            head.ordererkannande = head.ordererkannande_skriv_ut == true || head.ordererkannande_skicka_epost == true;
+            head.plocklista = head.plocklista_skriv_ut == true || head.plocklista_skicka_epost == true;
+            head.foljesedel = head.foljesedel_skriv_ut == true || head.foljesedel_skicka_epost == true;
+        }
+
+        /// <summary>
+        /// One document's setting: PRINT (PrintModes) says whether it is printed; it is e-mailed
+        /// to DEFAULT_RECIPIENT (see GetDefaultEmailAddress) with BCC as copy when SEND_EMAIL
+        /// (SendEmailFlagModes) is Always, or WhenEmailAvailable and there is an address.
+        /// </summary>
+        private static (bool?, bool?, string, string) DocumentFromSettings(OO4Service.GetSettingsResponseDocument setting, string customerEmail)
+        {
+            var address = GetDefaultEmailAddress(setting?.DEFAULT_RECIPIENT, customerEmail);
+            var email = (SendEmailFlagModes)(setting?.SEND_EMAIL ?? 0);
+            return (setting?.PRINT == (int)PrintModes.Always,
+                email == SendEmailFlagModes.Always || (email == SendEmailFlagModes.WhenEmailAvailable && address.Length > 0),
+                address, setting?.BCC ?? string.Empty);
+        }
+
         #endregion
 
         #region Packages and picking
+
+        /// <summary>
+        /// The article lines of an order put into packages (KolliNr) as the kolli mode says: by
+        /// the user (UseManually: the lines put in a package, the others are not packed), all in
+        /// one (UseManuallyCreateOne), or by the automatic mode (CreateAutomatically: one for the
+        /// order or one per line, in row order); None packs nothing.
+        /// </summary>
+        public static List<Models.OrderEntry.View.Order.OrderLine> CreateKolliLines(List<Models.OrderEntry.View.Order.OrderLine> lines, Defs.OrderOnlineUseKolliMode mode, Defs.KolliAutomaticMode automaticMode)
+        {
+            var articles = lines.Where(x => x.RowType == Defs.TypeOfRow.art).OrderBy(x => x.RowNumber).ThenBy(x => x.Id).ToList();
+            switch (mode)
+            {
+                case Defs.OrderOnlineUseKolliMode.UseManually:
+                    return articles.Where(x => x.KolliNr > 0).ToList();
+                case Defs.OrderOnlineUseKolliMode.UseManuallyCreateOne:
+                    articles.ForEach(x => x.KolliNr = 1);
+                    return articles;
+                case Defs.OrderOnlineUseKolliMode.CreateAutomatically:
+                    for (int i = 0; i < articles.Count; i++)
+                        articles[i].KolliNr = automaticMode == Defs.KolliAutomaticMode.OneKolliForeachArticle ? i + 1 : 1;
+                    return articles;
+                default:
+                    return new List<Models.OrderEntry.View.Order.OrderLine>();
+            }
+        }
 
         /// <summary>
         /// One package per package number of the rows, each row becoming a package line. The

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 namespace Logistik.WS
 {
     /// <summary>
-    /// Wraps the settings and package-type calls to the server that SQLiteController marks as
+    /// Wraps the settings, package-type and printer calls to the server that SQLiteController marks as
     /// active for the Logistik prefix.
     /// </summary>
     public class SettingsHelper
@@ -79,6 +79,22 @@ namespace Logistik.WS
             var result = await ServiceHelper.PostRequestAsync<LogistikService.GetPackageTypesResponse>(ServiceHelper.GetMethodUrl(LogistikMethods.GetPackageTypes, activeServer.ServersFullAddress), data);
 
             return result;
+        }
+
+        /// <summary>
+        /// The printers of the server's printer register.
+        /// </summary>
+        internal static async Task<LogistikService.GetPrintersResponse> GetPrinters()
+        {
+            var activeServer = SQLiteController.GetActiveServer(ServerStaticPrefix.Logistik);
+            var request = new LogistikService.GetPrintersRequest
+            {
+                AccessKey = activeServer.AccessKey,
+                UserId = ApplicationController.GetCurrentUsersId(),
+            };
+
+            var data = JsonConvert.SerializeObject(request);
+            return await ServiceHelper.PostRequestAsync<LogistikService.GetPrintersResponse>(ServiceHelper.GetMethodUrl(LogistikMethods.GetPrinters, activeServer.ServersFullAddress), data);
         }
     }
 }

@@ -265,6 +265,8 @@ namespace Android.Widget
     {
         protected AdapterView(Context context) : base(context) { }
 
+        public const int InvalidPosition = -1;
+
         internal abstract IAdapter RawAdapter { get; }
 
         public int Count => RawAdapter?.Count ?? 0;
@@ -312,6 +314,12 @@ namespace Android.Widget
         public void SmoothScrollToPosition(int position) { }
         public void InvalidateViews() { }
 
+        /// <summary>The rows lie one under the other from the top, RowHeight pixels each (a touch's Y picks the row).</summary>
+        internal const int RowHeight = 48;
+
+        /// <summary>The row under the point (the list's pixels), or InvalidPosition.</summary>
+        public int PointToPosition(int x, int y) => y >= 0 && Adapter != null && y / RowHeight < Adapter.Count ? y / RowHeight : InvalidPosition;
+
         internal void ClickRow(int n, bool longClick)
         {
             if (Adapter == null || n < 0 || n >= Adapter.Count) throw new ArgumentOutOfRangeException(nameof(n), "no row " + n);
@@ -339,6 +347,7 @@ namespace Android.Widget
 
         public Java.Lang.Object SelectedItem => adapter != null && selected >= 0 && selected < adapter.Count ? adapter.GetItem(selected) : null;
         internal int SelectedPosition => selected;
+        public int SelectedItemPosition => selected;
 
         public void SetSelection(int position)
         {

@@ -35,6 +35,9 @@ namespace Logistik.Server
 
             var builder = WebApplication.CreateBuilder(rest.ToArray());
             builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
+            // The state is a service too, so a test can read what the app reported (print jobs, e-mails).
+            var state = new ServerState(seed);
+            builder.Services.AddSingleton(state);
             var app = builder.Build();
 
             // Figurator paths: the SDK's base URL can carry any suffix; the API is what follows "/api/",
@@ -55,7 +58,7 @@ namespace Logistik.Server
             app.UseRouting();
 
             FiguratorApi.Map(app, seed);
-            GalbemexApi.Map(app, new ServerState(seed));
+            GalbemexApi.Map(app, state);
 
             return app;
         }

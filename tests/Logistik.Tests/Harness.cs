@@ -14,6 +14,8 @@ namespace Logistik.Tests
         readonly Microsoft.AspNetCore.Builder.WebApplication app;
         public int Port { get; }
         public string Url => "http://127.0.0.1:" + Port + "/";
+        /// <summary>A list of the server's state, e.g. its printJobs and sentEmails.</summary>
+        public Newtonsoft.Json.Linq.JArray List(string name) => ((Logistik.Server.ServerState)app.Services.GetService(typeof(Logistik.Server.ServerState))).List(name);
 
         public Server(params string[] args)
         {

@@ -32,6 +32,12 @@ namespace Logistik.Tests
             return Plain(phone.Do("click btnSaveArticleQuantity"));
         }
 
+        static string OrderNr(string screen) => System.Text.RegularExpressions.Regex.Match(screen, "Order (\\d+) skickad").Groups[1].Value;
+
+        /// <summary>The packages of an order on the server, each as its rows "article:quantity".</summary>
+        static IEnumerable<string> Packages(Server server, string orderNr) =>
+            Post(server, "GetPackagesForOrder", new { Ordernr = orderNr })["Packages"].Select(p => string.Join(",", p["PackageRows"].Select(r => $"{r["ArticleNr"]}:{r["Quantity"]}")));
+
         static JObject Post(Server server, string method, object body)
         {
             using var http = new HttpClient();
@@ -55,7 +61,6 @@ namespace Logistik.Tests
             screen = phone.Do("click btnSendOrderOE");
             var orderNr = System.Text.RegularExpressions.Regex.Match(screen, "Order (\\d+) skickad").Groups[1].Value;
             Assert.NotEqual("", orderNr);
-            Assert.Contains("toast: Orderbekräftelsen skrevs ut", phone.Do("dialog positive"));
             Assert.Contains("Det finns inga sparade order", phone.Do("dialog negative", "click btnSavedOrdersOE"));
 
             screen = Plain(phone.Do("back", "click btnSearchOrderOE", "type etSearchOrderOE " + orderNr, "click btnSearchOrderOE"));
@@ -65,6 +70,52 @@ namespace Logistik.Tests
             Assert.Equal(new[] { "10010:10:0", "20100:2:10" }, order["OrderRows"].Select(r => $"{r["ArticleNr"]}:{r["QtyOrdered"]}:{r["DiscountPercent"]}"));
             var package = Assert.Single(Post(server, "GetPackagesForOrder", new { Ordernr = orderNr })["Packages"]);
             Assert.Equal(new[] { "10010:10", "20100:2" }, package["PackageRows"].Select(r => $"{r["ArticleNr"]}:{r["Quantity"]}"));
+        }
+
+        [Fact]
+        public void KolliModes_ByHandOnlyThePackedLines_AutomaticallyOnePackagePerLine()
+        {
+            using var server = new Server();
+            var phone = OrderEntry(server);
+            phone.Do("click btnSettingsOE", "check useKolliManually", "click chooseControlItem", "type etCustomerOE 1001", "click btnNewOrderOE");
+            AddLine(phone, "10010", 10);
+            AddLine(phone, "20100", 2);
+            Assert.Contains("20100 Skruvdragare 18V inkl 2 batterier: 2,0 ST x 2 495,00 = 4 990,00 [kolli 1]", Plain(phone.Do("menu menuKolliOE", "dialog item 1", "dialog positive")));
+            var orderNr = OrderNr(phone.Do("click btnSendOrderOE"));
+            Assert.Equal(new[] { "20100:2" }, Packages(server, orderNr));
+
+            phone.Do("dialog negative", "click btnSettingsOE", "check useKollicreateAutomatically", "select createKolliAutomaticallySpinner 1", "click chooseControlItem");
+            phone.Do("type etCustomerOE 1001", "click btnNewOrderOE");
+            AddLine(phone, "10010", 10);
+            AddLine(phone, "20100", 2);
+            orderNr = OrderNr(phone.Do("click btnSendOrderOE"));
+            Assert.Equal(new[] { "10010:10", "20100:2" }, Packages(server, orderNr));
+        }
+
+        [Fact]
+        public void SentOrderOffersTheDocumentsOfItsHead_PrintedOnAChosenPrinterOrEmailed()
+        {
+            using var server = new Server();
+            var phone = OrderEntry(server);
+            phone.Do("type etCustomerOE 1001", "click btnNewOrderOE");
+            AddLine(phone, "10010", 5);
+            // The settings: the acknowledgement printed and e-mailed to the customer, the pick list printed.
+            var screen = phone.Do("click btnSendOrderOE");
+            var orderNr = OrderNr(screen);
+            Assert.Contains("[0] \"Orderbekräftelse: skriv ut\"", screen);
+            Assert.Contains("[1] \"Orderbekräftelse: e-post till order@byggkarlsson.se\"", screen);
+            Assert.Contains("[2] \"Plocklista: skriv ut\"", screen);
+            Assert.DoesNotContain("Följesedel", screen);
+
+            Assert.Contains("KONTOR-HP", phone.Do("dialog item 0"));
+            Assert.Contains("toast: Orderbekräftelse skrevs ut på KONTOR-HP", phone.Do("dialog item 2"));
+            Assert.Contains("toast: Orderbekräftelse skickades till order@byggkarlsson.se", phone.Do("dialog item 1"));
+            Assert.Contains("toast: Plocklista skrevs ut på LAGER-ZEBRA1", phone.Do("dialog item 2", "dialog item 0"));
+            Assert.Contains("OrderEntryMainView", phone.Do("dialog negative"));
+
+            Assert.Equal(new[] { $"KONTOR-HP:Orderbekräftelse:{orderNr}", $"LAGER-ZEBRA1:Plocklista:{orderNr}" }, server.List("printJobs").Select(j => $"{j["Printer"]}:{j["Document"]}:{j["DocumentNo"]}"));
+            var mail = Assert.Single(server.List("sentEmails"));
+            Assert.Equal("order@byggkarlsson.se order@nordlager.se Orderbekräftelse " + orderNr, $"{mail["To"]} {mail["Bcc"]} {mail["Document"]} {mail["DocumentNo"]}");
         }
 
         [Fact]
@@ -155,6 +206,42 @@ namespace Logistik.Tests
             var screen = phone.Do("type etCustomerOE 1002", "click btnNewOrderOE", "menu menuFavoritesOE");
             Assert.Contains("text_articleno=\"30200\"", screen);
             Assert.Contains("30200 Installationskabel EKK 3G1,5: 25,0 M x 14,50 = 362,50", Plain(phone.Do("item lvFavoritesOE 0", "type etQuantity 25", "click btnSaveArticleQuantity")));
+        }
+
+        [Fact]
+        public void FavoritesTickedOnTheDeviceAreKept_AndAnEditedLineKeepsItsPlace()
+        {
+            using var server = new Server();
+            var phone = OrderEntry(server);
+            phone.Do("click btnSearchOrderOE", "type etSearchOrderOE 50234", "click btnSearchOrderOE", "item lvSearchOrdersOE 0");
+            // 40310 is a favourite saved on the server, 40300 one ticked on the device only.
+            phone.Do("item lvOrderLinesOE 0", "check cbFavorite", "back", "menu menuSaveFavoritesOE");
+            var screen = Plain(phone.Do("item lvOrderLinesOE 1", "check cbFavorite", "type etQuantity 6", "click btnSaveArticleQuantity"));
+            Assert.Contains("[0] \"40310 Avfettning 5 l: 10,0 L", screen);
+            Assert.Contains("[1] \"40300 ", screen);
+
+            screen = phone.Do("menu menuFavoritesOE");
+            Assert.Contains("text_articleno=\"40310\"", screen);
+            Assert.Contains("text_articleno=\"40300\"", screen);
+
+            phone.Do("click btnSendOrderOE", "dialog negative");
+            Assert.Equal(new[] { "40310:10", "40300:30" }, Post(server, "GetOrder", new { OrderNr = 50234 })["OrderRows"].Select(r => $"{r["ArticleNr"]}:{r["QtyOrdered"]}"));
+        }
+
+        [Fact]
+        public void FavoriteDraggedToANewPlace_AllAreSavedInTheNewOrder()
+        {
+            using var server = new Server();
+            Post(server, "SaveFavorites", new { favoritesTemplate = 1, FavoritesItems = new[] { new { ArtNr = "10010", SortId = 1 }, new { ArtNr = "20100", SortId = 2 }, new { ArtNr = "30200", SortId = 3 } } });
+            var phone = OrderEntry(server);
+            phone.Do("type etCustomerOE 1001", "click btnNewOrderOE", "menu menuFavoritesOE");
+
+            // A long press picks the first row up; the finger draws it down over the next two rows (48 px each).
+            var screen = phone.Do("longclick lvFavoritesOE 0", "draw lvFavoritesOE 20,20 20,70 20,120");
+            Assert.Contains("toast: Favoriterna är sparade", screen);
+            var rows = new[] { "20100", "30200", "10010" };
+            Assert.Equal(rows, rows.OrderBy(a => screen.IndexOf("text_articleno=\"" + a + "\"")));
+            Assert.Equal(rows, Post(server, "GetFavorites", new { favoritesTemplate = 1 })["FavoriteItems"].Select(i => (string)i["ArtNr"]));
         }
 
         [Fact]

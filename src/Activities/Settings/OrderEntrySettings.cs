@@ -69,9 +69,13 @@ namespace Logistik.Activities.Settings
             // controls.
             PopulateDefaultUIControlsByState(orderModestate, useKolliMode, open_delivery);
 
-            // The spinner is filled from a string array resource. Its selection is neither
-            // restored nor saved here.
+            // The spinner is filled from a string array resource; its selection is the automatic
+            // kolli mode.
             PopulateSpinner();
+            if (Enum.TryParse(_prefs.GetString("OrderOnlineKolliAutomaticMode", string.Empty), out KolliAutomaticMode automaticMode))
+            {
+                createKolliAutSpinner.SetSelection((int)automaticMode);
+            }
         }
 
         public override void Finish()
@@ -151,6 +155,8 @@ namespace Logistik.Activities.Settings
                 _editor.PutString("OrderOnlineUseKolliMode", OrderOnlineUseKolliMode.CreateAutomatically.ToString());
                 Globals.Instance.CreateKolliMode = OrderOnlineUseKolliMode.CreateAutomatically;
             }
+            _editor.PutString("OrderOnlineKolliAutomaticMode", ((KolliAutomaticMode)createKolliAutSpinner.SelectedItemPosition).ToString());
+            Globals.Instance.KolliAutomaticMode = (KolliAutomaticMode)createKolliAutSpinner.SelectedItemPosition;
 
             _editor.PutBoolean("OpenDeliveryModule", openDeliveryModuleChk.Checked);
             Globals.Instance.OpenDeliveryModule = openDeliveryModuleChk.Checked;

@@ -36,5 +36,15 @@ namespace Logistik.Models.OrderEntry
         public bool? USERS_MAP_TO_OUR_REFERENCE { get; set; }
 
         public string USERS_MAP_TO_OUR_REFERENCE_DEF { get; set; }
+
+        /// <summary>
+        /// The order documents (order acknowledgement, pick list, delivery note) a new or loaded
+        /// order gets; see OrderHelper.SetDocumentsFromSettings.
+        /// </summary>
+        public OO4Service.GetSettingsResponseDocument ORDERACK { get; set; }
+
+        public OO4Service.GetSettingsResponseDocument PICKLIST { get; set; }
+
+        public OO4Service.GetSettingsResponseDocument DELIVERYNOTE { get; set; }
     }
 }

@@ -696,6 +696,25 @@ namespace LogistikService
         public string Text { get; set; }
     }
 
+    public class GetPrintersRequest
+    {
+        public string AccessKey { get; set; }
+        public int UserId { get; set; }
+    }
+
+    public class GetPrintersResponse
+    {
+        public int State { get; set; }
+        public string ErrorMessage { get; set; }
+        public GetPrintersResponseItem[] Items { get; set; }
+    }
+
+    public class GetPrintersResponseItem
+    {
+        public string Name { get; set; }
+        public string Description { get; set; }
+    }
+
     public class GetDispatchersRequest
     {
         public string AccessKey { get; set; }

@@ -35,6 +35,21 @@ namespace OO4Service
         public bool? USERS_MAP_TO_OUR_REFERENCE { get; set; }
         public string USERS_MAP_TO_SALESMAN_DEF { get; set; }
         public string USERS_MAP_TO_OUR_REFERENCE_DEF { get; set; }
+        public GetSettingsResponseDocument ORDERACK { get; set; }
+        public GetSettingsResponseDocument PICKLIST { get; set; }
+        public GetSettingsResponseDocument DELIVERYNOTE { get; set; }
+    }
+
+    /// <summary>
+    /// A document made for an order: PRINT as PrintModes, SEND_EMAIL as SendEmailFlagModes,
+    /// DEFAULT_RECIPIENT as DefaultRecipientModes or an address, BCC.
+    /// </summary>
+    public class GetSettingsResponseDocument
+    {
+        public int? PRINT { get; set; }
+        public int? SEND_EMAIL { get; set; }
+        public string DEFAULT_RECIPIENT { get; set; }
+        public string BCC { get; set; }
     }
 
     public class GetCompanyInfoRequest : GenericRequest

@@ -15,7 +15,8 @@ namespace Logistik.Server.Galbemex
         static void AddOO4Svc()
         {
             // GetSettingsRequest: AccessKey. Answer: the seed's OO4 settings (SEARCH_ARTICLE_BOOKINGS,
-            // FORCE_DELIVERED_QTY, USERS_MAP_TO_SALESMAN[_DEF], USERS_MAP_TO_OUR_REFERENCE[_DEF]).
+            // FORCE_DELIVERED_QTY, USERS_MAP_TO_SALESMAN[_DEF], USERS_MAP_TO_OUR_REFERENCE[_DEF], and the
+            // order documents ORDERACK / PICKLIST / DELIVERYNOTE {PRINT, SEND_EMAIL, DEFAULT_RECIPIENT, BCC}).
             Handlers["OO4Svc/GetSettings"] = (s, req) => Ok(s.Section("settings")["OO4"]?.DeepClone() as JObject ?? new JObject());
 
             // GetRegisterRequest: Register (11 = ways of delivery). Items: Code, Name.

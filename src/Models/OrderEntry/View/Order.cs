@@ -48,7 +48,10 @@ namespace Logistik.Models.OrderEntry.View
 
             public int OrderId { get; set; }
 
-            public int RowNumber { get; set; }
+            /// <summary>
+            /// A new line has none (-1) and gets the next row number when it is stored.
+            /// </summary>
+            public int RowNumber { get; set; } = -1;
 
             public int GalbemexRowNumber { get; set; }
 
