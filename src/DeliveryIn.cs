@@ -3,7 +3,6 @@ using Android.Content;
 using Android.OS;
 using Android.Preferences;
 using Android.Views;
-using Android.Views.InputMethods;
 using Android.Widget;
 using Logistik.Barcode;
 using Logistik.Controllers;
@@ -35,7 +34,6 @@ namespace Logistik
         private TableRow shippingPriceRow;
         private ListView historyList;
         private Button reportBtn;
-        private Dialog dialog;
         private ProductInfoModel currentProd;
         private ISharedPreferences _prefs;
         private bool _rememberProject, _rememberProfitCentre, _rememberComments, _rememberAccount;
@@ -67,19 +65,8 @@ namespace Logistik
             historyList = FindViewById<ListView>(Resource.Id.deliveryInHistoryList);
             reportBtn = FindViewById<Button>(Resource.Id.deliveryInReportBtn);
 
-            var adapter = ArrayAdapter.CreateFromResource(this, Resource.Array.Spinner_Item_Array, Resource.Layout.SpinnerLayout);
-            adapter.SetDropDownViewResource(Resource.Layout.SpinnerDialogLayout);
-            searchSpinner.Adapter = adapter;
-
-            FindViewById<Button>(Resource.Id.deliveryInSearchBtn).Click += async (s, e) => await SearchArticlesAsync(searchTxt.Text ?? string.Empty,
-                SelectedSearchField());
-            searchTxt.EditorAction += async (s, e) =>
-            {
-                if (e.ActionId == ImeAction.Search || e.ActionId == ImeAction.Done)
-                {
-                    await SearchArticlesAsync(searchTxt.Text ?? string.Empty, SelectedSearchField());
-                }
-            };
+            searchSpinner.SetUpArticleSearch(this, FindViewById<Button>(Resource.Id.deliveryInSearchBtn), searchTxt,
+                () => SearchArticlesAsync(searchTxt.Text ?? string.Empty, searchSpinner.SelectedSearchField()));
             FindViewById<Button>(Resource.Id.deliveryInDeleteHistoryBtn).Click += (s, e) =>
             {
                 SQLiteController.DeleteDeliveryInHistory();
@@ -137,28 +124,9 @@ namespace Logistik
             editor.Commit();
         }
 
-        /// <summary>
-        /// The spinner's label (Spinner_Item_Array) chooses the field, as in MainActivity.
-        /// </summary>
-        private TLogArtikelsokFalt SelectedSearchField()
-        {
-            switch ((searchSpinner.SelectedItem)?.ToString())
-            {
-                case "Benämning":
-                    return TLogArtikelsokFalt.ben;
-                case "Streckkod":
-                    return TLogArtikelsokFalt.streckkod;
-                default:
-                    return TLogArtikelsokFalt.artnr_fuzzy;
-            }
-        }
-
         private void PopulateHistory()
         {
-            var history = new SQLiteController().GetDeliveryInHistory()
-                .Select(q => q.DateDelivery + "  " + q.ProdNo + "  " + q.ProdName + "  " + q.Quantity)
-                .ToList();
-            historyList.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItem1, history);
+            historyList.ShowDeliveryHistory(this, new SQLiteController().GetDeliveryInHistory());
         }
 
         private async void DeliveryIn_OnBarcode(object sender, BarcodeEventArgs e)
@@ -171,27 +139,8 @@ namespace Logistik
             try
             {
                 var found = await _articleService.GetArticleFromProductInfoModel(searchValue, this, searchField);
-                if (found.Count == 0)
-                {
-                    Toast.MakeText(this, Resources.GetString(Resource.String.ID_NO_SUCH_ARTICLE) + " " + searchValue, ToastLength.Short).Show();
-                }
-                else if (found.Count == 1)
-                {
-                    SetProduct(found.First());
-                }
-                else
-                {
-                    // Several hits: the user picks one from a list.
-                    var modeList = new ListView(this);
-                    modeList.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItem1, found.Select(p => p.ProdNo + "  " + p.ProdName).ToList());
-                    modeList.ItemClick += (s, e) =>
-                    {
-                        dialog.Dismiss();
-                        SetProduct(found[e.Position]);
-                    };
-                    dialog = new AlertDialog.Builder(this).SetTitle(Resources.GetString(Resource.String.TitleProduct)).SetView(modeList).Create();
-                    dialog.Show();
-                }
+                this.ChooseFoundArticle(searchValue, found,
+                    () => new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItem1, found.Select(p => p.ProdNo + "  " + p.ProdName).ToList()), SetProduct);
             }
             catch (Exception ex)
             {
@@ -210,14 +159,8 @@ namespace Logistik
 
         private async void ReportBtn_Click(object sender, EventArgs e)
         {
-            if (currentProd == null)
+            if (!this.CanReport(currentProd, quantityTxt))
             {
-                Toast.MakeText(this, Resources.GetString(Resource.String.TitleProduct), ToastLength.Short).Show();
-                return;
-            }
-            if (string.IsNullOrEmpty(quantityTxt.Text))
-            {
-                Toast.MakeText(this, Resources.GetString(Resource.String.quantityvalidation), ToastLength.Short).Show();
                 return;
             }
 

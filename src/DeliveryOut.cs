@@ -1,7 +1,6 @@
 using Android.App;
 using Android.Content;
 using Android.OS;
-using Android.Views.InputMethods;
 using Android.Widget;
 using Logistik.Barcode;
 using Dpab.Figurator.Libs.Sdk.Features.Api.Exceptions;
@@ -46,22 +45,11 @@ namespace Logistik
             searchSpinner = FindViewById<Spinner>(Resource.Id.deliveryOutSearchSpinner);
             searchTxt = FindViewById<EditText>(Resource.Id.deliveryOutSearchTxt);
             historyList = FindViewById<ListView>(Resource.Id.deliveryOutHistoryList);
-            var adapter = ArrayAdapter.CreateFromResource(this, Resource.Array.Spinner_Item_Array, Resource.Layout.SpinnerLayout);
-            adapter.SetDropDownViewResource(Resource.Layout.SpinnerDialogLayout);
-            searchSpinner.Adapter = adapter;
-
-            FindViewById<Button>(Resource.Id.deliveryOutSearchBtn).Click += async (s, e) => await SearchTyped();
+            searchSpinner.SetUpArticleSearch(this, FindViewById<Button>(Resource.Id.deliveryOutSearchBtn), searchTxt, SearchTyped);
             FindViewById<Button>(Resource.Id.deliveryOutDeleteHistoryBtn).Click += (s, e) =>
             {
                 SQLiteController.DeleteDeliveryOutHistory();
                 PopulateHistory();
-            };
-            searchTxt.EditorAction += async (s, e) =>
-            {
-                if (e.ActionId == ImeAction.Search || e.ActionId == ImeAction.Done)
-                {
-                    await SearchTyped();
-                }
             };
             OnBarcode += DeliveryOut_OnBarcode;
         }
@@ -78,28 +66,9 @@ namespace Logistik
             base.Finish();
         }
 
-        /// <summary>
-        /// The spinner's label (Spinner_Item_Array) chooses the field, as in MainActivity.
-        /// </summary>
-        private TLogArtikelsokFalt SelectedSearchField()
-        {
-            switch ((searchSpinner.SelectedItem)?.ToString())
-            {
-                case "Benämning":
-                    return TLogArtikelsokFalt.ben;
-                case "Streckkod":
-                    return TLogArtikelsokFalt.streckkod;
-                default:
-                    return TLogArtikelsokFalt.artnr_fuzzy;
-            }
-        }
-
         private void PopulateHistory()
         {
-            var history = new SQLiteController().GetDeliveryOutHistory()
-                .Select(q => q.DateDelivery + "  " + q.ProdNo + "  " + q.ProdName + "  " + q.Quantity)
-                .ToList();
-            historyList.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItem1, history);
+            historyList.ShowDeliveryHistory(this, new SQLiteController().GetDeliveryOutHistory());
         }
 
         private async Task SearchTyped()
@@ -108,7 +77,7 @@ namespace Logistik
             var search = new SearchQueryProducts
             {
                 SearchName = searchTxt.Text ?? string.Empty,
-                SearchField = SelectedSearchField(),
+                SearchField = searchSpinner.SelectedSearchField(),
                 buffer = ScannerBuffer.newInstance(BCType.NONE, Defs.Activity_Request_ScannerBuffer_Settings.Logistik)
             };
             await SearchArticlesAsync(search);

@@ -3,11 +3,11 @@ using Android.Content;
 using Android.OS;
 using Android.Preferences;
 using Android.Views;
-using Android.Views.InputMethods;
 using Android.Widget;
 using Logistik.Adapters;
 using Logistik.Barcode;
 using Logistik.Controllers;
+using Logistik.Helpers;
 using Logistik.Models;
 using System;
 using System.Collections.Generic;
@@ -39,7 +39,6 @@ namespace Logistik
         private Button reportBtn;
         private LinearLayout offlineButtons;
         private ListView historyList;
-        private Dialog dialog;
         private InventoryModel currentProd;
 
         protected override void OnCreate(Bundle bundle)
@@ -60,19 +59,8 @@ namespace Logistik
             syncInfoTxt = FindViewById<TextView>(Resource.Id.inventorySyncInfoTxt);
             historyList = FindViewById<ListView>(Resource.Id.inventoryHistoryList);
 
-            var adapter = ArrayAdapter.CreateFromResource(this, Resource.Array.Spinner_Item_Array, Resource.Layout.SpinnerLayout);
-            adapter.SetDropDownViewResource(Resource.Layout.SpinnerDialogLayout);
-            searchSpinner.Adapter = adapter;
-
-            FindViewById<Button>(Resource.Id.inventorySearchBtn).Click += async (s, e) => await SearchArticlesAsync(searchTxt.Text ?? string.Empty,
-                SelectedSearchField());
-            searchTxt.EditorAction += async (s, e) =>
-            {
-                if (e.ActionId == ImeAction.Search || e.ActionId == ImeAction.Done)
-                {
-                    await SearchArticlesAsync(searchTxt.Text ?? string.Empty, SelectedSearchField());
-                }
-            };
+            searchSpinner.SetUpArticleSearch(this, FindViewById<Button>(Resource.Id.inventorySearchBtn), searchTxt,
+                () => SearchArticlesAsync(searchTxt.Text ?? string.Empty, searchSpinner.SelectedSearchField()));
             reportBtn.Click += ReportBtn_Click;
             FindViewById<Button>(Resource.Id.inventorySyncBtn).Click += (s, e) => SyncOfflineArticles();
             FindViewById<Button>(Resource.Id.inventoryReportOfflineBtn).Click += ReportOfflineBtn_Click;
@@ -119,22 +107,6 @@ namespace Logistik
             base.Finish();
         }
 
-        /// <summary>
-        /// The spinner's label (Spinner_Item_Array) chooses the field, as in MainActivity.
-        /// </summary>
-        private TLogArtikelsokFalt SelectedSearchField()
-        {
-            switch ((searchSpinner.SelectedItem)?.ToString())
-            {
-                case "Benämning":
-                    return TLogArtikelsokFalt.ben;
-                case "Streckkod":
-                    return TLogArtikelsokFalt.streckkod;
-                default:
-                    return TLogArtikelsokFalt.artnr_fuzzy;
-            }
-        }
-
         private void PopulateHistory()
         {
             var items = sqliteController.GetInventoryHistory()
@@ -159,26 +131,8 @@ namespace Logistik
             var found = inventoryModeState == Defs.InventoryModeStates.OfflineState
                 ? sqliteController.GetProductsInventoryOfflineMode(searchValue, searchField)
                 : await appController.GetarticleFromGalbemexInventoryModel(searchValue, this, searchField);
-            if (found == null || found.Count == 0)
-            {
-                Toast.MakeText(this, Resources.GetString(Resource.String.ID_NO_SUCH_ARTICLE) + " " + searchValue, ToastLength.Short).Show();
-            }
-            else if (found.Count == 1)
-            {
-                SetProduct(found.First());
-            }
-            else
-            {
-                var modeList = new ListView(this);
-                modeList.Adapter = new InventoryAdapter(this, found.Select(p => new Tuple<string, string, string>(p.ProdNo, p.ProdName, p.StockPlace)).ToList());
-                modeList.ItemClick += (s, e) =>
-                {
-                    dialog.Dismiss();
-                    SetProduct(found[e.Position]);
-                };
-                dialog = new AlertDialog.Builder(this).SetTitle(Resources.GetString(Resource.String.TitleProduct)).SetView(modeList).Create();
-                dialog.Show();
-            }
+            this.ChooseFoundArticle(searchValue, found,
+                () => new InventoryAdapter(this, found.Select(p => new Tuple<string, string, string>(p.ProdNo, p.ProdName, p.StockPlace)).ToList()), SetProduct);
         }
 
         private void SetProduct(InventoryModel product)
@@ -196,14 +150,8 @@ namespace Logistik
 
         private async void ReportBtn_Click(object sender, EventArgs e)
         {
-            if (currentProd == null)
+            if (!this.CanReport(currentProd, quantityTxt))
             {
-                Toast.MakeText(this, Resources.GetString(Resource.String.TitleProduct), ToastLength.Short).Show();
-                return;
-            }
-            if (string.IsNullOrEmpty(quantityTxt.Text))
-            {
-                Toast.MakeText(this, Resources.GetString(Resource.String.quantityvalidation), ToastLength.Short).Show();
                 return;
             }
 

@@ -25,11 +25,10 @@ namespace Logistik
     public class articleChangeStockPlace : BarcodeActivity
     {
         private Spinner searchField;
-        private EditText searchText, barcodeDialogTxt, stockplaceDialogTxt;
+        private EditText searchText;
         private ListView articleList;
-        private AlertDialog alertdialog;
+        private StockPlaceDialog stockPlaceDialog;
         private List<ProductInfoModel> products = new List<ProductInfoModel>();
-        private ProductInfoModel currentProduct;
         private ISharedPreferences _prefs;
         ArticleService _articleService;
 
@@ -75,18 +74,7 @@ namespace Logistik
             editor.PutString("searcharticleStockPlace", searchField.SelectedItem?.ToString());
             editor.Commit();
 
-            switch (searchField.SelectedItem?.ToString())
-            {
-                case "Benämning":
-                    await SearchArticles(searchText.Text, TLogArtikelsokFalt.ben);
-                    break;
-                case "Streckkod":
-                    await SearchArticles(searchText.Text, TLogArtikelsokFalt.streckkod);
-                    break;
-                default:
-                    await SearchArticles(searchText.Text, TLogArtikelsokFalt.artnr_fuzzy);
-                    break;
-            }
+            await SearchArticles(searchText.Text, searchField.SelectedSearchField());
         }
 
         /// <summary>
@@ -100,7 +88,7 @@ namespace Logistik
                 RunOnUiThread(() =>
                 {
                     products = found;
-                    articleList.Adapter = new InventoryAdapter(this, products.Select(p => new Tuple<string, string, string>(p.ProdNo, p.ProdName, p.StockPlace)).ToList());
+                    PopulateList();
                     if (products.Count == 0)
                     {
                         Toast.MakeText(this, Resources.GetString(Resource.String.ID_NO_SUCH_ARTICLE) + " " + value, ToastLength.Short).Show();
@@ -119,7 +107,7 @@ namespace Logistik
 
         private async void ArticleChangeStockPlace_OnBarcode(object sender, BarcodeEventArgs e)
         {
-            if (alertdialog != null && alertdialog.IsShowing)
+            if (stockPlaceDialog != null && stockPlaceDialog.IsShowing)
             {
                 RunOnUiThread(() => PopulateDialogFromBarcode(e));
                 return;
@@ -136,67 +124,25 @@ namespace Logistik
         /// </summary>
         private void PopulateDialogFromBarcode(BarcodeEventArgs e)
         {
-            if (stockplaceDialogTxt.HasFocus)
+            if (stockPlaceDialog.StockplaceTxt.HasFocus)
             {
-                stockplaceDialogTxt.Text = e.Barcode;
+                stockPlaceDialog.StockplaceTxt.Text = e.Barcode;
             }
             else
             {
-                barcodeDialogTxt.Text = e.Barcode;
-                stockplaceDialogTxt.RequestFocus();
+                stockPlaceDialog.BarcodeTxt.Text = e.Barcode;
+                stockPlaceDialog.StockplaceTxt.RequestFocus();
             }
         }
 
         private void ShowChangeStockPlaceDialog(ProductInfoModel product)
         {
-            currentProduct = product;
-            View dialogView = LayoutInflater.Inflate(Resource.Layout.StockPlaceDialog, null);
-            AlertDialog.Builder alert = new AlertDialog.Builder(this);
-            alert.SetTitle(Resources.GetString(Resource.String.mnu_change_stockplace));
-            alert.SetView(dialogView);
-
-            dialogView.FindViewById<TextView>(Resource.Id.prodNoDialogTxt).Text = product.ProdNo;
-            dialogView.FindViewById<TextView>(Resource.Id.prodNameDialogTxt).Text = product.ProdName;
-            barcodeDialogTxt = dialogView.FindViewById<EditText>(Resource.Id.barcodeDialogTxt);
-            stockplaceDialogTxt = dialogView.FindViewById<EditText>(Resource.Id.stockplaceDialogTxt);
-            barcodeDialogTxt.Text = product.Barcode;
-            stockplaceDialogTxt.Text = product.StockPlace;
-
-            alert.SetPositiveButton(Resources.GetString(Resource.String.txt_ok), SaveNewBarcode);
-            alert.SetNegativeButton(Resources.GetString(Resource.String.txt_cancel), (s, e) => alertdialog.Dismiss());
-            alertdialog = alert.Create();
-            alertdialog.Show();
+            stockPlaceDialog = StockPlaceDialog.Show(this, product, _articleService, PopulateList);
         }
 
-        private async void SaveNewBarcode(object sender, DialogClickEventArgs e)
+        private void PopulateList()
         {
-            try
-            {
-                var prod = new ProductInfoModel
-                {
-                    ProdNo = currentProduct.ProdNo,
-                    Barcode = barcodeDialogTxt.Text,
-                    StockPlace = stockplaceDialogTxt.Text
-                };
-                if (await _articleService.ArticleChange_Barcode_Stock(this, prod))
-                {
-                    RunOnUiThread(() =>
-                    {
-                        Toast.MakeText(this, Resources.GetString(Resource.String.artInfoSaved), ToastLength.Short).Show();
-                        currentProduct.Barcode = prod.Barcode;
-                        currentProduct.StockPlace = prod.StockPlace;
-                        articleList.Adapter = new InventoryAdapter(this, products.Select(p => new Tuple<string, string, string>(p.ProdNo, p.ProdName, p.StockPlace)).ToList());
-                    });
-                }
-            }
-            catch (Exception ex)
-            {
-                RunOnUiThread(() => { Toast.MakeText(this, Resources.GetString(Resource.String.artInfoNotSaved) + ex.Message, ToastLength.Short).Show(); });
-            }
-            finally
-            {
-                RunOnUiThread(() => { alertdialog.Dismiss(); });
-            }
+            articleList.Adapter = new InventoryAdapter(this, products.Select(p => new Tuple<string, string, string>(p.ProdNo, p.ProdName, p.StockPlace)).ToList());
         }
     }
 }

@@ -24,8 +24,6 @@ namespace Logistik.Activities
     public class ArticleInformation : Activity
     {
         private ProductInfoModel currentProduct;
-        private EditText barcodeDialogTxt, stockplaceDialogTxt;
-        private AlertDialog alertdialog;
         ArticleService _articleService;
 
         public ArticleInformation()
@@ -88,7 +86,7 @@ namespace Logistik.Activities
                     ReloadArticle();
                     break;
                 case Resource.Id.action_changeStockplace:
-                    ShowChangeStockPlaceDialog();
+                    StockPlaceDialog.Show(this, currentProduct, _articleService, PopulateView);
                     break;
                 case Android.Resource.Id.Home:
                     OnBackPressed();
@@ -117,61 +115,6 @@ namespace Logistik.Activities
             catch (Exception ex)
             {
                 RunOnUiThread(() => { Toast.MakeText(this, ex.Message, ToastLength.Short).Show(); });
-            }
-        }
-
-        private void ShowChangeStockPlaceDialog()
-        {
-            View dialogView = LayoutInflater.Inflate(Resource.Layout.StockPlaceDialog, null);
-            AlertDialog.Builder alert = new AlertDialog.Builder(this);
-            alert.SetTitle(Resources.GetString(Resource.String.mnu_change_stockplace));
-            alert.SetView(dialogView);
-
-            dialogView.FindViewById<TextView>(Resource.Id.prodNoDialogTxt).Text = currentProduct.ProdNo;
-            dialogView.FindViewById<TextView>(Resource.Id.prodNameDialogTxt).Text = currentProduct.ProdName;
-            barcodeDialogTxt = dialogView.FindViewById<EditText>(Resource.Id.barcodeDialogTxt);
-            stockplaceDialogTxt = dialogView.FindViewById<EditText>(Resource.Id.stockplaceDialogTxt);
-            barcodeDialogTxt.Text = currentProduct.Barcode;
-            stockplaceDialogTxt.Text = currentProduct.StockPlace;
-
-            alert.SetPositiveButton(Resources.GetString(Resource.String.txt_ok), SaveNewBarcode);
-            alert.SetNegativeButton(Resources.GetString(Resource.String.txt_cancel), (s, e) => alertdialog.Dismiss());
-            alertdialog = alert.Create();
-            alertdialog.Show();
-        }
-
-        /// <summary>
-        /// Saves the dialog's barcode and stock place for the shown article; the card shows them
-        /// once the server took both.
-        /// </summary>
-        private async void SaveNewBarcode(object sender, DialogClickEventArgs e)
-        {
-            try
-            {
-                var prod = new ProductInfoModel
-                {
-                    ProdNo = currentProduct.ProdNo,
-                    Barcode = barcodeDialogTxt.Text,
-                    StockPlace = stockplaceDialogTxt.Text
-                };
-                if (await _articleService.ArticleChange_Barcode_Stock(this, prod))
-                {
-                    RunOnUiThread(() =>
-                    {
-                        Toast.MakeText(this, Resources.GetString(Resource.String.artInfoSaved), ToastLength.Short).Show();
-                        currentProduct.Barcode = prod.Barcode;
-                        currentProduct.StockPlace = prod.StockPlace;
-                        PopulateView();
-                    });
-                }
-            }
-            catch (Exception ex)
-            {
-                RunOnUiThread(() => { Toast.MakeText(this, Resources.GetString(Resource.String.artInfoNotSaved) + ex.Message, ToastLength.Short).Show(); });
-            }
-            finally
-            {
-                RunOnUiThread(() => { alertdialog.Dismiss(); });
             }
         }
     }

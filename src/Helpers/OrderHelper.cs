@@ -463,34 +463,7 @@ namespace Logistik.Helpers
                 AccessKey = ServiceHelper.GetActiveLogistikServer()?.AccessKey ?? string.Empty,
                 UserId = ApplicationController.GetCurrentUsersId(),
                 Username = ApplicationController.CurrentUser.Username,
-                KolliData = kolli.Select(w => new LogistikService.ReportPicklistRequestKolliItem
-                {
-                    Quantity = w.antal,
-                    BestBefore = w.bastfore,
-                    BatchNo = w.batchnr,
-                    GrossWeight = w.bruttovikt,
-                    GrossVolume = w.bruttovolym,
-                    SquareMeter = w.flakmeter,
-                    Packagetext = w.forpfulltext,
-                    PackageCode = w.forpkod,
-                    Height = w.height,
-                    Width = w.width,
-                    Identity = w.kolliidentitet,
-                    Length = w.length,
-                    NetWeight = w.nettovikt,
-                    NetVolume = w.nettovolym,
-                    Number = w.nr,
-                    Lines = w.rader?.Select(q => new LogistikService.ReportPicklistRequestKolliItemLine
-                    {
-                        ArticleNo = q.Artnr,
-                        BatchNo = q.Batchnr,
-                        DueDate = q.DueDate,
-                        Name = q.Name,
-                        Quantity = q.Quantity,
-                        Serial = q.Serial,
-                        RowNo = q.GalbemexRowNumber
-                    }).ToArray()
-                }).ToArray(),
+                KolliData = WS.OrderHelper2.ToKolliItems(kolli.ToArray()),
                 DocumentNo = Convert.ToInt64(order.OrderNo),
                 Printername = string.Empty,
                 SendDate = sendDate,

@@ -282,34 +282,7 @@ namespace Logistik.WS
                 AccessKey = server.AccessKey,
                 UserId = -1,
                 Username = ApplicationController.CurrentUser.Username,
-                KolliData = kolli?.Select(w => new ReportPicklistRequestKolliItem
-                {
-                    Quantity = w.antal,
-                    BestBefore = w.bastfore,
-                    BatchNo = w.batchnr,
-                    GrossWeight = w.bruttovikt,
-                    GrossVolume = w.bruttovolym,
-                    SquareMeter = w.flakmeter,
-                    Packagetext = w.forpfulltext,
-                    PackageCode = w.forpkod,
-                    Height = w.height,
-                    Width = w.width,
-                    Identity = w.kolliidentitet,
-                    Length = w.length,
-                    NetWeight = w.nettovikt,
-                    NetVolume = w.nettovolym,
-                    Number = w.nr,
-                    Lines = w.rader?.Select(q => new ReportPicklistRequestKolliItemLine()
-                    {
-                        ArticleNo = q.Artnr,
-                        BatchNo = q.Batchnr,
-                        DueDate = q.DueDate,
-                        Name = q.Name,
-                        Quantity = q.Quantity,
-                        Serial = q.Serial,
-                        RowNo = q.GalbemexRowNumber
-                    }).ToArray()
-                }).ToArray(),
+                KolliData = ToKolliItems(kolli),
                 DocumentNo = Convert.ToInt64(ordernr),
                 Printername = aprinter,
                 SendDate = skickas != DateTime.MinValue ? skickas : (DateTime?)null,
@@ -326,6 +299,41 @@ namespace Logistik.WS
 
             var res = await ServiceHelper.PostRequestAsync<ReportPicklistResponse>(ServiceHelper.GetMethodUrl(LogistikMethods.ReportPicklist, server.ServersFullAddress), data);
             return res;
+        }
+
+        /// <summary>
+        /// The kolli data of a picklist report: the packages with their rows.
+        /// </summary>
+        internal static ReportPicklistRequestKolliItem[] ToKolliItems(TKolli[] kolli)
+        {
+            return kolli?.Select(w => new ReportPicklistRequestKolliItem
+            {
+                Quantity = w.antal,
+                BestBefore = w.bastfore,
+                BatchNo = w.batchnr,
+                GrossWeight = w.bruttovikt,
+                GrossVolume = w.bruttovolym,
+                SquareMeter = w.flakmeter,
+                Packagetext = w.forpfulltext,
+                PackageCode = w.forpkod,
+                Height = w.height,
+                Width = w.width,
+                Identity = w.kolliidentitet,
+                Length = w.length,
+                NetWeight = w.nettovikt,
+                NetVolume = w.nettovolym,
+                Number = w.nr,
+                Lines = w.rader?.Select(q => new ReportPicklistRequestKolliItemLine()
+                {
+                    ArticleNo = q.Artnr,
+                    BatchNo = q.Batchnr,
+                    DueDate = q.DueDate,
+                    Name = q.Name,
+                    Quantity = q.Quantity,
+                    Serial = q.Serial,
+                    RowNo = q.GalbemexRowNumber
+                }).ToArray()
+            }).ToArray();
         }
 
         /// <summary>

@@ -28,19 +28,11 @@ namespace Logistik.Services
 
         public async Task<TSearchArticleResponse> SearchArticle(string searchValue, TLogArtikelsokFalt searchField)
         {
-            var activeServerModel = SQLiteController.GetActiveServer(ServerStaticPrefix.Logistik);
-            var m = new TSearchArticleRequest
+            return await PostAsync<TSearchArticleResponse>(LogistikMethods.SearchArticle, new TSearchArticleRequest
             {
-                AccessKey = activeServerModel.AccessKey,
-                UserId = ApplicationController.GetCurrentUsersId(),
                 SearchValue = searchValue,
                 SearchField = (int)searchField
-            };
-
-            var methodUrl = ServiceHelper.GetMethodUrl(LogistikMethods.SearchArticle, activeServerModel.ServersFullAddress);
-            var response = await _apiClient.PostAsync<TSearchArticleResponse>(methodUrl.ToString(), m);
-            ThrowOnError(response?.State, response?.ErrorMessage);
-            return response;
+            });
         }
 
         /// <summary>
@@ -157,31 +149,33 @@ namespace Logistik.Services
         /// </summary>
         public async Task<bool> ArticleChange_Barcode_Stock(Context context, ProductInfoModel product)
         {
-            var activeServerModel = SQLiteController.GetActiveServer(ServerStaticPrefix.Logistik);
-
-            var barcodeRequest = new TSetArticleBarcodeRequest
+            var barcodeResponse = await PostAsync<TGenericResponse>(LogistikMethods.SetArticleBarcode, new TSetArticleBarcodeRequest
             {
-                AccessKey = activeServerModel.AccessKey,
-                UserId = ApplicationController.GetCurrentUsersId(),
                 ArticleNo = product.ProdNo,
                 Barcode = product.Barcode ?? string.Empty
-            };
-            var barcodeUrl = ServiceHelper.GetMethodUrl(LogistikMethods.SetArticleBarcode, activeServerModel.ServersFullAddress);
-            var barcodeResponse = await _apiClient.PostAsync<TGenericResponse>(barcodeUrl.ToString(), barcodeRequest);
-            ThrowOnError(barcodeResponse?.State, barcodeResponse?.ErrorMessage);
-
-            var stockplaceRequest = new TSetArticleStockplaceRequest
+            });
+            var stockplaceResponse = await PostAsync<TGenericResponse>(LogistikMethods.SetArticleStockplace, new TSetArticleStockplaceRequest
             {
-                AccessKey = activeServerModel.AccessKey,
-                UserId = ApplicationController.GetCurrentUsersId(),
                 ArticleNo = product.ProdNo,
                 StockPlace = product.StockPlace ?? string.Empty
-            };
-            var stockplaceUrl = ServiceHelper.GetMethodUrl(LogistikMethods.SetArticleStockplace, activeServerModel.ServersFullAddress);
-            var stockplaceResponse = await _apiClient.PostAsync<TGenericResponse>(stockplaceUrl.ToString(), stockplaceRequest);
-            ThrowOnError(stockplaceResponse?.State, stockplaceResponse?.ErrorMessage);
-
+            });
             return barcodeResponse != null && stockplaceResponse != null;
+        }
+
+        /// <summary>
+        /// Posts the request, with the active server's access key and the current user, to the
+        /// method of the server's Logistik service; an answer with an error state throws its message.
+        /// </summary>
+        private async Task<T> PostAsync<T>(LogistikMethods method, TGenericRequest request) where T : TGenericResponse
+        {
+            var activeServerModel = SQLiteController.GetActiveServer(ServerStaticPrefix.Logistik);
+            request.AccessKey = activeServerModel.AccessKey;
+            request.UserId = ApplicationController.GetCurrentUsersId();
+
+            var methodUrl = ServiceHelper.GetMethodUrl(method, activeServerModel.ServersFullAddress);
+            var response = await _apiClient.PostAsync<T>(methodUrl.ToString(), request);
+            ThrowOnError(response?.State, response?.ErrorMessage);
+            return response;
         }
 
         private static void ThrowOnError(int? state, string errorMessage)
