@@ -13,7 +13,6 @@ namespace Logistik
     /// </summary>
     public class ArticlePickingBatchAndSerialFragment : Fragment
     {
-        private Context context;
         private EditText batchTxt;
         private EditText serialTxt;
         private EditText bestBeforeTxt;
@@ -21,7 +20,7 @@ namespace Logistik
 
         public static ArticlePickingBatchAndSerialFragment newInstance(Context context)
         {
-            return new ArticlePickingBatchAndSerialFragment { context = context };
+            return new ArticlePickingBatchAndSerialFragment();
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)

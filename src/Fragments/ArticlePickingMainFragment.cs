@@ -14,7 +14,6 @@ namespace Logistik
     /// </summary>
     public class ArticlePickingMainFragment : Fragment
     {
-        private Context context;
         private bool withPages;
         private TextView artNoTxt;
         private TextView artNameTxt;
@@ -25,7 +24,7 @@ namespace Logistik
 
         public static ArticlePickingMainFragment newInstance(bool withPages, Context context)
         {
-            return new ArticlePickingMainFragment { withPages = withPages, context = context };
+            return new ArticlePickingMainFragment { withPages = withPages };
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
