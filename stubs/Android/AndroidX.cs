@@ -96,7 +96,7 @@ namespace AndroidX.RecyclerView.Widget
         public RecyclerView(Context context) : base(context) { }
 
         public void SetLayoutManager(LayoutManager layout) => Manager = layout;
-        public void SetAdapter(Adapter adapter) { this.adapter = adapter; Holders.Clear(); if (adapter != null) adapter.Owner = this; }
+        public void SetAdapter(Adapter adapter) { this.adapter = adapter; Holders.Clear(); }
         public Adapter GetAdapter() => adapter;
         public void AddOnScrollListener(OnScrollListener listener) => scrollListeners.Add(listener);
         public void SmoothScrollToPosition(int position) { }
@@ -124,7 +124,6 @@ namespace AndroidX.RecyclerView.Widget
 
         public abstract class Adapter : Java.Lang.Object
         {
-            internal RecyclerView Owner;
             internal bool Dirty;
             protected Adapter() { }
             public abstract int ItemCount { get; }
@@ -157,8 +156,7 @@ namespace AndroidX.RecyclerView.Widget
 
     public class LinearLayoutManager : RecyclerView.LayoutManager
     {
-        private readonly Context context;
-        public LinearLayoutManager(Context context) { this.context = context; }
+        public LinearLayoutManager(Context context) { }
 
         /// <summary>The screen shows every row.</summary>
         public int FindLastCompletelyVisibleItemPosition() => Device.LastVisibleRow(this);

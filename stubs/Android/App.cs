@@ -11,9 +11,9 @@ using Android.Widget;
 
 namespace Android.App
 {
-    public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
-    public enum ActionBarNavigationMode { Standard = 0, List = 1, Tabs = 2 }
-    public enum ProgressDialogStyle { Spinner = 0, Horizontal = 1 }
+    public enum Result { Canceled = 0, Ok = -1 }
+    public enum ActionBarNavigationMode { Standard = 0 }
+    public enum ProgressDialogStyle { Horizontal = 1 }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ActivityAttribute : Attribute
@@ -342,9 +342,8 @@ namespace Android.App
 
     public class PendingIntent : Java.Lang.Object
     {
-        private readonly Intent intent;
-        private PendingIntent(Intent intent) { this.intent = intent; }
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, int flags) => new PendingIntent(intent);
-        public IntentSender IntentSender => new IntentSender(intent);
+        private PendingIntent() { }
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, int flags) => new PendingIntent();
+        public IntentSender IntentSender => new IntentSender();
     }
 }

@@ -149,8 +149,7 @@ namespace Android.Content
 
     public sealed class IntentSender : Java.Lang.Object
     {
-        internal IntentSender(Intent intent) { Intent = intent; }
-        internal Intent Intent { get; }
+        internal IntentSender() { }
     }
 
     public class DialogClickEventArgs : EventArgs
@@ -189,7 +188,7 @@ namespace Android.Content
 namespace Android.Content.PM
 {
     public enum Permission { Denied = -1, Granted = 0 }
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
+    public enum ScreenOrientation { Landscape = 0, Portrait = 1 }
     public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
     public enum PackageInstallMode { FullInstall = 1 }
 
@@ -205,7 +204,7 @@ namespace Android.Content.PM
         public PackageInfo GetPackageInfo(string packageName, int flags)
         {
             if (packageName != AppManifest.Package) throw new InvalidOperationException("PackageManager$NameNotFoundException: " + packageName);
-            return new PackageInfo { VersionName = AppManifest.VersionName, VersionCode = AppManifest.VersionCode };
+            return new PackageInfo { VersionName = AppManifest.VersionName };
         }
 
         public PackageInstaller PackageInstaller => installer ??= new PackageInstaller();
@@ -214,7 +213,6 @@ namespace Android.Content.PM
     public class PackageInfo : Java.Lang.Object
     {
         public string VersionName { get; internal set; }
-        public int VersionCode { get; internal set; }
     }
 
     /// <summary>Installs hand the package over to the system; the device records the hand-off.</summary>

@@ -9,7 +9,6 @@ namespace Java.Lang
     public class Object : IJavaObject, IDisposable
     {
         public Object() { }
-        public Object(IntPtr handle, JniHandleOwnership transfer) { }
 
         public Class Class => new Class(GetType());
 
@@ -63,8 +62,7 @@ namespace Java.Interop
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class ExportFieldAttribute : Attribute
     {
-        public ExportFieldAttribute(string name) { Name = name; }
-        public string Name { get; }
+        public ExportFieldAttribute(string name) { }
     }
 }
 

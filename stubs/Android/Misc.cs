@@ -10,10 +10,10 @@ using Newtonsoft.Json;
 
 namespace Android.Util
 {
-    public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2 }
+    public enum ComplexUnitType { Dip = 1, Sp = 2 }
     [Flags] public enum Base64Flags { Default = 0, NoWrap = 2 }
 
-    /// <summary>Logcat: lines go to the device log (stderr, and Device.Log).</summary>
+    /// <summary>Logcat: lines go to the device log (stderr, with DEVICE_LOG=1).</summary>
     public static class Log
     {
         public static int Error(string tag, string msg) => Device.WriteLog("E", tag, msg);
@@ -34,11 +34,7 @@ namespace Android.Util
         }
     }
 
-    public class AndroidException : Exception
-    {
-        public AndroidException() { }
-        public AndroidException(string message) : base(message) { }
-    }
+    public class AndroidException : Exception { }
 }
 
 namespace Android.Graphics
@@ -204,7 +200,7 @@ namespace Android.Net
 
 namespace Android.Text
 {
-    public enum InputTypes { Null = 0, ClassText = 1 }
+    public enum InputTypes { Null = 0 }
 
     public class AfterTextChangedEventArgs : EventArgs
     {

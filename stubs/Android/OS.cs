@@ -33,7 +33,7 @@ namespace Android.OS
         public override string ToString() => "{" + string.Join(", ", values.Select(kv => kv.Key + "=" + kv.Value)) + "}";
     }
 
-    public enum BuildVersionCodes { Lollipop = 21, N = 24, Q = 29, R = 30 }
+    public enum BuildVersionCodes { R = 30 }
 
     public static class Build
     {
@@ -67,7 +67,7 @@ namespace Android.OS
 
     internal sealed class WindowToken : Java.Lang.Object, IBinder { }
 
-    public enum ParcelableWriteFlags { None = 0, ReturnValue = 1 }
+    public enum ParcelableWriteFlags { }
 
     public sealed class Parcel : Java.Lang.Object
     {
@@ -77,17 +77,9 @@ namespace Android.OS
         public void WriteString(string val) => items.Add(val);
     }
 
-    public interface IParcelable : Android.Runtime.IJavaObject
-    {
-        int DescribeContents();
-        void WriteToParcel(Parcel dest, ParcelableWriteFlags flags);
-    }
+    public interface IParcelable : Android.Runtime.IJavaObject { }
 
-    public interface IParcelableCreator : Android.Runtime.IJavaObject
-    {
-        Java.Lang.Object CreateFromParcel(Parcel source);
-        Java.Lang.Object[] NewArray(int size);
-    }
+    public interface IParcelableCreator : Android.Runtime.IJavaObject { }
 
     public abstract class AsyncTask : Java.Lang.Object
     {

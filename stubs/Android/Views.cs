@@ -40,8 +40,6 @@ namespace Android.Views
         public KeyEventActions Action { get; }
         public Keycode KeyCode { get; }
         public int ScanCode { get; }
-        /// <summary>The character the key types, for a keyboard-wedge scanner ('\0' if none).</summary>
-        internal char Char;
         /// <summary>Set on a down that a window tracks, and on its up (Android's startTracking / isTracking).</summary>
         internal bool Tracking;
     }
@@ -62,7 +60,6 @@ namespace Android.Views
         public float TranslationY { get; set; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; } = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
         public IBinder WindowToken { get; } = new WindowToken();
-        internal Color? Background;
 
         public ViewStates Visibility
         {
@@ -85,7 +82,7 @@ namespace Android.Views
 
         public void ClearFocus() { if (HasFocus) Device.ClearFocus(this); }
 
-        public void SetBackgroundColor(Color color) => Background = color;
+        public void SetBackgroundColor(Color color) { }
 
         public T FindViewById<T>(int id) where T : View => FindViewById(id) as T;
 
@@ -126,8 +123,6 @@ namespace Android.Views
             LongClick(this, args);
             return args.Handled;
         }
-
-        internal bool HasClick => Click != null;
 
         /// <summary>A touch on this view (the device's draw command); true when handled.</summary>
         public virtual bool OnTouchEvent(MotionEvent e) => false;
@@ -207,8 +202,7 @@ namespace Android.Views
 
     public class MenuInflater : Java.Lang.Object
     {
-        private readonly Context context;
-        internal MenuInflater(Context context) { this.context = context; }
+        internal MenuInflater(Context context) { }
 
         public void Inflate(int menuRes, IMenu menu) => LayoutLoader.InflateMenu(menuRes, (Menu)menu);
     }
@@ -243,9 +237,9 @@ namespace Android.Views
 
 namespace Android.Views.InputMethods
 {
-    public enum ImeAction { ImeNull = 0, Unspecified = 0, Go = 2, Search = 3, Send = 4, Next = 5, Done = 6 }
-    [Flags] public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
-    [Flags] public enum ShowFlags { Implicit = 1, Forced = 2 }
+    public enum ImeAction { ImeNull = 0, Unspecified = 0, Search = 3, Next = 5, Done = 6 }
+    [Flags] public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1 }
+    [Flags] public enum ShowFlags { Forced = 2 }
 
     /// <summary>There is no soft keyboard on the stand-in; the calls succeed.</summary>
     public class InputMethodManager : Java.Lang.Object

@@ -43,9 +43,8 @@ namespace Android.Widget
         public ImeAction ImeOptions { get; set; }
         public InputTypes InputType { get; set; }
         public PaintFlags PaintFlags { get; set; }
-        internal Color? TextColor;
 
-        public void SetTextColor(Color color) => TextColor = color;
+        public void SetTextColor(Color color) { }
         public void SetTextSize(ComplexUnitType unit, float size) { }
 
         /// <summary>Enter on a hardware keyboard reaches the editor-action listener as ImeNull with the key event.</summary>
@@ -346,7 +345,6 @@ namespace Android.Widget
         internal override IAdapter RawAdapter => adapter;
 
         public Java.Lang.Object SelectedItem => adapter != null && selected >= 0 && selected < adapter.Count ? adapter.GetItem(selected) : null;
-        internal int SelectedPosition => selected;
         public int SelectedItemPosition => selected;
 
         public void SetSelection(int position)
@@ -398,7 +396,6 @@ namespace Android.Widget
     {
         internal readonly Context context;
         internal readonly int resource;
-        internal int dropDownResource;
         private readonly List<Java.Lang.Object> objects;
 
         protected ArrayAdapter(Context context, int resource) { this.context = context; this.resource = resource; }
@@ -411,7 +408,7 @@ namespace Android.Widget
         public static ArrayAdapter CreateFromResource(Context context, int textArrayResId, int textViewResId) =>
             new ArrayAdapter(context, textViewResId, ResourceTable.GetArray(textArrayResId));
 
-        public void SetDropDownViewResource(int resource) => dropDownResource = resource;
+        public void SetDropDownViewResource(int resource) { }
 
         /// <summary>The positions the last filter kept (null: all), as ArrayAdapter's filter leaves them.</summary>
         internal List<int> Visible;

@@ -55,8 +55,5 @@ namespace Com.Cipherlab.Barcodebase
         internal ReaderDataStruct(string data, string codeType) { CodeDataStr = data; CodeTypeStr = codeType; }
         public string CodeDataStr { get; }
         public string CodeTypeStr { get; }
-
-        public int DescribeContents() => 0;
-        public void WriteToParcel(Parcel dest, ParcelableWriteFlags flags) { }
     }
 }

@@ -59,7 +59,7 @@ namespace Vendors.StandIn
 namespace StarIoWrapper
 {
     public enum StarIoExtEmulation { StarPRNT }
-    public enum AlignmentPosition { Left = 0, Center = 1, Right = 2 }
+    public enum AlignmentPosition { Left = 0 }
     public enum CodePageType { Cp1252 = 32 }
     public enum InternationalType { Sweden = 5 }
     public enum CutPaperAction { PartialCutWithFeed = 3 }

@@ -175,9 +175,6 @@ namespace Android.StandIn
             return dialogs.Count > 0 ? dialogs[dialogs.Count - 1].Content : Top?.Content;
         }
 
-        /// <summary>The visible view with that id name in the front window (the top dialog, else the activity); null if none.</summary>
-        public T FindView<T>(string id) where T : View => loop.Invoke(() => { try { return Find<T>(id); } catch (CommandException) { return null; } });
-
         private static View Find(string name) => Find<View>(name);
 
         private static T Find<T>(string name) where T : View
@@ -278,9 +275,9 @@ namespace Android.StandIn
             foreach (var c in data)
             {
                 var code = char.IsDigit(c) ? Keycode.Num0 + (c - '0') : char.IsLetter(c) && c < 128 ? Keycode.A + (char.ToUpperInvariant(c) - 'A') : Keycode.Unknown;
-                var down = new KeyEvent(KeyEventActions.Down, code) { Char = c };
+                var down = new KeyEvent(KeyEventActions.Down, code);
                 if (Focused is EditText edit) edit.Text += c;
-                else { DispatchKey(down); DispatchKey(new KeyEvent(KeyEventActions.Up, code) { Char = c }); }
+                else { DispatchKey(down); DispatchKey(new KeyEvent(KeyEventActions.Up, code)); }
             }
             DispatchKey(new KeyEvent(KeyEventActions.Down, Keycode.Enter));
             DispatchKey(new KeyEvent(KeyEventActions.Up, Keycode.Enter));
@@ -298,9 +295,9 @@ namespace Android.StandIn
                 try { Draw(sb); } catch (Exception e) { Unhandled(e); sb.AppendLine("(drawing failed)"); }
                 return 0;
             });
-            lock (toasts) { foreach (var t in newToasts) sb.AppendLine("toast: " + t); newToasts.Clear(); }
-            lock (installs) { foreach (var i in newInstalls) sb.AppendLine("installer: " + i); newInstalls.Clear(); }
-            lock (errors) { foreach (var e in newErrors) sb.AppendLine("FATAL EXCEPTION: " + e.GetType().FullName + ": " + e.Message); newErrors.Clear(); }
+            lock (newToasts) { foreach (var t in newToasts) sb.AppendLine("toast: " + t); newToasts.Clear(); }
+            lock (newInstalls) { foreach (var i in newInstalls) sb.AppendLine("installer: " + i); newInstalls.Clear(); }
+            lock (newErrors) { foreach (var e in newErrors) sb.AppendLine("FATAL EXCEPTION: " + e.GetType().FullName + ": " + e.Message); newErrors.Clear(); }
             return sb.ToString();
         }
 

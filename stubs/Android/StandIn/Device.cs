@@ -25,10 +25,10 @@ namespace Android.StandIn
         internal static readonly List<Dialog> Dialogs = new List<Dialog>();
         internal static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter, Context Context)> Receivers = new List<(BroadcastReceiver, IntentFilter, Context)>();
         private static readonly Dictionary<object, View> focus = new Dictionary<object, View>();
-        private static readonly List<string> toasts = new List<string>(), newToasts = new List<string>();
-        private static readonly List<Intent> installs = new List<Intent>(), newInstalls = new List<Intent>();
-        private static readonly List<Exception> errors = new List<Exception>(), newErrors = new List<Exception>();
-        private static readonly List<string> log = new List<string>();
+        private static readonly List<string> newToasts = new List<string>();
+        private static readonly List<Intent> newInstalls = new List<Intent>();
+        private static readonly List<Exception> newErrors = new List<Exception>();
+        private static readonly object idGate = new object();
         private static readonly HashSet<object> laidOut = new HashSet<object>();
 
         /// <summary>The booted device (one per process, as the app keeps static state).</summary>
@@ -74,7 +74,7 @@ namespace Android.StandIn
             get
             {
                 var path = Path.Combine(DataDir, "android_id");
-                lock (log)
+                lock (idGate)
                 {
                     if (!File.Exists(path)) File.WriteAllText(path, Guid.NewGuid().ToString("N").Substring(0, 16));
                     return File.ReadAllText(path).Trim();
@@ -82,16 +82,8 @@ namespace Android.StandIn
             }
         }
 
-        public Activity CurrentActivity => loop.Invoke(() => Top);
+        /// <summary>The activity stack (tests read it by reflection).</summary>
         public IReadOnlyList<Activity> Activities => loop.Invoke(() => Stack.ToList());
-        /// <summary>All toasts shown since boot.</summary>
-        public IReadOnlyList<string> Toasts { get { lock (toasts) return toasts.ToList(); } }
-        /// <summary>Intents handed to the system installer / viewer (ACTION_VIEW on a file, installer sessions).</summary>
-        public IReadOnlyList<Intent> InstallerIntents { get { lock (installs) return installs.ToList(); } }
-        /// <summary>Exceptions that escaped the app on the UI thread and that no handler marked handled.</summary>
-        public IReadOnlyList<Exception> Errors { get { lock (errors) return errors.ToList(); } }
-        /// <summary>The log lines (Android.Util.Log).</summary>
-        public IReadOnlyList<string> Log { get { lock (log) return log.ToList(); } }
 
         internal static Activity Top => Stack.Count > 0 ? Stack[Stack.Count - 1] : null;
         internal static bool IsUiThread => loop != null && loop.IsCurrent;
@@ -140,13 +132,6 @@ namespace Android.StandIn
             while (loop.WaitQuiet(TimeSpan.FromMilliseconds(100), clock, IdleTimeout))
                 if (!loop.Invoke(() => { try { return LayoutPass(); } catch (Exception e) { Unhandled(e); return true; } })) return true;
             return false;
-        }
-
-        /// <summary>Runs code on the UI thread (as the app would), then waits until idle.</summary>
-        public void Run(Action action)
-        {
-            loop.Invoke(() => { try { action(); } catch (Exception e) { Unhandled(e); } return 0; });
-            WaitIdle();
         }
 
         // ---- activities ----
@@ -286,19 +271,17 @@ namespace Android.StandIn
 
         internal static void RecordToast(string text)
         {
-            lock (toasts) { toasts.Add(text); newToasts.Add(text); }
+            lock (newToasts) newToasts.Add(text);
         }
 
         internal static void RecordInstall(Intent intent)
         {
-            lock (installs) { installs.Add(intent); newInstalls.Add(intent); }
+            lock (newInstalls) newInstalls.Add(intent);
         }
 
         internal static int WriteLog(string level, string tag, string message)
         {
-            var line = $"{level}/{tag}: {message}";
-            lock (log) log.Add(line);
-            if (System.Environment.GetEnvironmentVariable("DEVICE_LOG") == "1") Console.Error.WriteLine(line);
+            if (System.Environment.GetEnvironmentVariable("DEVICE_LOG") == "1") Console.Error.WriteLine($"{level}/{tag}: {message}");
             return 0;
         }
 
@@ -309,7 +292,7 @@ namespace Android.StandIn
             try { handled = AndroidEnvironment.Raise(e); }
             catch (Exception inner) { e = new AggregateException(e, inner); }
             if (handled) { WriteLog("E", "AndroidRuntime", "handled: " + e); return; }
-            lock (errors) { errors.Add(e); newErrors.Add(e); }
+            lock (newErrors) newErrors.Add(e);
             Console.Error.WriteLine("FATAL EXCEPTION: main\n" + e);
         }
 

@@ -147,7 +147,6 @@ namespace Android.StandIn
     {
         internal static string Package = "app";
         internal static string VersionName = "1.0";
-        internal static int VersionCode = 1;
         internal static HashSet<string> Permissions = new HashSet<string>();
 
         internal static void Load(string appDir)
@@ -157,7 +156,6 @@ namespace Android.StandIn
             var root = XDocument.Load(path).Root;
             Package = (string)root.Attribute("package") ?? Package;
             VersionName = (string)root.Attribute(ResourceTable.A + "versionName") ?? VersionName;
-            VersionCode = int.TryParse((string)root.Attribute(ResourceTable.A + "versionCode"), out var c) ? c : VersionCode;
             Permissions = new HashSet<string>(root.Elements("uses-permission").Select(e => (string)e.Attribute(ResourceTable.A + "name")));
         }
     }

@@ -140,7 +140,5 @@ namespace Android.StandIn
                 return flows.Count > 0;
             }
         }
-
-        internal int PendingOperations => Volatile.Read(ref operations);
     }
 }

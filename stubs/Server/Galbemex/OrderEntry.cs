@@ -26,7 +26,6 @@ namespace Logistik.Server.Galbemex
                 var c = s.Customer(req.Str("Nr"));
                 return c == null ? Fail($"Kund {req.Str("Nr")} finns inte") : Ok(Oo4Customer(c));
             };
-            Handlers["OO4Svc/GetCustomers"] = (s, req) => Ok(new { Items = s.Items("customers").Select(Oo4Customer) });
             Handlers["OO4Svc/SearchCustomer"] = SearchCustomer;
             Handlers["OO4Svc/CreateCustomer"] = CreateCustomer;
             Handlers["OO4Svc/UpdateCustomer"] = UpdateCustomer;
