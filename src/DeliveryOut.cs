@@ -3,12 +3,7 @@ using Android.Content;
 using Android.OS;
 using Android.Widget;
 using Logistik.Barcode;
-using Dpab.Figurator.Libs.Sdk.Features.Api.Exceptions;
-using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.Product;
-using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.Product.Enums;
-using Dpab.Figurator.Libs.Shared.Features.Journal.Stock.Product.Models;
 using Logistik.Controllers;
-using Logistik.Erp.Figurator;
 using Logistik.Helpers;
 using Logistik.Models;
 using Logistik.Services;
@@ -101,23 +96,11 @@ namespace Logistik
             await SearchArticlesAsync(search);
         }
 
-        /// <summary>
-        /// Figurator finds a product by its id, or by its barcode for scans and barcode searches.
-        /// </summary>
-        private async Task<List<ProductInfoModel>> SearchFiguratorAsync(SearchQueryProducts search)
-        {
-            var found = search.SearchField == TLogArtikelsokFalt.streckkod
-                ? await FiguratorController.GetProductsAsync(new ProductListQuery { SearchField = ProductSearchField.Barcode, Query = search.SearchName })
-                : new List<DpabProduct> { await FiguratorController.GetProductsAsync(search.SearchName) };
-            return found.Where(p => p != null).Select(p => new ProductInfoModel { ProdNo = p.Id, ProdName = p.Name, Unit = p.BaseUnit }).ToList();
-        }
-
         private async Task SearchArticlesAsync(SearchQueryProducts search)
         {
             try
             {
-                var found = ErpHelper.IsFiguratorActive ? await SearchFiguratorAsync(search)
-                    : await _articleService.GetArticleFromProductInfoModel(search.SearchName, this, search.SearchField);
+                var found = await _articleService.GetArticleFromProductInfoModel(search.SearchName, this, search.SearchField);
                 if (found.Count == 0)
                 {
                     Toast.MakeText(this, Resources.GetString(Resource.String.ID_NO_SUCH_ARTICLE) + " " + search.SearchName, ToastLength.Short).Show();
@@ -136,11 +119,6 @@ namespace Logistik
                 intent.PutExtra("ProductsDelivery", JsonConvert.SerializeObject(products, dateTimeConverter));
                 intent.PutExtra("ScannerBuffer", JsonConvert.SerializeObject(search.buffer));
                 StartActivity(intent);
-            }
-            catch (NotFoundException)
-            {
-                // Figurator answers an unknown product id with 404; that is no hit, as on Galbemex.
-                Toast.MakeText(this, Resources.GetString(Resource.String.ID_NO_SUCH_ARTICLE) + " " + search.SearchName, ToastLength.Short).Show();
             }
             catch (Exception ex)
             {
