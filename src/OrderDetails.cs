@@ -633,16 +633,8 @@ namespace Logistik
             var items = dispatcher
                 ? (ErpHelper.IsFiguratorActive ? settings.Dispatchers.ToArray() : await ApplicationController.GetDispatchers(this)).Select(d => (Code: d.code, Name: d.name)).ToList()
                 : (ErpHelper.IsFiguratorActive ? settings.WayOfDeliveryItems.ToArray() : await ApplicationController.GetWayOfDelivery(this)).Select(w => (Code: w.Code, Name: w.Name)).ToList();
-            var view = LayoutInflater.Inflate(Resource.Layout.OrderCodeDialog, null);
-            var spinner = view.FindViewById<Spinner>(Resource.Id.orderCodeSpinner);
-            spinner.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerDropDownItem, items.Select(i => $"{i.Code} {i.Name}").ToList());
-            var position = 0;
-            spinner.ItemSelected += (s, e) => position = e.Position;
-
-            var builder = new AlertDialog.Builder(this);
-            builder.SetTitle(Resources.GetString(dispatcher ? Resource.String.mnu_change_dispatcher : Resource.String.mnu_change_way_of_delivery));
-            builder.SetView(view);
-            builder.SetPositiveButton(Resources.GetString(Resource.String.btn_save), async (s, e) =>
+            ShowChoiceDialog(Resources.GetString(dispatcher ? Resource.String.mnu_change_dispatcher : Resource.String.mnu_change_way_of_delivery),
+                items.Select(i => $"{i.Code} {i.Name}").ToList(), Resources.GetString(Resource.String.btn_save), async position =>
             {
                 foreach (var order in orders)
                 {
@@ -684,6 +676,24 @@ namespace Logistik
                 }
                 Toast.MakeText(this, Resources.GetString(Resource.String.OrderStatusUpdated), ToastLength.Short).Show();
             });
+        }
+
+        /// <summary>
+        /// A dialog (layout OrderCodeDialog) whose spinner offers the items; the positive button
+        /// hands on the position chosen.
+        /// </summary>
+        private void ShowChoiceDialog(string title, List<string> items, string positive, Func<int, Task> chosen)
+        {
+            var view = LayoutInflater.Inflate(Resource.Layout.OrderCodeDialog, null);
+            var spinner = view.FindViewById<Spinner>(Resource.Id.orderCodeSpinner);
+            spinner.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerDropDownItem, items);
+            var position = 0;
+            spinner.ItemSelected += (s, e) => position = e.Position;
+
+            var builder = new AlertDialog.Builder(this);
+            builder.SetTitle(title);
+            builder.SetView(view);
+            builder.SetPositiveButton(positive, async (s, e) => await chosen(position));
             builder.SetNegativeButton(Resources.GetString(Resource.String.Cancel), (s, e) => { });
             builder.Create().Show();
         }
@@ -718,16 +728,7 @@ namespace Logistik
             try
             {
                 var printers = await FiguratorController.GetPrintListAsync();
-                var view = LayoutInflater.Inflate(Resource.Layout.OrderCodeDialog, null);
-                var spinner = view.FindViewById<Spinner>(Resource.Id.orderCodeSpinner);
-                spinner.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerDropDownItem, printers);
-                var position = 0;
-                spinner.ItemSelected += (s, e) => position = e.Position;
-
-                var builder = new AlertDialog.Builder(this);
-                builder.SetTitle(Resources.GetString(Resource.String.lbl_printer));
-                builder.SetView(view);
-                builder.SetPositiveButton(Resources.GetString(Resource.String.mnu_print_picklist), async (s, e) =>
+                ShowChoiceDialog(Resources.GetString(Resource.String.lbl_printer), printers, Resources.GetString(Resource.String.mnu_print_picklist), async position =>
                 {
                     try
                     {
@@ -739,8 +740,6 @@ namespace Logistik
                         Toast.MakeText(this, ex.Message, ToastLength.Long).Show();
                     }
                 });
-                builder.SetNegativeButton(Resources.GetString(Resource.String.Cancel), (s, e) => { });
-                builder.Create().Show();
             }
             catch (Exception ex)
             {
