@@ -194,6 +194,23 @@ namespace Logistik.Server.Galbemex
             return Ok();
         }
 
+        /// <summary>An article the picker added to the order: a new row after the last, at the
+        /// article's price.</summary>
+        static JObject AddRow(JObject o, JToken article, double quantity)
+        {
+            var row = new JObject
+            {
+                ["RowNo"] = ServerState.RowsOf(o).Select(r => (int?)r["RowNo"] ?? 0).DefaultIfEmpty(0).Max() + 1,
+                ["ArticleNo"] = article["ArticleNo"],
+                ["QuantityOrdered"] = quantity,
+                ["QuantityDelivered"] = 0,
+                ["PriceEach"] = article["Price"],
+                ["Discount"] = 0,
+            };
+            ((JArray)o["Rows"]).Add(row);
+            return row;
+        }
+
         /// <summary>ReportPicklistRowRequest: OrderNo, RowNo, ArticleNo, Quantity, Mode (1 = first
         /// report of the row, replaces earlier ones; 0 = one more batch/serial part), BatchNo,
         /// SerialNo, BestBefore, UserId, Username. RowNo 0 adds the article as a new row.</summary>
@@ -208,18 +225,7 @@ namespace Logistik.Server.Galbemex
             // Row 0: an article the picker added to the order; it becomes a new row of the order.
             var added = req.Int("RowNo") == 0 ? s.Article(req.Str("ArticleNo")) : null;
             if (added != null)
-            {
-                row = new JObject
-                {
-                    ["RowNo"] = ServerState.RowsOf(o).Select(r => (int?)r["RowNo"] ?? 0).DefaultIfEmpty(0).Max() + 1,
-                    ["ArticleNo"] = added["ArticleNo"],
-                    ["QuantityOrdered"] = req.Dbl("Quantity"),
-                    ["QuantityDelivered"] = 0,
-                    ["PriceEach"] = added["Price"],
-                    ["Discount"] = 0,
-                };
-                ((JArray)o["Rows"]).Add(row);
-            }
+                row = AddRow(o, added, req.Dbl("Quantity"));
             if (row == null || (bool?)row["IsTextRow"] == true)
                 return Fail($"Rad {req.Int("RowNo")} finns inte på order {o["OrderNo"]}");
             if (!ServerState.Same(row["ArticleNo"], req.Str("ArticleNo") ?? ""))
@@ -262,17 +268,7 @@ namespace Logistik.Server.Galbemex
             // each article becomes a new row of the order.
             foreach (var added in lines.Where(l => !rowsReported && l.Int("RowNo") == 0 && s.Article(l.Str("ArticleNo")) != null).GroupBy(l => (string)s.Article(l.Str("ArticleNo"))["ArticleNo"]))
             {
-                var a = s.Article(added.Key);
-                var row = new JObject
-                {
-                    ["RowNo"] = ServerState.RowsOf(o).Select(r => (int?)r["RowNo"] ?? 0).DefaultIfEmpty(0).Max() + 1,
-                    ["ArticleNo"] = a["ArticleNo"],
-                    ["QuantityOrdered"] = added.Sum(l => l.Dbl("Quantity")),
-                    ["QuantityDelivered"] = 0,
-                    ["PriceEach"] = a["Price"],
-                    ["Discount"] = 0,
-                };
-                ((JArray)o["Rows"]).Add(row);
+                var row = AddRow(o, s.Article(added.Key), added.Sum(l => l.Dbl("Quantity")));
                 foreach (var l in added)
                     l["RowNo"] = row["RowNo"];
             }
