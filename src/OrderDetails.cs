@@ -152,6 +152,7 @@ namespace Logistik
                 {
                     OrderNo = orders.First().OrderNo,
                     ExternalId = data.GetStringExtra("orderLineId"),
+                    OrderLineNo = int.TryParse(data.GetStringExtra("orderLineId"), out var no) ? no : 0,
                     ProductNo = article.ArtNr,
                     ProductName = article.Description,
                     BarCode = article.Barcode,
@@ -576,7 +577,7 @@ namespace Logistik
         /// </summary>
         private static async Task ReportFiguratorOrderAsync(OrderModel order, List<OrderLineModel> orderLines)
         {
-            foreach (var line in orderLines.Where(l => l.PickedItems > 0 && !string.IsNullOrEmpty(l.ExternalId)))
+            foreach (var line in orderLines.Where(l => !string.IsNullOrEmpty(l.ExternalId)))
             {
                 var salesLine = await FiguratorController.GetSalesOrderLine(order.OrderNo, line.ExternalId);
                 salesLine.PickedQuantity = line.PickedItems;

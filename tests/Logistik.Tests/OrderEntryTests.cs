@@ -123,11 +123,13 @@ namespace Logistik.Tests
         {
             using var server = new Server();
             var phone = OrderEntry(server);
-            Assert.Contains("50232 1002 Elservice i Borås AB 2 534,20", Plain(phone.Do("click btnSearchOrderOE", "type etSearchOrderOE 50232", "click btnSearchOrderOE")));
-            phone.Do("item lvSearchOrdersOE 0", "item lvOrderLinesOE 0", "type etQuantity 50");
-            Assert.Contains("30200 Installationskabel EKK 3G1,5: 150,0 M x 14,50 = 2 175,00", Plain(phone.Do("click btnSaveArticleQuantity")));
-            Assert.Contains("Order 50232 skickad", phone.Do("click btnSendOrderOE"));
-            Assert.Contains("50232 1002 Elservice i Borås AB 3 259,20", Plain(phone.Do("dialog negative", "click btnSearchOrderOE")));
+            Assert.Contains("50233 1003 Fastighets AB Hisingshus 3 294,00", Plain(phone.Do("click btnSearchOrderOE", "type etSearchOrderOE 50233", "click btnSearchOrderOE")));
+            phone.Do("item lvSearchOrdersOE 0", "item lvOrderLinesOE 1", "type etQuantity 12");
+            Assert.Contains("10020 Expanderplugg 8 mm nylon: 22,0 FRP x 64,00 = 1 408,00", Plain(phone.Do("click btnSaveArticleQuantity")));
+            Assert.Contains("Order 50233 skickad", phone.Do("click btnSendOrderOE"));
+            Assert.Contains("50233 1003 Fastighets AB Hisingshus 4 062,00", Plain(phone.Do("dialog negative", "click btnSearchOrderOE")));
+            // Row 1, not changed, keeps the 5 delivered before.
+            Assert.Equal(5, (double)Post(server, "GetOrder", new { OrderNr = 50233 })["OrderRows"][0]["QtyDelivered"]);
         }
 
         [Fact]

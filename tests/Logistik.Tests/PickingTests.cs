@@ -206,6 +206,9 @@ namespace Logistik.Tests
                 "type availableProductLocationsAC A-02", "item availableProductLocationsAC 0", "type serialNumberAC KS", "item serialNumberAC 0",
                 "type selectedQuantityTxt 1", "click saveBtn");
             Assert.Contains("30001 Kapsåg 305 mm  1/1 st  A-02-01", Line(screen, "30001"));
+            // Left and opened again, the added line is listed once, with its pick.
+            screen = phone.Do("back", "item orderListRecyclerView 0");
+            Assert.Contains("1/1 st", Assert.Single(screen.Split('\n'), l => l.Contains(" 30001 ")));
 
             screen = phone.Do("click reportOrderBtn", "dialog positive");
             Assert.Contains("Plocket är rapporterat", screen);
@@ -227,18 +230,23 @@ namespace Logistik.Tests
             screen = phone.Do("type pickQuantityTxt 10", "click pickLineBtn", "menu menu_print_picklist", "select orderCodeSpinner 0", "dialog positive");
             Assert.Contains("Plocklistan skickad till skrivaren PLOCK-ZEBRA", screen);
 
-            // 40050 has no stock at A-01-02: nothing is posted until four are booked in there.
+            // 40050 has no stock at A-01-02: the posting is refused.
             screen = phone.Do("item orderLinesListView 1", "type pickQuantityTxt 4", "click pickLineBtn", "click reportOrderBtn", "dialog positive");
             Assert.Contains("Only 0 of 40050 in stock at A-01-02", screen);
             Assert.Equal(85m, FiguratorSdk.Stock(server, "20015", "A-01-01"));
+            // Released and opened again, 40050 shows nothing picked: a later posting delivers none of it.
+            screen = phone.Do("menu menu_release_order", "item orderListRecyclerView 0");
+            Assert.Contains("0/4 st", Line(screen, "40050"));
             BookIn(server, "40050", "A-01-02", 4);
+            phone.Do("item orderLinesListView 0", "type pickQuantityTxt 10", "click pickLineBtn");
             Assert.Contains("Plocket är rapporterat", phone.Do("click reportOrderBtn", "dialog positive"));
             Assert.Equal(75m, FiguratorSdk.Stock(server, "20015", "A-01-01"));
+            Assert.Equal(4m, FiguratorSdk.Stock(server, "40050", "A-01-02"));
 
             // The pick list on the chosen printer; the delivery note of the posting on the default one.
             var jobs = Figurator(server, "printing/jobs");
             Assert.Equal(new[] { "PLOCK-ZEBRA Plocklista SO-2001", "KONTOR-HP Följesedel SO-2001" }, jobs.Select(j => $"{j["Printer"]} {j["Document"]} {j["SalesOrderId"]}"));
-            Assert.Equal(new[] { "20015 10", "40050 4" }, jobs[1]["Lines"].Select(l => $"{l["ProductId"]} {(int)l["Quantity"]}"));
+            Assert.Equal(new[] { "20015 10" }, jobs[1]["Lines"].Select(l => $"{l["ProductId"]} {(int)l["Quantity"]}"));
         }
 
         [Fact]

@@ -92,7 +92,7 @@ namespace Logistik.Activities.Settings
             }
             else
             {
-                usingFraktExportLayout.Visibility = ViewStates.Visible;
+                usingFraktExportLayout.Visibility = ViewStates.Gone;
             }
 
 

@@ -153,7 +153,9 @@ namespace Logistik.Server.Galbemex
                     ["RowNo"] = ++rowNo,
                     ["ArticleNo"] = a["ArticleNo"],
                     ["QuantityOrdered"] = r.Dbl("QtyOrdered"),
-                    ["QuantityDelivered"] = r.Dbl("QtyDelivered"),
+                    // No delivered quantity (null) leaves the updated row's as it was.
+                    ["QuantityDelivered"] = r.Get("QtyDelivered") is JToken d && d.Type != JTokenType.Null ? (double)d
+                        : Num(ServerState.RowsOf(order ?? new JObject()).FirstOrDefault(o => (int?)o["RowNo"] == rowNo && (string)o["ArticleNo"] == (string)a["ArticleNo"])?["QuantityDelivered"]),
                     // A currency discount is taken off the unit price.
                     ["PriceEach"] = (price?.Get("Price") is JToken p && p.Type != JTokenType.Null ? (double)p : Num(a["Price"])) - (price == null ? 0 : price.Dbl("DiscountCurrency")),
                     ["Discount"] = price == null ? 0 : price.Dbl("DiscountPercent"),
