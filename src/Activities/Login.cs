@@ -43,6 +43,7 @@ namespace Logistik.Activities
         public static string DeviceID;
         public static UserData currentLoggedInUser;
         List<string> permissionsToRequest;
+        private bool permissionsRequested;
         private readonly SettingsService _settingsService;
 #endregion
 
@@ -148,7 +149,7 @@ namespace Logistik.Activities
                 DeviceID = Android.Provider.Settings.Secure.GetString(ContentResolver, Android.Provider.Settings.Secure.AndroidId);
                 return;
             }
-            else
+            else if (!permissionsRequested)
             {
                 CheckAppPermissions();
             }
@@ -254,6 +255,7 @@ namespace Logistik.Activities
                     permissionsToRequest.Add(Manifest.Permission.DeletePackages);
                 }
 
+                permissionsRequested = true;
                 RequestPermissions(permissionsToRequest.ToArray(), 1);
             }
             catch (Exception exe)
