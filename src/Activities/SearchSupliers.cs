@@ -18,6 +18,7 @@ using Logistik.Erp.Figurator;
 using Logistik.Models;
 using Newtonsoft.Json;
 using Logistik.Common.Helpers;
+using Dpab.Figurator.Libs.Sdk.Features.Api.Exceptions;
 using Dpab.Figurator.Libs.Shared.Features.Supplier.Models;
 
 
@@ -302,10 +303,18 @@ namespace Logistik.Activities
             List<DpabSupplier> suppliers = new List<DpabSupplier>();Suppliers supplier;
             if (search.SearchField == TLevSokFalt.levnr)
             {
-                // A failed number lookup puts its result in the list as is, so the count is still
-                // 1 and the single-hit branch is taken.
-                DpabSupplier newSupplier = await FiguratorController.GetSupplierAsync(search.SearchName);
-                suppliers.Add(newSupplier);
+                // A failed number lookup (an unknown number is NotFoundException) adds nothing to
+                // the list, so the count stays 0 and the not-found toast is shown.
+                DpabSupplier newSupplier = null;
+                try
+                {
+                    newSupplier = await FiguratorController.GetSupplierAsync(search.SearchName);
+                }
+                catch (NotFoundException)
+                {
+                }
+                if (newSupplier != null && !string.IsNullOrEmpty(newSupplier.SupplierId))
+                    suppliers.Add(newSupplier);
             }
             else
             {
@@ -335,10 +344,10 @@ namespace Logistik.Activities
             {
                 DismissProgressDialog();
 
-                // The list rows show SupplierId in both the name and the number columns.
+                // The list rows show the supplier name and SupplierId as the number.
                 List<Suppliers> _suppliers = suppliers.Select(x => new Suppliers()
                 {
-                    SupplierName = x.SupplierId,
+                    SupplierName = x.Name,
                     SupplierNr = x.SupplierId
                 }).ToList();
 

@@ -153,10 +153,11 @@ namespace Logistik.Tests
             phone.LogIn("lager", "lager1");
 
             var screen = phone.Do("start SearchSupliers CreateType=NewPurchase", "select spinnerSearchSuppliersView 1", "type searchSuppliersView AB", "key ime");
-            Assert.Contains("[0] \"L100 - L100\"", screen);
-            Assert.Contains("[1] \"L200 - L200\"", screen);
+            Assert.Contains("[0] \"Skogsbolaget Norr AB - L100\"", screen);
+            Assert.Contains("[1] \"Beslag & Skruv Sverige AB - L200\"", screen);
             screen = phone.Do("type searchSuppliersView skogs", "key ime");
             Assert.Contains("purchaseCreateSupplierTxt TextView \"Skogsbolaget Norr AB - L100\"", screen);
+            Assert.Contains("toast: Fann ingen leverantör L999", FindSupplier(phone, "NewPurchase", "L999"));
         }
 
         static string FindSupplier(Phone phone, string createType, string supplierNo) =>
