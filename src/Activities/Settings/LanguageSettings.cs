@@ -45,7 +45,7 @@ namespace Logistik.Activities.Settings
             CancelModelBtn.Click += CancelmodelBtn_Click;
 
             // The language is stored on the active Galbemex server record, not in preferences. If
-            // there is none, saving fails because activeServerModel is null.
+            // there is none, the language is not saved.
             activeServerModel = SQLiteController.GetActiveServerByServerType(Common.Enums.ServerType.Galbemex);
 
             SetupLanguageSpinner();
@@ -96,9 +96,12 @@ namespace Logistik.Activities.Settings
             _prefs = PreferenceManager.GetDefaultSharedPreferences(this);
             _editor = _prefs.Edit();
 
-            activeServerModel.Language = spinner_used_with_for_language.SelectedItem?.ToString();
+            if (activeServerModel != null)
+            {
+                activeServerModel.Language = spinner_used_with_for_language.SelectedItem?.ToString();
 
-            SQLiteController.UpdateServerInfo(activeServerModel);
+                SQLiteController.UpdateServerInfo(activeServerModel);
+            }
             
             _editor.Commit();
 
