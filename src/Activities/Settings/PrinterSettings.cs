@@ -130,7 +130,8 @@ namespace Logistik.Activities.Settings
                 // Spinner entries are printer names, so the saved printer is matched by name.
                 var printer = printers.Where(x => x.PrinterName == printerSpinnerValue).FirstOrDefault();                   
                 // Only the chosen printer is flagged as default here. Flags already set on other
-                // entries are not cleared.
+                // entries are cleared first.
+                printers.ForEach(x => x.DefaultPrinter = false);
                 printer.DefaultPrinter = true;
                 printer.PrintInDeliveryModule = usePrinterInDeliveryModule.Checked;
 
