@@ -122,9 +122,9 @@ namespace Logistik.Adapters
                             // Ticking a row makes its customer the only one shown; every other
                             // customer's rows are hidden on the next redraw.
                             aux = holder.Customernr.Text;
-                            // thisline is captured from the bind that inflated this view, so after
-                            // recycling it can be a different row than lines[a].
-                            lines[a].auxSelected = thisline.CustomerNo;
+                            // Read from lines[a], since thisline is captured from the bind that
+                            // inflated this view and can be a different row after recycling.
+                            lines[a].auxSelected = lines[a].CustomerNo;
                         }
                         else
                         {
