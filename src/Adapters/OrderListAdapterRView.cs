@@ -83,6 +83,31 @@ namespace Logistik.Adapters
 
         private string aux = string.Empty;
 
+        private void IsSelected_Click(object sender, EventArgs e)
+        {
+            var box = (CheckBox)sender;
+            int a = (int)box.Tag;
+            lines[a].IsSelected = box.Checked;
+
+            if (box.Checked)
+            {
+                // The first ticked row sets the customer filter; rows of other customers
+                // collapse on the redraw below.
+                aux = lines[a].CustomerNo;
+                lines[a].auxSelected = lines[a].CustomerNo;
+            }
+            else
+            {
+                // The filter clears only when no row in the whole list is still ticked.
+                if (!lines.Where(x => x.IsSelected).ToList().Any())
+                {
+                    aux = string.Empty;
+                }
+            }
+
+            NotifyDataSetChanged();
+        }
+
         public OrderListAdapterRView(List<OrderListAdapterModelRView> objects, bool isFigurator)
         {
             lines = objects;
@@ -105,14 +130,17 @@ namespace Logistik.Adapters
             vh.IsSelected.Checked = thisline.IsSelected;
             vh.Dispatcher.Text = thisline.Dispatcher;
             vh.IsSelected.Tag = position;
-            // The lock row is only hidden here and never made visible again, so a recycled holder
-            // that hid it keeps it hidden for a row that has a LockedBy value.
+            // The lock row is hidden for rows without a LockedBy value and shown again otherwise.
             if (string.IsNullOrEmpty(thisline?.LockedBy) && vh.linearLayoutLockedBy != default)
             {
                 vh.linearLayoutLockedBy.Visibility = ViewStates.Gone;
             }
             else if (vh.LockedBy != default)
             {
+                if (vh.linearLayoutLockedBy != default)
+                {
+                    vh.linearLayoutLockedBy.Visibility = ViewStates.Visible;
+                }
                 vh.LockedBy.Text = thisline?.LockedBy ?? string.Empty;
             }
 
@@ -122,33 +150,9 @@ namespace Logistik.Adapters
                 vh.IsSelected.Visibility = ViewStates.Gone;
             }
             
-            // A new handler is added on every bind, and a reused holder runs all handlers from
-            // earlier binds on one tap; each reads the row index from the Tag, not from position.
-            vh.IsSelected.Click += (sender, e) =>
-            {
-                int a = (int)((CheckBox)sender).Tag;
-                lines[a].IsSelected = vh.IsSelected.Checked;
-
-                if (vh.IsSelected.Checked)
-                {
-                    // The first ticked row sets the customer filter; rows of other customers
-                    // collapse on the redraw below.
-                    aux = vh.Customernr.Text;
-                    // thisline belongs to the bind that added this handler, so it may be a
-                    // different row than lines[a].
-                    lines[a].auxSelected = thisline.CustomerNo;
-                }
-                else
-                {
-                    // The filter clears only when no row in the whole list is still ticked.
-                    if (!lines.Where(x => x.IsSelected).ToList().Any())
-                    {
-                        aux = string.Empty;
-                    }
-                }
-
-                NotifyDataSetChanged();
-            };
+            // One handler per holder; it reads the row index from the Tag, not from position.
+            vh.IsSelected.Click -= IsSelected_Click;
+            vh.IsSelected.Click += IsSelected_Click;
 
             if (!String.IsNullOrEmpty(aux))
             {
