@@ -15,10 +15,10 @@ namespace Logistik.Barcode
         public override void OnReceive(Context context, Intent intent)
         {
             var barocode = intent.GetByteArrayExtra("barocode");
-            var barocodelen = intent.GetIntExtra("length", 0);
+            var barocodelen = intent.GetIntExtra("length", barocode.Length);
             var temp = intent.GetByteExtra("barcodeType", 0);
             var barcodeType = temp.ToString();
-            var scanResult = Encoding.UTF8.GetString(barocode);
+            var scanResult = Encoding.UTF8.GetString(barocode, 0, barocodelen);
 
             if (!string.IsNullOrEmpty(scanResult))
             {
