@@ -16,12 +16,12 @@ namespace Logistik.Common.Helpers
 
         public override DateTime Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
         {
-            var jsonString = reader.GetString();
-            if (jsonString != null && jsonString.StartsWith(@"\/Date(") &&
-                                      jsonString.EndsWith(@")\/") &&
-                                      long.TryParse(jsonString.Substring(7, jsonString.Length - 9), out var milliseconds))
+            var jsonString = reader.GetString()?.Replace(@"\/", "/");
+            if (jsonString != null && jsonString.StartsWith("/Date(") &&
+                                      jsonString.EndsWith(")/") &&
+                                      long.TryParse(jsonString.Substring(6, jsonString.Length - 8), out var milliseconds))
             {
-                return DateTimeOffset.FromUnixTimeMilliseconds(milliseconds).DateTime;
+                return DateTimeOffset.FromUnixTimeMilliseconds(milliseconds).UtcDateTime;
             }
             throw new JsonException("Unexpected format for DateTime.");
         }
