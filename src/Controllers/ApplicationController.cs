@@ -1473,7 +1473,7 @@ namespace Logistik.Controllers
                     // Pages through the offline article list. Each following request starts from
                     // the last article number of the previous page, and paging continues while a
                     // page holds exactly request.Quantity items.
-                    while (resp.Items.Count() == request.Quantity)
+                    while (resp.Items.Count() > 0 && resp.Items.Count() == request.Quantity)
                     {
                         // The last ArticleNo of the page becomes the start key of the next
                         // request, so article numbers are expected to come back in a stable order.
@@ -2551,9 +2551,10 @@ namespace Logistik.Controllers
             }
             catch (Exception ex)
             {
-                // An error while building the request is only logged. The request is then sent as
-                // far as it was filled in.
+                // An error while building the request is logged and passed on, so no request is
+                // sent.
                 Log.Error("GetOrderById", ex.Message);
+                throw;
             }
 
             var resp = await OO4Helper.CreateOrder(request);
