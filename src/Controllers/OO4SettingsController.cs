@@ -58,15 +58,15 @@ namespace Logistik.Controllers
                     }
 
                     Log.Error("ServiceHelper.PostRequestAsync", $"Server returned: {response.StatusCode}");
-                    // Any non-success status ends up as the same exception, thrown again by the
-                    // catch below, so the caller sees one generic message.
+                    // Any non-success status ends up as the same exception, handled by the
+                    // catch below, so the caller sees one generic error.
                     throw new Java.Lang.Exception("The operation could not be performed.");
                 }
             }
             catch (Exception e)
             {
                 Log.Error("ServiceHelper.PostRequestAsync", e.Message);
-                throw new Java.Lang.Exception("The operation could not be performed.");
+                return null;
             }
         }
 
@@ -74,9 +74,18 @@ namespace Logistik.Controllers
         {
             base.OnPostExecute(result);
 
-            // Hides the dialog without dismissing it; the success alert is shown for every result
-            // that reaches this point.
+            // Hides the dialog without dismissing it; the success alert is shown for every non-null
+            // result, and an error alert otherwise.
             _progressDialog.Hide();
+
+            if (result == null)
+            {
+                new AlertDialog.Builder(_context)
+                    .SetTitle("Error")
+                    .SetMessage("The operation could not be performed.")
+                    .Show();
+                return;
+            }
 
             // dialog box
             new AlertDialog.Builder(_context)
