@@ -110,7 +110,7 @@ namespace Logistik.Controllers
                     }
                     else
                     {
-                        _context.RunOnUiThread(() =>
+                        _context?.RunOnUiThread(() =>
                         {
                             Android.Widget.Toast.MakeText(context, "Skriva ut kvittot: signaturen är inte sparat.", Android.Widget.ToastLength.Long).Show();
                         });
