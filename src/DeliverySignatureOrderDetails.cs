@@ -341,6 +341,7 @@ public class DeliverySignatureOrderDetails : BarcodeActivity
     {
         if (_progressDialog != null)
         {
+            _progressDialog.Dismiss();
             _progressDialog = null;
         }
 
@@ -598,11 +599,9 @@ public class DeliverySignatureOrderDetails : BarcodeActivity
                             OrderLineModel item = order.OrderRows.Where(x => x.ProductNo == lastRowClicked.ProductNo && x.OrderLineNo == lastRowClicked.OrderLineNo).FirstOrDefault();
                             if (item != null)
                             {
-                                // The popup quantity is added to the line's current quantity
-                                // instead of replacing it. For example 5 on the line plus 3 picked
-                                // gives 8. If the line has no quantity, the nullable sum is null
-                                // and is saved as 0.
-                                item.QtyDeliveredOriginal += deserialized.FirstOrDefault().Quantity;
+                                // The popup quantity replaces the line's current quantity, since
+                                // the popup starts from the quantity already on the line.
+                                item.QtyDeliveredOriginal = deserialized.FirstOrDefault().Quantity;
                                 item.ChangesMade = true;
                                 PopulateListViewWithItems(order.OrderRows);
                                 var reloaded_qty = item.QtyDeliveredOriginal;
@@ -940,7 +939,7 @@ public class DeliverySignatureOrderDetails : BarcodeActivity
 
                 // The server call goes out when email or server printing is wanted. Its email and
                 // print results are shown only for the parts that were asked for.
-                if (EmailRequest.SendEmail || (printServerPrinterDelivery ?? false))
+                if (EmailRequest != null && (EmailRequest.SendEmail || (printServerPrinterDelivery ?? false)))
                 {
                     var outputMessage = new StringBuilder();
 

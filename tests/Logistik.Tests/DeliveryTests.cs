@@ -55,10 +55,10 @@ namespace Logistik.Tests
             Assert.Contains("t_articleNo=\"10010\"", details);
             Assert.Contains("t_ordered=\"10\"", details);
 
-            // The customer takes two more of the first line: tap it, count by scanning.
+            // The customer takes only two of the first line: tap it, count them by scanning.
             Assert.Contains("SearchArticleInfoQuantityLogistik", phone.Do("item list 0"));
             Assert.Contains("quantityTxt EditText \"2\"", phone.Do("scan 7312345001011"));
-            Assert.Contains("t_ordered=\"12\"", phone.Do("click saveQuantityBtn"));
+            Assert.Contains("t_ordered=\"2\"", phone.Do("click saveQuantityBtn"));
 
             Assert.Contains("signaturePad", phone.Do("click signBtn"));
             // The pad draws each stroke as it is made: a line to every point.
@@ -79,7 +79,7 @@ namespace Logistik.Tests
             // The server: delivered with the changed line, and the signature kept.
             var order = Call(server, "OO4Svc/GetOrder", new { OrderNr = 50231 });
             Assert.True((bool)order.SelectToken("$..Delivered"));
-            Assert.Equal(12, (double)order.SelectToken("$..OrderRows")[0]["QtyDelivered"]);
+            Assert.Equal(2, (double)order.SelectToken("$..OrderRows")[0]["QtyDelivered"]);
             Assert.Empty(Call(server, "Logistik/GetOrdersForDelivery", new { SearchField = 0 })["Items"]);
             var signed = File.ReadAllBytes(Directory.GetFiles(phone.Data, "signatureLogistikLeverans.bmp", SearchOption.AllDirectories).Single());
             Assert.Equal(signed, Convert.FromBase64String((string)Call(server, "Logistik/GetSignature", new { DocumentNo = 50231 })["B64Data"]));
