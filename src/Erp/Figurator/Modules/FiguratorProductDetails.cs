@@ -648,7 +648,7 @@ namespace Logistik.Erp.Figurator.Modules
             // Scanning the product's own barcode counts one unit. Any other code is treated as a
             // location, which must appear in the product's stock.
             StopScannerAfterButtonClick();
-            if (!string.IsNullOrWhiteSpace(e.Barcode))
+            if (!string.IsNullOrWhiteSpace(e.Barcode) && _product is not null)
             {
                 if (e.Barcode != _product.Barcode)
                 {
@@ -671,8 +671,8 @@ namespace Logistik.Erp.Figurator.Modules
                 else
                 {
                     // Each scan adds one. For example, 2.00 becomes 3.00. Text that does not parse
-                    // throws here.
-                    decimal quantity = decimal.Parse(selectedQuantity.Text);
+                    // counts as zero.
+                    decimal.TryParse(selectedQuantity.Text, out decimal quantity);
                     selectedQuantity.Text = (quantity+1).ToString("0.00");
                 }
             }
