@@ -69,12 +69,14 @@ namespace Logistik.Feature.Account.Models
 
         public AccountModel Get(string account, string yearid)
         {
-            return ByYearId[yearid].Where(q => q.Code == account).FirstOrDefault();
+            return ByYearId[yearid]?.Where(q => q.Code == account).FirstOrDefault();
         }
 
         public AccountModel Get(string account, DateTime dt)
         {
             var yearid = GetYearId(dt);
+            if (yearid == null)
+                return null;
             return Get(account, yearid);
         }
 
