@@ -116,8 +116,8 @@ namespace Logistik.Fragments
         internal bool IsFragmentVisible(int v)
         {
 
-            // Throws if position v has not been created through GetItem yet.
-            if (data[v].IsVisible)
+            // Returns false if position v has not been created through GetItem yet.
+            if (data.TryGetValue(v, out Fragment fragment) && fragment.IsVisible)
             {
                 return true;
 
