@@ -43,14 +43,16 @@ namespace Logistik.Fragments
         public override Fragment GetItem(int position)
         {
 
-            // A new main fragment is built on every call, and data is never filled.
-            return ArticlePickingMainFragment.newInstance(false, context);
+            // A new main fragment is built on every call and kept in data.
+            Fragment fragment = ArticlePickingMainFragment.newInstance(false, context);
+            data[position] = fragment;
+            return fragment;
         }
 
         internal Fragment GetFragment(int v)
         {
 
-            // data stays empty here, so every call throws KeyNotFoundException.
+            // Returns the fragment kept in data by GetItem for this position.
             return data[v];
 
         }
