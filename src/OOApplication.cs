@@ -12,7 +12,11 @@ namespace Logistik
     /// Registered as the Android application class, so there is one instance per process and its
     /// OnCreate runs before any activity.
     /// </summary>
+#if DEBUG
     [Application(Debuggable = true)]
+#else
+    [Application(Debuggable = false)]
+#endif
     public class OOApplication : Application
     {
         /// <summary>
@@ -86,7 +90,9 @@ namespace Logistik
         /// </summary>
         private void TaskScheduler_UnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs e)
         {
-            Android.Widget.Toast.MakeText(this, $"TaskScheduler: {e.Exception.Message}", Android.Widget.ToastLength.Short).Show();
+            var message = $"TaskScheduler: {e.Exception.Message}";
+            new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() =>
+                Android.Widget.Toast.MakeText(this, message, Android.Widget.ToastLength.Short).Show());
 
             e.SetObserved();
         }

@@ -1,4 +1,4 @@
-// Part of the Android stand-in: Android.OS (Bundle, Build, Environment, Parcel, AsyncTask, Handler, Message).
+// Part of the Android stand-in: Android.OS (Bundle, Build, Environment, Parcel, AsyncTask, Handler, Looper, Message).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -103,11 +103,26 @@ namespace Android.OS
 
         public Handler(Action<Message> handler) { this.handler = handler; }
 
+        /// <summary>A handler on the given looper; the stand-in has only the main one.</summary>
+        public Handler(Looper looper) { }
+
+        public bool Post(Action work)
+        {
+            Device.Post(work);
+            return true;
+        }
+
         /// <summary>Queues the message; the handler runs on the UI thread.</summary>
         public bool SendMessage(Message msg)
         {
             Device.Post(() => handler?.Invoke(msg));
             return true;
         }
+    }
+
+    /// <summary>The UI thread's message loop (Device's UI loop).</summary>
+    public class Looper : Java.Lang.Object
+    {
+        public static Looper MainLooper { get; } = new Looper();
     }
 }
