@@ -518,7 +518,7 @@ namespace Logistik
                     StartActivity(settings);
                     break;
                 case Resource.Id.menuArtsInf:
-                    Task.Run(async () => await GetMoreArticleInfo()).GetAwaiter().GetResult();
+                    _ = GetMoreArticleInfo();
                     break;
                 case Android.Resource.Id.Home:
                     OnBackPressed();
