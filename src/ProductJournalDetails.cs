@@ -691,10 +691,11 @@ namespace Logistik
                 {
                     newLine.WarehouseId = serverWarehouseId;
                     var transferJournalLine = await FiguratorController.SaveJournalLine(_journalId, newLine);
-                    mAdapter.DataSource.Add(new ProductJournalLineModel { productStockTakeJournalLine = transferJournalLine });
-                    // IndexOf is given a new model object. Unless the model defines value
-                    // equality, it will not be found in the list.
-                    mAdapter.NotifyItemChanged(mAdapter.DataSource.IndexOf(new ProductJournalLineModel { productStockTakeJournalLine = transferJournalLine }));
+                    var addedLine = new ProductJournalLineModel { productStockTakeJournalLine = transferJournalLine };
+                    mAdapter.DataSource.Add(addedLine);
+                    // IndexOf is given the same model object that was added, so its position is
+                    // found by reference.
+                    mAdapter.NotifyItemChanged(mAdapter.DataSource.IndexOf(addedLine));
                 }
                 else
                 {
@@ -1028,7 +1029,10 @@ namespace Logistik
                 FindViewById<Button>(Resource.Id.savingOrderBtn).Click -= SaveOrderBtnClicked;
                 // The activity finishes even if the unlock call fails, because the catch below
                 // swallows the error.
-                await FiguratorController.UnlockStockTakeJournalAsync(_journalId);
+                if (_productJournalType == ProductJournalType.Transfer)
+                    await FiguratorController.UnlockProductTransferJournalAsync(_journalId);
+                else
+                    await FiguratorController.UnlockStockTakeJournalAsync(_journalId);
             }
             catch
             {
