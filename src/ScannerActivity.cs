@@ -130,11 +130,13 @@ namespace Logistik
             switch(keyCode){
                 case Keycode.Enter:
                     try{
-                        System.Threading.Thread.Sleep(3000); // this is supposed to alleviate the number of decodes per scan
-                        // The latch is re-armed only after the wait above, so an Enter press
-                        // during that time cannot start another decode.
-                        mbKeyDown = true;
-                        CancelScan();
+                        // this is supposed to alleviate the number of decodes per scan
+                        new Handler(Looper.MainLooper).PostDelayed(() => {
+                            // The latch is re-armed only after the delay, so an Enter press
+                            // during that time cannot start another decode.
+                            mbKeyDown = true;
+                            CancelScan();
+                        }, 3000);
                     }catch(Exception s){
                         Toast.MakeText(this, s.Message, ToastLength.Short).Show();
                         throw;

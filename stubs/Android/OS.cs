@@ -112,6 +112,12 @@ namespace Android.OS
             return true;
         }
 
+        public bool PostDelayed(Action work, long delayMillis)
+        {
+            System.Threading.Tasks.Task.Delay(TimeSpan.FromMilliseconds(delayMillis)).ContinueWith(_ => Device.Post(work));
+            return true;
+        }
+
         /// <summary>Queues the message; the handler runs on the UI thread.</summary>
         public bool SendMessage(Message msg)
         {
