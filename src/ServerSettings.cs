@@ -137,10 +137,12 @@ namespace Logistik {
         }
 
         /// <summary>
-        /// Fills the form with preset values for a new entry. saveState is not set here, so the
-        /// save takes the new-address branch only while saveState is still NullState or 0.
+        /// Fills the form with preset values for a new entry. saveState is set and modelToUpdate
+        /// cleared here, so the save takes the new-address branch.
         /// </summary>
         private void AddServerBtn_Click(object sender, EventArgs e) {
+            saveState = SaveState.SaveNewAddress;
+            modelToUpdate = null;
             portServer.Text = "8733";
             portROServer.Text = "8099";
 
@@ -182,7 +184,7 @@ namespace Logistik {
                 return;
             }
             if (e.ActionId == Android.Views.InputMethods.ImeAction.Unspecified) {
-                if (e.Event.Action.Equals(KeyEventActions.Down)) {
+                if (e.Event != null && e.Event.Action.Equals(KeyEventActions.Down)) {
                     SaveNewServerAddress();
                     return;
                 }
@@ -237,8 +239,8 @@ namespace Logistik {
             newAddress.Port1 = portROServer.Text;
             newAddress.Suffix = suffixServer.Text;
             newAddress.AccessKey = accessKeyTxt.Text;
-            newAddress.CompanyId = companySpinner.SelectedItem?.ToString();
-            newAddress.WarehouseId = warehouseSpinner.SelectedItem?.ToString();
+            newAddress.CompanyId = companySpinner.SelectedItem?.ToString() ?? newAddress.CompanyId;
+            newAddress.WarehouseId = warehouseSpinner.SelectedItem?.ToString() ?? newAddress.WarehouseId;
             newAddress.FinancialPostForStockTake = fincialPostForStockTakeSpinner.SelectedItem?.ToString();
 
             // The suffix always ends with "/", for example "DPServices" becomes "DPServices/".
@@ -308,7 +310,7 @@ namespace Logistik {
 
         /// <summary>
         /// Fills the warehouse spinner with WarehouseId values. On any failure the list is empty,
-        /// so SelectedItem is null and a save stores a null WarehouseId.
+        /// so SelectedItem is null and a save keeps the WarehouseId already stored on the entry.
         /// </summary>
         async void SetWarehousSpinner() {
             var array_spinner = new List<string>();
@@ -497,7 +499,7 @@ namespace Logistik {
         }
 
         /// <summary>
-        /// Demo preset. Unlike Add, this sets saveState so the save always creates a new row.
+        /// Demo preset. Like Add, this sets saveState so the save always creates a new row.
         /// </summary>
         void ShowEditForLogistik() {
             saveState = SaveState.SaveNewAddress;

@@ -23,6 +23,13 @@ namespace Logistik.Tests
             Assert.Contains("== Logistik.Activities.Login", phone.Configure(server));
             Assert.Contains("addressesSpinner Spinner \"Test\"", phone.Do("click btn_settingsLogin"));
             Assert.Contains("\"Test\\nhttp://127.0.0.1:" + server.Port + "/DPServices/\"", phone.Do("click openLogistikaddressesBtn"));
+
+            // A row opened for editing and left with Klar stays as it is when a server is then added.
+            phone.Do("longclick SavedServersAddresses 0", "dialog positive", "click doneButton", "click addServerBtn",
+                "type addressEditText 127.0.0.1", "type NameToShowEditText Andra", "click SaveButton");
+            var rows = phone.Do("click openLogistikaddressesBtn");
+            Assert.Contains("[0] \"Test\\n", rows);
+            Assert.Contains("[1] \"Andra\\n", rows);
         }
 
         [Fact]
