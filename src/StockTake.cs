@@ -56,10 +56,10 @@ namespace Logistik
         /// </summary>
         int pageNumber = 1;
         /// <summary>
-        /// Page size for scroll loading and resume. A manual fetch asks for 50 instead, so the two
-        /// paths use different page sizes.
+        /// Page size for manual fetches, scroll loading and resume, so all paths share one page
+        /// size.
         /// </summary>
-        int pageSize = 10; // Number of items per page
+        int pageSize = 50; // Number of items per page
         /// <summary>
         /// Server-reported total for the current posted filter, refreshed on every fetch;
         /// LoadMoreItems stops once the adapter holds this many.
@@ -186,7 +186,7 @@ namespace Logistik
             {
                 return; // No more items to load
             }
-            // With pageSize 10 and totalItems 25, loading stops once the adapter holds 25 rows.
+            // With pageSize 50 and totalItems 125, loading stops once the adapter holds 125 rows.
             // isLoading is reset only if the await completes.
             if (!isLoading && this.mAdapter!.ItemCount < totalItems)
             {
@@ -216,12 +216,12 @@ namespace Logistik
         }
 
         /// <summary>
-        /// Runs a fresh search from page 1 with 50 items per page.
+        /// Runs a fresh search from page 1 with pageSize items per page.
         /// </summary>
         private async void GetOrdersBtn_Click(object? sender, EventArgs e)
         {
             pageNumber = 1;
-            await GetProductJournals(1, 50);
+            await GetProductJournals(1, this.pageSize);
         }
 
         /// <summary>
@@ -274,6 +274,10 @@ namespace Logistik
                 // Errors, including those rethrown by PopulateListViewItems, end here and are
                 // logged only; the list keeps its previous content.
                 Log.Error("GettingOrders", ex.Message);
+                if (isLoading)
+                {
+                    this.pageNumber = pageNumber - 1;
+                }
             }
             finally
             {
@@ -459,13 +463,13 @@ namespace Logistik
         }
 
         /// <summary>
-        /// Every resume reloads with the current pageNumber and the size-10 page; a page above 1
-        /// also keeps the rows already shown.
+        /// Every resume reloads all pages up to the current pageNumber as one first page, which
+        /// replaces the rows already shown.
         /// </summary>
         protected override async void OnResume()
         {
             base.OnResume();
-            await GetProductJournals(this.pageNumber, this.pageSize); // Load first page initially
+            await GetProductJournals(1, this.pageNumber * this.pageSize); // Load first page initially
         }
 
         protected override void OnPause()
