@@ -21,6 +21,7 @@ namespace Logistik.WS
             // The access key and user id are stamped just before serialising, so they go out with
             // the request.
             req.UserId = ApplicationController.GetCurrentUsersId();
+            req.Nr = custNr;
 
             var settings = new JsonSerializerSettings()
             {

@@ -808,6 +808,7 @@ namespace LogistikService
     {
         public string AccessKey { get; set; }
         public int UserId { get; set; }
+        public string Nr { get; set; }
     }
 
     public class GetCustomerResponse
