@@ -833,11 +833,13 @@ namespace Logistik.Barcode
             {
                 try
                 {
-                    // This blocks the calling thread, normally the UI thread, for 3 s before the
-                    // decode started by Enter is cancelled. That leaves the read time to finish.
-                    System.Threading.Thread.Sleep(3000);
-                    mbKeyDown = true;
-                    CancelScan();
+                    // The decode started by Enter is cancelled 3 s later, without blocking the UI
+                    // thread. That leaves the read time to finish.
+                    new Handler(Looper.MainLooper).PostDelayed(() =>
+                    {
+                        mbKeyDown = true;
+                        CancelScan();
+                    }, 3000);
 
                 }
                 catch (System.Exception ex)
