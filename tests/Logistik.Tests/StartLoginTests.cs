@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Logistik.Tests
 {
-    /// <summary>Issue 6: start, server settings, login, main menu and logout, on the Device.</summary>
+    /// <summary>Start, server settings, login, main menu and logout, on the Device.</summary>
     public class StartLoginTests
     {
         [Fact]
