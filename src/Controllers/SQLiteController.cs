@@ -658,7 +658,7 @@ namespace Logistik.Controllers
 						.OrderBy(v => v.SSCC).ToList();
 					if (results.Any())
 					{
-						if (int.TryParse(results.Select(x => x.SSCC).Max(), out int outi))
+						if (int.TryParse(results.Select(x => x.SSCC).OrderBy(x => x?.Length).ThenBy(x => x).LastOrDefault(), out int outi))
 						{
 							return outi;
 						}
@@ -1666,6 +1666,7 @@ namespace Logistik.Controllers
 						conn.Update(myOrder);
 					}
 
+					if (order.orderHead == null) { return; }
 					conn.CreateTable<Order.OrderHead>();
 					Order.OrderHead myOrderhead = conn.Table<Order.OrderHead>()
 											.Where(x => x.orderId == order.Id).FirstOrDefault();
@@ -1762,7 +1763,7 @@ namespace Logistik.Controllers
 						if (order.GalbemexDocumentNumber.HasValue) { myOrder.GalbemexDocumentNumber = order.GalbemexDocumentNumber; }
 						myOrder.ModifiedTimestamp = DateTime.Now;
 						myOrder.DeliveryDate = order.DeliveryDate;
-						conn.Update(order);
+						conn.Update(myOrder);
 					}
 				}
 			}
