@@ -1044,8 +1044,7 @@ namespace Logistik
 
     private void StartProgressDialog(string message)
     {
-      // The old dialog reference is only dropped, not dismissed, before a new one replaces it.
-      if (progressDialog != null) { progressDialog = null; }
+      if (progressDialog != null) { progressDialog.Dismiss(); progressDialog = null; }
 
       progressDialog = new ProgressDialog(this, (int)ProgressDialogStyle.Horizontal);
       progressDialog = ProgressDialog.Show(this, Resources.GetString(Resource.String.ID_EN_MOMENT), message, true);
@@ -1286,6 +1285,7 @@ namespace Logistik
       catch (System.Exception error)
       {
         Android.Util.Log.Error("UppdatingError", error.Message);
+        DismissProgressDialog();
         Toast.MakeText(this, error.Message, ToastLength.Long).Show();
       }
     }
@@ -1305,6 +1305,7 @@ namespace Logistik
       catch (System.Exception e)
       {
         Android.Util.Log.Error("DownloadAndUpdateAPK", e.Message);
+        throw;
       }
     }
 

@@ -40,6 +40,19 @@ namespace Logistik.Tests
         }
 
         [Fact]
+        public void AFailedDownloadIsShownAndTheProgressDialogCloses()
+        {
+            var server = new Server("--seed", Seed(4, 12, 4));
+            var phone = new Phone(data: Configured(server));
+            Assert.Contains("Det finns en ny version", phone.LogIn("anna", "Lager123"));
+
+            server.Dispose();
+            var screen = phone.Do("dialog positive");
+            Assert.Contains("toast: Misslyckades att hämta del av fil", screen);
+            Assert.DoesNotContain("Hämtar ny version", screen);
+        }
+
+        [Fact]
         public void TheInstalledVersionIsNotOffered()
         {
             using var server = new Server();

@@ -102,6 +102,7 @@ namespace Logistik.Feature.ApplicationUpdater
             catch (Exception e)
             {
                 Log.Error("GetUpdate", e.Message);
+                throw;
             }
         }
 
