@@ -878,13 +878,14 @@ namespace Logistik.Activities
     }
 
     /// <summary>
-    /// Replaces any earlier dialog reference without dismissing it first, and the back key is
+    /// Dismisses and replaces any earlier dialog, and the back key is
     /// hooked so the user can close the dialog while the search runs.
     /// </summary>
     private void StartProgressDialog(string message)
     {
       if (progressDialog != null)
       {
+        progressDialog.Dismiss();
         progressDialog = null;
       }
 
